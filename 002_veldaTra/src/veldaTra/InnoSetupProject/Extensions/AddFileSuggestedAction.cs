@@ -1,0 +1,116 @@
+using Microsoft.VisualStudio.Imaging.Interop;
+using Microsoft.VisualStudio.Language.Intellisense;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Utilities;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using Application = System.Windows.Application;
+
+using calleFen.AllProjects.Extensions;
+
+namespace veldaTra.InnoSetupProject.Extensions
+{
+	internal class AddFileSuggestedAction : ISuggestedAction
+	{
+		private ITrackingSpan mTrackingSpan;
+		private ITextSnapshot mSnapshot;
+
+		private string mScriptFile;
+
+		public bool HasActionSets
+		{
+			get { return false; }
+		}
+
+		public string DisplayText
+		{
+			get { return "Add File(s)"; }
+		}
+
+		public ImageMoniker IconMoniker
+		{
+			get
+			{
+				return default(ImageMoniker);
+			}
+		}
+
+		public string IconAutomationText
+		{
+			get
+			{
+				return null;
+			}
+		}
+
+		public string InputGestureText
+		{
+			get
+			{
+				return null;
+			}
+		}
+
+		public bool HasPreview
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		public AddFileSuggestedAction(ITrackingSpan span, string scriptFile)
+		{
+			this.mTrackingSpan = span;
+			// The snapshot taken at creation fixes the insert position. Later edits are mapped by
+			// the tracking span when the end point is resolved against this snapshot.
+			this.mSnapshot = span.TextBuffer.CurrentSnapshot;
+			this.mScriptFile = scriptFile;
+		}
+
+		public Task<object> GetPreviewAsync(CancellationToken cancellationToken)
+		{
+			TextBlock textBlock = new TextBlock();
+			textBlock.Padding = new Thickness(5);
+			textBlock.Inlines.Add(new Run() { Text = "Adds file(s) to [Files] section" });
+			return Task.FromResult<object>(textBlock);
+		}
+
+		public Task<IEnumerable<SuggestedActionSet>> GetActionSetsAsync(CancellationToken cancellationToken)
+		{
+			return Task.FromResult<IEnumerable<SuggestedActionSet>>(null);
+		}
+
+		public void Invoke(CancellationToken cancellationToken)
+		{
+            // The returned task is not awaited, so Invoke returns at once and the dialog opens
+            // afterwards. The script path is passed where the form expects a folder.
+            DialogExt.ShowDialogAsync(new FileActionForm(this.InsertScriptDelegate, AddMode.File, InstallerType.InnoSetup, this.mScriptFile));
+		}
+
+		private void InsertScriptDelegate(string script)
+		{
+			if(!string.IsNullOrEmpty(script))
+			{
+				// The leading newline starts the inserted text on its own line after the span end.
+				// Empty output inserts nothing.
+				script = Environment.NewLine + script;
+				this.mTrackingSpan.TextBuffer.Insert(this.mTrackingSpan.GetEndPoint(this.mSnapshot).Position, script);
+			}
+		}
+
+		public void Dispose()
+		{ }
+
+		public bool TryGetTelemetryId(out Guid telemetryId)
+		{
+			telemetryId = Guid.Empty;
+			return false;
+		}
+	}
+}

@@ -1,0 +1,53 @@
+namespace VisualInstaller.Settings
+{
+    public enum SettingsCategory
+    {
+        Blank,
+        General,
+        TextEditorNsis,
+        TextEditorInnoSetup,
+        About,
+    }
+
+    public enum SettingsValues
+    {
+        /// <summary>
+        /// Numbering starts at 1, so the default value 0 matches no setting.
+        /// </summary>
+        HighlightWordUnderCursor = 1,
+        MatchBraces,
+        ShowTipOfTheDay,
+        CheckForNewVersion,
+        ColorizeOutput,
+        AutomaticOutlining,
+        ShowParameterInfo,
+        ParametersInNavigationBars,
+        CodePreviewInReferences,
+        VariableTypeInNavBars,
+        DarkTheme,
+        QuickActionsSection
+    }
+
+    public enum SettingsPath
+    {
+        /// <summary>
+        /// Starts at 1, so 0 matches no settings path.
+        /// </summary>
+        General = 1,
+        Nsis = 2,
+        InnoSetup = 3
+    }
+
+    public enum ThemeColor
+    {
+        FormBack,
+        FormText,
+        TreeBack,
+        TreeRootText,
+        TreeItemsText,
+        TreeHighlight,
+        TooltipBack,
+        TooltipText,
+        MenuHover
+    }
+}
