@@ -81,7 +81,7 @@ namespace AppProtector
         private static bool ResultToBool(int code)
         {
             // Only appErrorSuccess counts as success. Every other code maps to false.
-            if (code == (int)AppProtectorResultCodes.appErrorSuccess)
+            if (code == (int)ResultCode.enResOK)
             {
                 return true;
             }

@@ -137,6 +137,7 @@ namespace SetupProjectConverter
     public enum OtherType
     {
         ProjectOutput,
+        ftPrivateComponent,
     }
 
     public enum InputProject

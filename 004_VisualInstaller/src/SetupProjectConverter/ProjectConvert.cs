@@ -148,11 +148,11 @@ namespace SetupProjectConverter
 
             Id = RowValue(ref keyNode, "Registry");
             // A missing Root attribute comes back as an empty string, so int.Parse throws
-            // FormatException. -1 is mapped to CurrentUser, and any other number is cast to
+            // FormatException. -1 is mapped to HKCU, and any other number is cast to
             // RegRoot without a range check.
             int iRoot = int.Parse(RowValue(ref keyNode, "Root"));
             if (iRoot == -1)
-                iRoot = (int)RegRoot.CurrentUser;
+                iRoot = (int)RegRoot.HKCU;
             Root = (RegRoot)iRoot;
             Path = RowValue(ref keyNode, "Key");
             Values = new List<RegValue>();

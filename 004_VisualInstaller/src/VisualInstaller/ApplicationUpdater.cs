@@ -519,7 +519,7 @@ namespace VisualInstaller
         /// <param name="delegateGetLatestVersionFinished"></param>
         /// <param name="parameters"></param>
         /// <returns></returns>
-        public bool Invoke(DelegateGetLatestVersionFinished delegateGetLatestVersionFinished, object[] parameters)
+        public bool Invoke(DelegateGetLatestVersionFinished delegateGetLatestVersionFinished, params object[] parameters)
         {
             try
             {

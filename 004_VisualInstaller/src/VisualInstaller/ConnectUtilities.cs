@@ -71,10 +71,10 @@ namespace VisualInstaller
             // get command bar name
             string commandBarName = commandBar.Name.Substring(commandBar.Name.IndexOf('-') + 2).Replace(' ', '_');
             // save it's (1) visibility status, (2) position and (3) row index
-            Settings.Default[commandBarName + "_CommandBar_Visible"] = commandBar.Visible;
-            Settings.Default[commandBarName + "_CommandBar_Position"] = (int)commandBar.Position;
-            Settings.Default[commandBarName + "_CommandBar_RowIndex"] = commandBar.RowIndex;
-            Settings.Default.Save();
+            Properties.Settings.Default[commandBarName + "_CommandBar_Visible"] = commandBar.Visible;
+            Properties.Settings.Default[commandBarName + "_CommandBar_Position"] = (int)commandBar.Position;
+            Properties.Settings.Default[commandBarName + "_CommandBar_RowIndex"] = commandBar.RowIndex;
+            Properties.Settings.Default.Save();
         }
 
         /// <summary>
@@ -86,11 +86,11 @@ namespace VisualInstaller
             // get command bar name
             string commandBarName = commandBar.Name.Substring(commandBar.Name.IndexOf('-') + 2).Replace(' ', '_');
             // restore it's (1) position, (2) row index and (3) visibility status 
-            MsoBarPosition position = (MsoBarPosition)(Settings.Default[commandBarName + "_CommandBar_Position"]);
+            MsoBarPosition position = (MsoBarPosition)(Properties.Settings.Default[commandBarName + "_CommandBar_Position"]);
             commandBar.Position = position;
-            int rowIndex = Convert.ToInt32(Settings.Default[commandBarName + "_CommandBar_RowIndex"]);
+            int rowIndex = Convert.ToInt32(Properties.Settings.Default[commandBarName + "_CommandBar_RowIndex"]);
             commandBar.RowIndex = rowIndex;
-            bool visible = Convert.ToBoolean(Settings.Default[commandBarName + "_CommandBar_Visible"]);
+            bool visible = Convert.ToBoolean(Properties.Settings.Default[commandBarName + "_CommandBar_Visible"]);
             commandBar.Visible = visible;
         }
 

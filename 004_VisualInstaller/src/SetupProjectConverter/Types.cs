@@ -1,0 +1,5 @@
+namespace VisualInstaller.Types
+{
+    // The converter's model files import this namespace; what they use from it stands in
+    // SetupProjectConverter.
+}

@@ -1,0 +1,39 @@
+// Stand-in for the product's installer: writes the install path into the registry where the
+// product reads it (HKLM\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Path) and puts
+// the files the installer ships (bin/Install) into the install folder; it also creates the
+// user's settings keys (HKCU\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Settings[\NSIS|
+// \Inno Setup]), which the product writes into but does not create.
+using System;
+using System.IO;
+using Microsoft.Win32;
+
+namespace SetupStandIn
+{
+    public static class Setup
+    {
+        public static int Main(string[] args)
+        {
+            string folder = args.Length > 0 ? args[0] : Path.Combine(".run", "install");
+            Console.WriteLine("installed into " + Install(folder));
+            return 0;
+        }
+
+        /// <summary>Installs into the folder; returns its full path.</summary>
+        public static string Install(string folder)
+        {
+            string installPath = Path.GetFullPath(folder);
+            Directory.CreateDirectory(installPath);
+            string shipped = Path.Combine(Path.GetDirectoryName(typeof(Setup).Assembly.Location), "Install");
+            if (Directory.Exists(shipped))
+                foreach (string file in Directory.GetFiles(shipped))
+                    File.Copy(file, Path.Combine(installPath, Path.GetFileName(file)), true);
+
+            string company = IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node\calleFen" : @"SOFTWARE\calleFen";
+            using (RegistryKey product = Registry.LocalMachine.CreateSubKey(company + @"\Visual & Installer"))
+                product.SetValue("Path", installPath);
+            foreach (string settings in new[] { @"\Settings\NSIS", @"\Settings\Inno Setup" })
+                Registry.CurrentUser.CreateSubKey(company + @"\Visual & Installer" + settings).Close();
+            return installPath;
+        }
+    }
+}
