@@ -15,7 +15,7 @@ namespace VisualStudioStandIn
     /// Base of every stand-in object: Com is what the project's code gets, typed as the
     /// interfaces given to the constructor.
     /// </summary>
-    public abstract class StandInObject
+    public abstract partial class StandInObject
     {
         private readonly Type[] mInterfaces;
         private object mCom;

@@ -6,7 +6,7 @@ using Microsoft.VisualStudio.CommandBars;
 
 namespace VisualStudioStandIn
 {
-    public class CommandBarsStandIn : StandInObject
+    public partial class CommandBarsStandIn : StandInObject
     {
         public readonly List<CommandBarStandIn> Bars = new List<CommandBarStandIn>();
 
@@ -51,7 +51,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class CommandBarStandIn : StandInObject
+    public partial class CommandBarStandIn : StandInObject
     {
         public string Name { get; set; }
         public MsoBarPosition Position { get; set; }
@@ -82,7 +82,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class CommandBarControlsStandIn : StandInObject
+    public partial class CommandBarControlsStandIn : StandInObject
     {
         public readonly List<CommandBarControlStandIn> Items = new List<CommandBarControlStandIn>();
         private readonly CommandBarStandIn mBar;
@@ -127,7 +127,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public abstract class CommandBarControlStandIn : StandInObject
+    public abstract partial class CommandBarControlStandIn : StandInObject
     {
         public CommandBarStandIn ParentBar;
 
@@ -147,7 +147,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class CommandBarButtonStandIn : CommandBarControlStandIn
+    public partial class CommandBarButtonStandIn : CommandBarControlStandIn
     {
         public readonly CommandStandIn Command;
 
@@ -160,7 +160,7 @@ namespace VisualStudioStandIn
         public override MsoControlType Type { get { return MsoControlType.msoControlButton; } }
     }
 
-    public class CommandBarPopupStandIn : CommandBarControlStandIn
+    public partial class CommandBarPopupStandIn : CommandBarControlStandIn
     {
         public readonly CommandBarStandIn Bar;
 

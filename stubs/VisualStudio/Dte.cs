@@ -11,7 +11,7 @@ using EnvDTE80;
 
 namespace VisualStudioStandIn
 {
-    public class AddInStandIn : StandInObject
+    public partial class AddInStandIn : StandInObject
     {
         public AddInStandIn(string progId, string name) : base(typeof(AddIn))
         {
@@ -24,7 +24,7 @@ namespace VisualStudioStandIn
         public bool Connected { get; set; }
     }
 
-    public class DteStandIn : StandInObject
+    public partial class DteStandIn : StandInObject
     {
         public readonly CommandsStandIn CommandList = new CommandsStandIn();
         public readonly CommandBarsStandIn Bars = new CommandBarsStandIn();
@@ -60,7 +60,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class CommandsStandIn : StandInObject
+    public partial class CommandsStandIn : StandInObject
     {
         public readonly List<CommandStandIn> Items = new List<CommandStandIn>();
 
@@ -91,7 +91,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class CommandStandIn : StandInObject
+    public partial class CommandStandIn : StandInObject
     {
         public readonly string ButtonText;
         public readonly string Tooltip;
@@ -119,7 +119,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class WindowsStandIn : StandInObject
+    public partial class WindowsStandIn : StandInObject
     {
         private readonly DteStandIn mDte;
 
@@ -133,7 +133,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class WindowStandIn : StandInObject
+    public partial class WindowStandIn : StandInObject
     {
         private readonly StandInObject mObject;
 
@@ -143,7 +143,7 @@ namespace VisualStudioStandIn
     }
 
     /// <summary>Solution Explorer: the selected nodes.</summary>
-    public class UIHierarchyStandIn : StandInObject
+    public partial class UIHierarchyStandIn : StandInObject
     {
         public readonly List<UIHierarchyItemStandIn> Selection = new List<UIHierarchyItemStandIn>();
 
@@ -152,7 +152,7 @@ namespace VisualStudioStandIn
         public object SelectedItems { get { return Selection.Select(i => i.Com).ToArray(); } }
     }
 
-    public class UIHierarchyItemStandIn : StandInObject
+    public partial class UIHierarchyItemStandIn : StandInObject
     {
         private readonly StandInObject mObject;
 
@@ -166,7 +166,7 @@ namespace VisualStudioStandIn
         public object Object { get { return mObject.Com; } }
     }
 
-    public class SolutionStandIn : StandInObject
+    public partial class SolutionStandIn : StandInObject
     {
         public readonly List<ProjectStandIn> ProjectList = new List<ProjectStandIn>();
         private readonly DteStandIn mDte;
@@ -182,7 +182,7 @@ namespace VisualStudioStandIn
         public ProjectsStandIn Projects { get { return new ProjectsStandIn(ProjectList); } }
     }
 
-    public class ProjectsStandIn : StandInObject
+    public partial class ProjectsStandIn : StandInObject
     {
         private readonly List<ProjectStandIn> mProjects;
 
@@ -202,7 +202,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public class ProjectStandIn : StandInObject
+    public partial class ProjectStandIn : StandInObject
     {
         /// <summary>Project kinds by the extension of the project file.</summary>
         public static readonly Dictionary<string, string> Kinds = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
@@ -226,7 +226,7 @@ namespace VisualStudioStandIn
         public string Kind { get; set; }
     }
 
-    public class DocumentStandIn : StandInObject
+    public partial class DocumentStandIn : StandInObject
     {
         private readonly DteStandIn mDte;
 

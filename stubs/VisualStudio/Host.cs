@@ -12,7 +12,7 @@ using Microsoft.VisualStudio.CommandBars;
 
 namespace VisualStudioStandIn
 {
-    public class VisualStudioHost
+    public partial class VisualStudioHost
     {
         public readonly DteStandIn Dte = new DteStandIn();
         public readonly TextWriter Out;

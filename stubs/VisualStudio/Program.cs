@@ -24,7 +24,7 @@ namespace VisualStudioStandIn
         }
     }
 
-    public static class Program
+    public static partial class Program
     {
         private static bool sExit;
 
