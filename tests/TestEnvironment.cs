@@ -20,6 +20,7 @@ namespace VisualInstaller.Tests
         static TestEnvironment()
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "programdata"));
             InstallPath = SetupStandIn.Setup.Install(Path.Combine(Root, "install"));
             // the user turned off what the add-in opens by itself at start; the tests of those
             // jobs turn them on

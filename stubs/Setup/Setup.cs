@@ -2,7 +2,8 @@
 // product reads it (HKLM\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Path) and puts
 // the files the installer ships (bin/Install) into the install folder; it also creates the
 // user's settings keys (HKCU\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Settings[\NSIS|
-// \Inno Setup]), which the product writes into but does not create.
+// \Inno Setup]), which the product writes into but does not create, and puts the shared data
+// it ships (bin/ProgramData: the Inno Setup directive hints) into %ProgramData%.
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -27,6 +28,16 @@ namespace SetupStandIn
             if (Directory.Exists(shipped))
                 foreach (string file in Directory.GetFiles(shipped))
                     File.Copy(file, Path.Combine(installPath, Path.GetFileName(file)), true);
+
+            string programData = Environment.GetEnvironmentVariable("ProgramData");
+            string shippedData = Path.Combine(Path.GetDirectoryName(shipped), "ProgramData");
+            if (!string.IsNullOrEmpty(programData) && Directory.Exists(shippedData))
+                foreach (string file in Directory.GetFiles(shippedData, "*", SearchOption.AllDirectories))
+                {
+                    string target = programData + file.Substring(shippedData.Length);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target, true);
+                }
 
             string company = IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node\calleFen" : @"SOFTWARE\calleFen";
             using (RegistryKey product = Registry.LocalMachine.CreateSubKey(company + @"\Visual & Installer"))

@@ -45,13 +45,13 @@ namespace InnoSetupCompiler
             {
                 XmlDocument DirectiveHelper = new XmlDocument();
                 XmlUrlOverrideResolver resolver = new XmlUrlOverrideResolver();
-                resolver.DtdFileMap["isetup.dtd"] = @"c:\ProgramData\Visual & Installer\Inno Setup\isetup.dtd";
+                resolver.DtdFileMap["isetup.dtd"] = Environment.GetEnvironmentVariable("ProgramData") + @"\Visual & Installer\Inno Setup\isetup.dtd";
                 XmlReaderSettings settings = new XmlReaderSettings();
                 // DTD parsing must be enabled or XmlReader rejects the DOCTYPE and the load
                 // throws.
                 settings.DtdProcessing = DtdProcessing.Parse;
                 settings.XmlResolver = resolver;
-                string xmlFileStr = @"c:\ProgramData\Visual & Installer\Inno Setup\" + "isetup.xml";
+                string xmlFileStr = Environment.GetEnvironmentVariable("ProgramData") + @"\Visual & Installer\Inno Setup\" + "isetup.xml";
                 using (XmlReader xrdr = XmlReader.Create(xmlFileStr, settings))
                 {
                     DirectiveHelper.Load(xrdr);
