@@ -11,6 +11,8 @@ namespace VisualInstaller
     using VisualInstaller.Properties;
     using System.IO;
     using System.Diagnostics;
+    using System.Linq;
+    using System.Text.RegularExpressions;
 
     public static class ConnectUtilities
     {
@@ -408,14 +410,39 @@ namespace VisualInstaller
             }
         }
 
+        /// <summary>
+        /// Adds the files the script's #include "file" lines name (the Inno Setup preprocessor).
+        /// </summary>
         private static void ScanIssFileForIncludes(string scriptFile, EnvDTE.Project project)
         {
-            
+            AddIncludedFiles(scriptFile, project, new Regex(@"^\s*#include\s+""([^""]+)""", RegexOptions.IgnoreCase));
         }
 
+        /// <summary>
+        /// Adds the files the script's !include [/NONFATAL] [/CHARSET=...] file lines name; the file
+        /// may be quoted with ", ' or `.
+        /// </summary>
         private static void ScanNsiFileForIncludes(string scriptFile, EnvDTE.Project project)
         {
-           
+            AddIncludedFiles(scriptFile, project, new Regex(@"^\s*!include(?:\s+/\S+)*\s+(?:""([^""]+)""|'([^']+)'|`([^`]+)`|([^\s""'`;#]\S*))", RegexOptions.IgnoreCase));
+        }
+
+        /// <summary>
+        /// Each file an include line names, relative to the script's folder, is added to the project
+        /// when it exists there; the compiler finds the others in its own include folders.
+        /// </summary>
+        private static void AddIncludedFiles(string scriptFile, EnvDTE.Project project, Regex includeLine)
+        {
+            string folder = Path.GetDirectoryName(scriptFile);
+            foreach (string line in File.ReadAllLines(scriptFile))
+            {
+                Match match = includeLine.Match(line);
+                if (!match.Success)
+                    continue;
+                string includeFile = Path.Combine(folder, match.Groups.Cast<Group>().Skip(1).First(g => g.Success).Value);
+                if (File.Exists(includeFile))
+                    project.ProjectItems.AddFromFile(includeFile);
+            }
         }
     }
 }
