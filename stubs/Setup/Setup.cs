@@ -3,7 +3,8 @@
 // the files the installer ships (bin/Install) into the install folder; it also creates the
 // user's settings keys (HKCU\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Settings[\NSIS|
 // \Inno Setup]), which the product writes into but does not create, and puts the shared data
-// it ships (bin/ProgramData: the Inno Setup directive hints) into %ProgramData%.
+// it ships (bin/ProgramData: the Inno Setup directive hints) into %ProgramData%. With --giw it
+// also installs the wizard libraries (viGiwNSIS.dll, viGiwInnoSetup.dll: their stand-ins).
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -14,13 +15,14 @@ namespace SetupStandIn
     {
         public static int Main(string[] args)
         {
-            string folder = args.Length > 0 ? args[0] : Path.Combine(".run", "install");
-            Console.WriteLine("installed into " + Install(folder));
+            bool giw = Array.IndexOf(args, "--giw") >= 0;
+            string folder = Array.Find(args, a => a != "--giw") ?? Path.Combine(".run", "install");
+            Console.WriteLine("installed into " + Install(folder, giw));
             return 0;
         }
 
-        /// <summary>Installs into the folder; returns its full path.</summary>
-        public static string Install(string folder)
+        /// <summary>Installs into the folder, with the wizard libraries or without them; returns its full path.</summary>
+        public static string Install(string folder, bool giw = false)
         {
             string installPath = Path.GetFullPath(folder);
             Directory.CreateDirectory(installPath);
@@ -38,6 +40,15 @@ namespace SetupStandIn
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     File.Copy(file, target, true);
                 }
+
+            foreach (string library in new[] { "viGiwNSIS", "viGiwInnoSetup" })
+            {
+                string installed = Path.Combine(installPath, library + ".dll");
+                if (giw)
+                    File.Copy(Path.Combine(Path.GetDirectoryName(shipped), "lib" + library + ".so"), installed, true);
+                else
+                    File.Delete(installed);
+            }
 
             string company = IntPtr.Size == 8 ? @"SOFTWARE\Wow6432Node\calleFen" : @"SOFTWARE\calleFen";
             using (RegistryKey product = Registry.LocalMachine.CreateSubKey(company + @"\Visual & Installer"))
