@@ -421,7 +421,7 @@ namespace veldaTra.NSISProject
             }
 
             //CompilerPriority            
-            assert_SetProjectProperty("CompilerPriority", EnumTextDescription.GetDescription(CompilerPriority));
+            assert_SetProjectProperty("CompilerPriority", EnumTextDescriptionAttribute.GetDescription(CompilerPriority));
 
             //RAW
             if (this.Raw == YesNoType.Yes)

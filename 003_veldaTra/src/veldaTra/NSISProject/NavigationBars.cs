@@ -15,7 +15,6 @@ namespace veldaTra.NSISProject
     using Microsoft.VisualStudio.Package;
 
     using calleFen.Refactoring;
-    using calleFen.Parser.PE;
 
     using veldaTra.Helpers;
     using veldaTra.NSISLanguage;

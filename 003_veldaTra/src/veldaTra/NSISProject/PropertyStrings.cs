@@ -27,11 +27,11 @@ namespace veldaTra.NSISProject
         public const string sSafePPO = "/SAFEPPO ";
     }
 
-    public class EnumTextDescription : Attribute
+    public class EnumTextDescriptionAttribute : Attribute
     {
         public string Text;
 
-        public EnumTextDescription(string text)
+        public EnumTextDescriptionAttribute(string text)
         {
             this.Text = text;
         }
@@ -44,10 +44,10 @@ namespace veldaTra.NSISProject
 
             if (memInfo != null && memInfo.Length > 0)
             {
-                var attrs = memInfo[0].GetCustomAttributes(typeof(EnumTextDescription), false);
+                var attrs = memInfo[0].GetCustomAttributes(typeof(EnumTextDescriptionAttribute), false);
 
                 if (attrs != null && attrs.Length > 0)
-                    return ((EnumTextDescription)attrs[0]).Text;
+                    return ((EnumTextDescriptionAttribute)attrs[0]).Text;
             }
 
             return en.ToString();

@@ -36,7 +36,10 @@ namespace veldaTra.NSISLanguage.Lexer
         PLUGIN, LABEL, CONSTANT, VAR, FUNCTION, SECTION, PAGE, SECTION_GROUP, MACRO, INCLUDE,
 
         // Code snippets
-        SNIPPET               
+        SNIPPET,
+
+        // The end of the scan, as the navigation loops name it
+        DONE = EOF
     }
     public interface ILanguageTokenProvider
     {

@@ -1,0 +1,66 @@
+// Stand-in for the MPF project framework (Microsoft.VisualStudio.Project), which no registry
+// serves: the package, factory and node base classes with only the members the packages call.
+using System;
+using System.Runtime.InteropServices;
+using Microsoft.VisualStudio.Shell.Interop;
+using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+
+namespace Microsoft.VisualStudio.Project
+{
+    /// <summary>A package that registers project factories.</summary>
+    public abstract class ProjectPackage : Microsoft.VisualStudio.Shell.Package
+    {
+        /// <summary>The help context of the package's projects.</summary>
+        public abstract string ProductUserContext { get; }
+    }
+
+    /// <summary>
+    /// A project factory: Visual Studio asks it for a project node of its type
+    /// (RegisterProjectFactory hands it to Visual Studio as an IVsProjectFactory).
+    /// </summary>
+    public abstract class ProjectFactory : IVsProjectFactory
+    {
+        private readonly Microsoft.VisualStudio.Shell.Package mPackage;
+
+        protected ProjectFactory(Microsoft.VisualStudio.Shell.Package package)
+        {
+            mPackage = package;
+        }
+
+
+        protected abstract ProjectNode CreateProject();
+
+        public virtual int CanCreateProject(string fileName, uint flags, out int canCreate)
+        {
+            canCreate = 1;
+            return VSConstants.S_OK;
+        }
+
+        int IVsProjectFactory.CreateProject(string fileName, string location, string name, uint flags, ref Guid iidProject, out IntPtr project, out int canceled)
+        {
+            throw new NotImplementedException("IVsProjectFactory.CreateProject (stand-in)");
+        }
+
+        public virtual int SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider site)
+        {
+            return VSConstants.S_OK;
+        }
+
+        public virtual int Close()
+        {
+            return VSConstants.S_OK;
+        }
+    }
+
+    /// <summary>A project in the hierarchy: a node sited in Visual Studio's services.</summary>
+    public abstract class ProjectNode
+    {
+        public IOleServiceProvider Site { get; private set; }
+
+        public virtual int SetSite(IOleServiceProvider site)
+        {
+            Site = site;
+            return VSConstants.S_OK;
+        }
+    }
+}
