@@ -126,9 +126,9 @@ namespace SetupProjectConverter
     public enum RegValueType
     {
         REG_NONE = 0x0,
-        REG_SZ = 0x8,
+        REG_SZ = 0x1,
         REG_EXPAND_SZ = 0x2,
-        REG_MULTI_SZ = 0x1,
+        REG_MULTI_SZ = 0x8,
         REG_DWORD = 0x3,
         REG_QWORD = 0x4,
         REG_BINARY = 0x5

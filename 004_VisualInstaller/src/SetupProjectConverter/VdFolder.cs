@@ -46,7 +46,7 @@ namespace SetupProjectConverter
                     }
                     else
                     {
-                        this.Path = parentFolder.Path + "\\" + this.Path;
+                        this.Path = parentFolder.Path + "\\" + property;
                     }
                 }
                 else
