@@ -123,7 +123,7 @@ namespace VisualStudioStandIn
     {
         private readonly DteStandIn mDte;
 
-        public WindowsStandIn(DteStandIn dte) : base(typeof(Windows)) { mDte = dte; }
+        public WindowsStandIn(DteStandIn dte) : base(typeof(EnvDTE.Windows)) { mDte = dte; }
 
         public WindowStandIn Item(object index)
         {
