@@ -138,6 +138,7 @@ namespace VisualStudioStandIn
                     mServices.Add(typeof(SProfferService), new ProfferServiceStandIn(mServices));
                     mServices.Add(typeof(SOleComponentManager), ComponentManager);
                     mServices.Add(typeof(SVsActivityLog), new ActivityLogStandIn());
+                    mServices.Add(typeof(SLocalRegistry), new LocalRegistryStandIn());
                 }
                 return mServices;
             }
