@@ -1,5 +1,5 @@
 // Stand-in for the MPF project framework (Microsoft.VisualStudio.Project), which no registry
-// serves: the package, factory and node base classes with only the members the packages call.
+// serves: the package and factory base classes with only the members the packages call.
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -36,9 +36,16 @@ namespace Microsoft.VisualStudio.Project
             return VSConstants.S_OK;
         }
 
+        /// <summary>
+        /// Visual Studio creating (CPF_CLONEFILE: from a template) or opening a project: a node
+        /// of the factory's type loads the file and is handed out as a COM object.
+        /// </summary>
         int IVsProjectFactory.CreateProject(string fileName, string location, string name, uint flags, ref Guid iidProject, out IntPtr project, out int canceled)
         {
-            throw new NotImplementedException("IVsProjectFactory.CreateProject (stand-in)");
+            ProjectNode node = CreateProject();
+            node.Load(fileName, location, name, flags, ref iidProject, out canceled);
+            project = Marshal.GetIUnknownForObject(node);
+            return VSConstants.S_OK;
         }
 
         public virtual int SetSite(Microsoft.VisualStudio.OLE.Interop.IServiceProvider site)
@@ -48,18 +55,6 @@ namespace Microsoft.VisualStudio.Project
 
         public virtual int Close()
         {
-            return VSConstants.S_OK;
-        }
-    }
-
-    /// <summary>A project in the hierarchy: a node sited in Visual Studio's services.</summary>
-    public abstract class ProjectNode
-    {
-        public IOleServiceProvider Site { get; private set; }
-
-        public virtual int SetSite(IOleServiceProvider site)
-        {
-            Site = site;
             return VSConstants.S_OK;
         }
     }

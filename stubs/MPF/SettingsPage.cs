@@ -1,5 +1,6 @@
 // Stand-in for the MPF project framework: the property page base, in the form these packages
-// use (the configuration-taking GetConfigProperty/SetConfigProperty and mConfiguration), and
+// use (the configuration-taking GetConfigProperty/SetConfigProperty and mConfiguration), shown
+// by Visual Studio for a project's configuration (SetObjects) and applied (Apply), and
 // the small types the framework's own fragment (003's Microsoft.VisualStudio.Project.cs,
 // compiled here) names.
 using System;
@@ -7,28 +8,51 @@ using System.ComponentModel;
 
 namespace Microsoft.VisualStudio.Project
 {
-    /// <summary>A project property page: its properties bound from and applied to one configuration.</summary>
+    /// <summary>
+    /// A project property page: its properties bound from and applied to one configuration of a
+    /// project, the one of the objects Visual Studio hands it (SetObjects, Apply).
+    /// </summary>
     public abstract class SettingsPage
     {
         /// <summary>The configuration the page edits.</summary>
         protected string mConfiguration;
 
+        private ProjectNode project;
+
+        [Browsable(false)]
         public string Name { get; set; }
 
+        [Browsable(false)]
         public bool IsDirty { get; set; }
 
         protected abstract void BindProperties();
 
         protected abstract int ApplyChanges();
 
+        /// <summary>The page is shown for a project's configuration (a ProjectConfig): its properties are read into the page.</summary>
+        public virtual void SetObjects(uint count, object[] punk)
+        {
+            var config = (ProjectConfig)punk[0];
+            project = config.ProjectMgr;
+            mConfiguration = config.ConfigName;
+            BindProperties();
+            IsDirty = false;
+        }
+
+        /// <summary>The user's Apply (or OK): a changed page writes its properties back.</summary>
+        public virtual int Apply()
+        {
+            return IsDirty ? ApplyChanges() : VSConstants.S_OK;
+        }
+
         public string GetConfigProperty(string configuration, string propertyName)
         {
-            throw new NotImplementedException("SettingsPage.GetConfigProperty (stand-in)");
+            return new ProjectConfig(project, configuration).GetConfigurationProperty(propertyName, true);
         }
 
         public void SetConfigProperty(string configuration, string propertyName, string value)
         {
-            throw new NotImplementedException("SettingsPage.SetConfigProperty (stand-in)");
+            new ProjectConfig(project, configuration).SetConfigurationProperty(propertyName, value);
         }
     }
 
