@@ -37,9 +37,10 @@ namespace calleFen.NsisProject.Extensions
                         bool isSection = false;
                         try {
                             // "section" is 7 characters, so this reads the character right after
-                            // it. "Section Foo" qualifies, but "SectionEnd" does not ('E'). A span
-                            // ending at the word throws here and is skipped.
-                            if (classificationSpan.Span.GetText()[section + 7] == ' ')
+                            // it in the text (the keyword's span ends at the word). "Section Foo"
+                            // qualifies, but "SectionEnd" does not ('E'). At the end of the text
+                            // this throws and the span is skipped.
+                            if ((classificationSpan.Span.Start + section + 7).GetChar() == ' ')
                                 isSection = true;
                         } catch (Exception) { }
 

@@ -145,7 +145,8 @@ namespace veldaTra.NSISProject.Extensions
                                 start = -1;
                             else
                                 break;
-                        }
+                        } else
+                            start = -1;
                     } else {
                         if (start > -1)
                             break;
@@ -163,7 +164,8 @@ namespace veldaTra.NSISProject.Extensions
                                 blockEnd = -1;
                             else
                                 break;
-                        }
+                        } else
+                            blockEnd = -1;
                     } else {
                         if (blockEnd > -1)
                             break;
