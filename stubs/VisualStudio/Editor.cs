@@ -19,9 +19,11 @@ namespace VisualStudioStandIn
     public partial class TextLinesStandIn : StandInObject
     {
         public readonly DocumentStandIn Document;
+        /// <summary>The colorizer of the buffer's language (IVsLanguageInfo.GetColorizer).</summary>
+        public IVsColorizer Colorizer;
 
         public TextLinesStandIn(DocumentStandIn document)
-            : base(typeof(IVsTextLines), typeof(IVsTextBuffer), typeof(IVsUserData), typeof(IConnectionPointContainer))
+            : base(typeof(IVsTextLines), typeof(IVsTextBuffer), typeof(IVsUserData), typeof(IConnectionPointContainer), typeof(IVsTextColorState), typeof(IVsExpansion), typeof(IVsCompoundAction))
         {
             Document = document;
         }
@@ -111,9 +113,31 @@ namespace VisualStudioStandIn
             return VSConstants.E_NOTIMPL;
         }
 
+        /// <summary>IVsCompoundAction: edits undone as one; the stand-in keeps no undo.</summary>
+        public int OpenCompoundAction(string pszDescription) { return VSConstants.S_OK; }
+
+        public int CloseCompoundAction() { return VSConstants.S_OK; }
+
         public int LockBuffer() { return VSConstants.S_OK; }
 
         public int UnlockBuffer() { return VSConstants.S_OK; }
+
+        /// <summary>IVsTextColorState: the colorizer's state at a line's start, from colouring the lines above it.</summary>
+        public int GetColorStateAtStartOfLine(int iLine, out int piState)
+        {
+            Colorizer.GetStartState(out piState);
+            for (int line = 0; line < iLine; line++)
+            {
+                string text = Line(line);
+                IntPtr chars = Marshal.StringToCoTaskMemUni(text);
+                piState = Colorizer.ColorizeLine(line, text.Length, chars, piState, new uint[text.Length + 1]);
+                Marshal.FreeCoTaskMem(chars);
+            }
+            return VSConstants.S_OK;
+        }
+
+        /// <summary>The stand-in colours a line when asked: nothing is kept to recolour.</summary>
+        public int ReColorizeLines(int iTopLine, int iBottomLine) { return VSConstants.S_OK; }
 
         /// <summary>IVsUserData: the buffer's moniker is its file.</summary>
         public int GetData(ref Guid riidKey, out object pvtData)
@@ -123,10 +147,9 @@ namespace VisualStudioStandIn
         }
 
         /// <summary>IConnectionPointContainer: the buffer's events (the language service's source listens to them).</summary>
-        public int FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
+        public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
         {
             ppCP = (IConnectionPoint)new ConnectionPointStandIn().Com;
-            return VSConstants.S_OK;
         }
     }
 
@@ -231,6 +254,13 @@ namespace VisualStudioStandIn
             if (clsid != typeof(VsMethodTipWindowClass).GUID)
                 return unchecked((int)0x80040154); // REGDB_E_CLASSNOTREG
             ppvObj = Marshal.GetIUnknownForObject(new MethodTipWindowStandIn().Com);
+            return VSConstants.S_OK;
+        }
+
+        /// <summary>ILocalRegistry2: Visual Studio's registry root (the DTE's).</summary>
+        public int GetLocalRegistryRoot(out string pbstrRoot)
+        {
+            pbstrRoot = "Software\\Microsoft\\VisualStudio\\17.0";
             return VSConstants.S_OK;
         }
     }

@@ -29,17 +29,19 @@ namespace VisualStudioStandIn
         public TextViewStandIn View;
         public LanguageService Service;
 
+        public Source Source;
+
         /// <summary>
         /// Opens a file in the editor of the language service its extension is registered to:
-        /// the buffer, its view and the code window's navigation bars. The service's Source is
-        /// not created: its constructor creates the SDK's MethodData, whose
-        /// Package.CreateInstance calls Marshal.GetTypedObjectForIUnknown, which recurses until
-        /// the stack overflows under Mono 6.8 (for any object), ending the process.
+        /// the buffer, the service's Source for it (as Visual Studio's code window manager gets
+        /// it), its view and the code window's navigation bars.
         /// </summary>
         public void Edit(string file)
         {
             Service = LanguageServiceFor(file);
             var buffer = new TextLinesStandIn(Dte.Open(file));
+            ((IVsLanguageInfo)Service).GetColorizer((IVsTextLines)buffer.Com, out buffer.Colorizer);
+            Source = Service.GetOrCreateSource((IVsTextLines)buffer.Com);
             View = new TextViewStandIn(buffer);
             Service.CreateDropDownHelper((IVsTextView)View.Com);
         }
@@ -57,6 +59,30 @@ namespace VisualStudioStandIn
             return request.Scope;
         }
 
+        /// <summary>
+        /// Types text at a position (0-based), as the user does: after each character that the
+        /// scanner's token info marks as a method tip trigger ('(', ',', ')'), the editor calls
+        /// the Source's MethodTip. Returns what the method tip window showed after each one.
+        /// </summary>
+        public List<string> Type(int line, int col, string text)
+        {
+            var shown = new List<string>();
+            foreach (char c in text)
+            {
+                int position;
+                View.Buffer.GetPositionOfLineIndex(line, col, out position);
+                View.Buffer.Document.Text.Insert(position, c);
+                View.CaretLine = line;
+                View.CaretColumn = ++col;
+                TokenInfo info = Source.GetTokenInfo(line, col);
+                if ((info.Trigger & TokenTriggers.MethodTip) == 0)
+                    continue;
+                int tips = View.Tips.Count;
+                Source.MethodTip((IVsTextView)View.Com, line, col, info);
+                shown.Add(string.Format("'{0}': {1}", c, View.Tips.Count > tips ? View.Tips.Last() : "(no tip)"));
+            }
+            return shown;
+        }
     }
 
     public static partial class Program
@@ -140,6 +166,41 @@ namespace VisualStudioStandIn
             var selection = new[] { new TextSpan { iStartLine = line, iEndLine = line, iStartIndex = Number(args[1]), iEndIndex = Number(args[2]) + 1 } };
             host.Service.UpdateLanguageContext(LanguageContextHint.LCH_F1_HELP, host.Buffer, selection, null);
             host.Out.WriteLine("F1 on '{0}' done", host.View.Buffer.Line(line).Substring(selection[0].iStartIndex, selection[0].iEndIndex - selection[0].iStartIndex));
+        }
+
+        [HostCommand("type", "line col text...  type text at a position: the method tip shown after each '(' ',' ')' (parameter info), then the line")]
+        public static void Type(VisualStudioHost host, string[] args)
+        {
+            int line = Number(args[0]);
+            foreach (string tip in host.Type(line, Number(args[1]), string.Join(" ", args.Skip(2))))
+                host.Out.WriteLine("parameter info after {0}", tip);
+            host.Out.WriteLine("  {0,3}: {1}", line + 1, host.View.Buffer.Line(line));
+        }
+
+        [HostCommand("comment", "line1 line2  comment the selected lines (Edit.CommentSelection); print them")]
+        public static void Comment(VisualStudioHost host, string[] args)
+        {
+            host.Source.CommentSpan(SelectedLines(host, args));
+            PrintLines(host, args);
+        }
+
+        [HostCommand("uncomment", "line1 line2  uncomment the selected lines (Edit.UncommentSelection); print them")]
+        public static void Uncomment(VisualStudioHost host, string[] args)
+        {
+            host.Source.UncommentSpan(SelectedLines(host, args));
+            PrintLines(host, args);
+        }
+
+        private static TextSpan SelectedLines(VisualStudioHost host, string[] args)
+        {
+            int last = Number(args[1]);
+            return new TextSpan { iStartLine = Number(args[0]), iEndLine = last, iEndIndex = host.View.Buffer.Line(last).Length };
+        }
+
+        private static void PrintLines(VisualStudioHost host, string[] args)
+        {
+            for (int line = Number(args[0]); line <= Number(args[1]); line++)
+                host.Out.WriteLine("  {0,3}: {1}", line + 1, host.View.Buffer.Line(line));
         }
     }
 }

@@ -22,6 +22,7 @@ namespace VisualStudioStandIn
         public VisualStudioHost(TextWriter output)
         {
             Out = output ?? TextWriter.Null;
+            ComRuntime.Apply();
             // what the product traces shows as Visual Studio's debug output does
             System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(Out));
             System.Diagnostics.Trace.AutoFlush = true;

@@ -107,7 +107,45 @@ namespace VisualInstaller.Tests.Nsis
             Assert.Equal(new[] { 6, 3, 6, 6 }, new[] { pair[0].iStartLine, pair[0].iStartIndex, pair[1].iStartLine, pair[1].iStartIndex });
         }
 
+        [Fact]
+        public void CommentAndUncommentTheSelectedLines()
+        {
+            var host = Editing(Script);
+            var lines = new TextSpan { iStartLine = 2, iEndLine = 3, iEndIndex = 10 };
+            host.Source.CommentSpan(lines);
+            Assert.Equal(";Section \"Install\" SEC01", host.View.Buffer.Line(2));
+            Assert.Equal("  ;MessageBox MB_OK \"Dir: $INSTDIR\" /SD IDOK ; tell", host.View.Buffer.Line(3));
+            host.Source.UncommentSpan(lines);
+            Assert.Equal(Script, host.View.Buffer.Document.Text.ToString());
+        }
+
+        [Fact]
+        public void ClosingParenthesisRewritesTheCallWithoutItsHelperCharacters()
+        {
+            var host = Editing("Section\n  MessageBox\nSectionEnd\n");
+            // unlicensed there is no tip; the call is tidied when it is closed
+            Assert.Equal(new[] { "'(': (no tip)", "',': (no tip)", "')': (no tip)" }, host.Type(1, 12, "(MB_OK@, \"Dir: ü\")"));
+            Assert.Equal("  MessageBox MB_OK \"Dir: ü\"", host.View.Buffer.Line(1));
+        }
+
         // behind the licence check
+
+        [Fact]
+        public void ParameterTipFollowsTheCurrentParameter()
+        {
+            var host = Editing("Section\n  MessageBox\nSectionEnd\n");
+            var declarations = new MemberDeclarations(null);
+            declarations.LoadAllDeclarations();
+            MemberDeclaration messageBox = Enumerable.Range(0, declarations.GetCount()).Select(declarations.GetMember).First(m => m.Name == "MessageBox");
+            // the tips the service found for the command last (what a licensed GetMethods keeps)
+            Service(host).mNsisMethods = new NsisMethods();
+            Service(host).mNsisMethods.ProcessIntellisenseItem("MessageBox", messageBox.Description, messageBox.GetParamsDescription());
+
+            var tips = host.Type(1, 12, "(MB_OK, \"Hi\",");
+            Assert.StartsWith("'(': MessageBox <mb_option_list> messagebox_text ", tips[0]);
+            Assert.StartsWith("',': MessageBox mb_option_list <messagebox_text> ", tips[1]);
+            Assert.Contains(" <[/SD_return]> ", tips[2]);
+        }
 
         [Fact]
         public void DeclarationsLoadKeywordsWithParameterTips()

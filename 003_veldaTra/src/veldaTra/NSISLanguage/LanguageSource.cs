@@ -261,9 +261,8 @@ namespace veldaTra.NSISLanguage
 
             // Create objects for replacing lines
             TextSpan[] ts1 = new TextSpan[1];
-            // Auto marshals as UTF-16 on Windows, matching the character count passed to
-            // ReplaceLines.
-            IntPtr stringPtr = Marshal.StringToHGlobalAuto(newLineText);
+            // UTF-16, as ReplaceLines reads it, matching the character count passed to it.
+            IntPtr stringPtr = Marshal.StringToHGlobalUni(newLineText);
 
             try
             {
