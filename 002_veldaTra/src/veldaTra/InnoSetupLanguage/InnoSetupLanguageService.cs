@@ -19,7 +19,6 @@ using veldaTra.Common;
 using veldaTra.Helpers;
 using veldaTra.InnoSetupProject;
 using veldaTra.InnoSetupLanguage.Lexer;
-using VisualInstaller.Enums;
 using VisualInstaller.Settings;
 
 namespace veldaTra.InnoSetupLanguage

@@ -3,6 +3,7 @@ using Microsoft.VisualStudio.Project;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
+using veldaTra.NSISProject;
 namespace veldaTra.InnoSetupProject
 {
     /// <summary>
