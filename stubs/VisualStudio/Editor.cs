@@ -167,7 +167,6 @@ namespace VisualStudioStandIn
     public partial class TextViewStandIn : StandInObject
     {
         public readonly TextLinesStandIn Buffer;
-        public int CaretLine, CaretColumn;
         public readonly List<string> Tips = new List<string>();
 
         public TextViewStandIn(TextLinesStandIn buffer) : base(typeof(IVsTextView))

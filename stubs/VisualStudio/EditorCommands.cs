@@ -43,7 +43,8 @@ namespace VisualStudioStandIn
             ((IVsLanguageInfo)Service).GetColorizer((IVsTextLines)buffer.Com, out buffer.Colorizer);
             Source = Service.GetOrCreateSource((IVsTextLines)buffer.Com);
             View = new TextViewStandIn(buffer);
-            Service.CreateDropDownHelper((IVsTextView)View.Com);
+            AddDropdownBar(Service.CreateDropDownHelper((IVsTextView)View.Com));
+            Service.OnActiveViewChanged((IVsTextView)View.Com);
         }
 
         public IVsTextLines Buffer { get { return (IVsTextLines)View.Buffer.Com; } }

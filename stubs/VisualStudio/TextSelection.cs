@@ -70,10 +70,12 @@ namespace VisualStudioStandIn
 
     public static partial class Program
     {
-        [HostCommand("caret", "line  put the caret of the active document at the start of a line")]
+        [HostCommand("caret", "line [col]  put the caret of the active document at the start of a line (at a column of it)")]
         public static void Caret(VisualStudioHost host, string[] args)
         {
             host.Dte.Active.MoveToLine(int.Parse(args[0]));
+            if (args.Length > 1)
+                host.Dte.Active.Caret += int.Parse(args[1]) - 1;
         }
 
         [HostCommand("text", "print the active document's text (as the editor holds it)")]

@@ -154,7 +154,7 @@ namespace veldaTra.NSISProject
                     {
                         var content = new List<string>(7);
 
-                        for (int k = Math.Max(i - 3, 0), l = Math.Min(i + 3, endLine); k <= l; k++)
+                        for (int k = Math.Max(i - 3, 0), l = Math.Min(i + 3, endLine - 1); k <= l; k++)
                         {
                             textLines.GetLengthOfLine(k, out length);
                             textLines.GetLineText(k, 0, k, length, out line);
@@ -885,6 +885,7 @@ namespace veldaTra.NSISProject
 
                 mWasInitialized = true;
                 bForceUpdate = mWasInitialized;
+                SelectAtLine(dropDownTypes, dropDownMembers, line, ref selectedType, ref selectedMember);
                 return bForceUpdate;
             }
             
@@ -925,6 +926,7 @@ namespace veldaTra.NSISProject
 
                 // we need to force update, because we are not 100% sure that our special token (which triggered the change)
                 // is exactly the same as we are sending to the OnSynchronizeDropbox()
+                SelectAtLine(dropDownTypes, dropDownMembers, line, ref selectedType, ref selectedMember);
                 return true;
             }
 
@@ -978,7 +980,32 @@ namespace veldaTra.NSISProject
                     }
                 }
             }
-            return bForceUpdate;
+            return SelectAtLine(dropDownTypes, dropDownMembers, line, ref selectedType, ref selectedMember) || bForceUpdate;
+        }
+
+        // select in each list the entry defined nearest above the caret's line; true when the selection changed
+        private static bool SelectAtLine(ArrayList dropDownTypes, ArrayList dropDownMembers, int line, ref int selectedType, ref int selectedMember)
+        {
+            int type = GetEntryAboveLine(dropDownTypes, line);
+            int member = GetEntryAboveLine(dropDownMembers, line);
+            bool changed = type != selectedType || member != selectedMember;
+            selectedType = type;
+            selectedMember = member;
+            return changed;
+        }
+
+        private static int GetEntryAboveLine(ArrayList dropDownList, int line)
+        {
+            int entry = -1;
+            for (int i = 0; i < dropDownList.Count; i++)
+            {
+                int startLine = (dropDownList[i] as NSISDropDownMember).Span.iStartLine;
+                if (startLine <= line && (entry == -1 || startLine > (dropDownList[entry] as NSISDropDownMember).Span.iStartLine))
+                {
+                    entry = i;
+                }
+            }
+            return entry;
         }
 
         // Only the line and some context is known...
@@ -1074,24 +1101,14 @@ namespace veldaTra.NSISProject
                 {
                     if (((mDropDownMembers[i] as NSISDropDownMember).Label).Match_IC(temporaryResult))
                     {
-                        nsisMember = mDropDownMembers[i] as NSISDropDownMember;
-
-                        // increase by 1 so that we can take into account the possible dollar sign
-                        TextSpan e = nsisMember.Span;
-                        e.iEndIndex = e.iEndIndex + 1;
-                        nsisMember.Span = e;
+                        nsisMember = WithDollarSign(mDropDownMembers[i] as NSISDropDownMember);
 
                         found = true;
                         break;
                     }
                     else if (!string.IsNullOrEmpty(variable) && ((mDropDownMembers[i] as NSISDropDownMember).Label).Match_IC(variable))
                     {
-                        nsisMember = mDropDownMembers[i] as NSISDropDownMember;
-
-                        // increase by 1 so that we can take into account the possible dollar sign
-                        TextSpan e = nsisMember.Span;
-                        e.iEndIndex = e.iEndIndex + 1;
-                        nsisMember.Span = e;
+                        nsisMember = WithDollarSign(mDropDownMembers[i] as NSISDropDownMember);
 
                         found = true;
                         break;
@@ -1104,24 +1121,14 @@ namespace veldaTra.NSISProject
                     {
                         if (((mDropDownTypes[i] as NSISDropDownMember).Label).Match_IC(variable))
                         {
-                            nsisMember = mDropDownTypes[i] as NSISDropDownMember;
-
-                            // increase by 1 so that we can take into account the possible dollar sign
-                            TextSpan e = nsisMember.Span;
-                            e.iEndIndex = e.iEndIndex + 1;
-                            nsisMember.Span = e;
+                            nsisMember = WithDollarSign(mDropDownTypes[i] as NSISDropDownMember);
 
                             found = true;
                             break;
                         }
                         else if (((mDropDownTypes[i] as NSISDropDownMember).Label).Match_IC(temporaryResult))
                         {
-                            nsisMember = mDropDownTypes[i] as NSISDropDownMember;
-
-                            // increase by 1 so that we can take into account the possible dollar sign
-                            TextSpan e = nsisMember.Span;
-                            e.iEndIndex = e.iEndIndex + 1;
-                            nsisMember.Span = e;
+                            nsisMember = WithDollarSign(mDropDownTypes[i] as NSISDropDownMember);
 
                             found = true;
                             break;
@@ -1135,6 +1142,14 @@ namespace veldaTra.NSISProject
             }
 
             return nsisMember;
+        }
+
+        // increase by 1 so that we can take into account the possible dollar sign, in a copy: the listed member keeps its span
+        private static NSISDropDownMember WithDollarSign(NSISDropDownMember member)
+        {
+            TextSpan e = member.Span;
+            e.iEndIndex = e.iEndIndex + 1;
+            return new NSISDropDownMember(member.ImportanceToken, member.Token, member.Label, e, member.Glyph, member.FontAttr);
         }
 
         public Scanner GetScanner()
