@@ -139,6 +139,7 @@ namespace VisualStudioStandIn
                     mServices.Add(typeof(SOleComponentManager), ComponentManager);
                     mServices.Add(typeof(SVsActivityLog), new ActivityLogStandIn());
                     mServices.Add(typeof(SLocalRegistry), new LocalRegistryStandIn());
+                    AddToolWindowServices(mServices);
                 }
                 return mServices;
             }

@@ -244,9 +244,10 @@ namespace calleFen.Refactoring
             int c = 0;
             if (languageService != null)
             {
-                for (int i = 0; i < listResults.Count; i++)
+                // back to front, so that renaming a reference does not move those before it on its line
+                for (int i = listResults.Count - 1; i >= 0; i--)
                 {
-                    userControl.SetProgress(i);
+                    userControl.SetProgress(listResults.Count - 1 - i);
                     if (userControl.IsReferenceChecked(i))
                     {
                         if (languageService is NSISLanguageService)

@@ -995,20 +995,20 @@ namespace veldaTra.NSISLanguage
         {
             try
             {
-                // This strips a "${NAME}" form down to NAME. The Substring length assumes "${" is
-                // at the start and "}" is at the end, as in "${FOO}", which becomes "FOO".
+                // This strips a "${NAME}" form down to NAME: what stands between "${" and the
+                // closing "}" at the end, as in "${FOO}", which becomes "FOO".
                 int renameDollar = renameTerm.IndexOf("${");
                 if (renameDollar > -1)
                 {
-                    renameTerm = renameTerm.Substring(renameDollar + 2, renameTerm.Length - 3);
+                    renameTerm = renameTerm.Substring(renameDollar + 2, renameTerm.Length - renameDollar - 3);
                 }
 
-                // This strips a leading '$' from variables, so "$Dir" becomes "Dir". It assumes
-                // the '$' is the first character.
+                // This strips the '$' of variables and what stands before it, so "$Dir" becomes
+                // "Dir".
                 renameDollar = renameTerm.IndexOf("$");
                 if (renameDollar > -1)
                 {
-                    renameTerm = renameTerm.Substring(renameDollar + 1, renameTerm.Length - 1);
+                    renameTerm = renameTerm.Substring(renameDollar + 1);
                 }
 
                 IVsTextLines buffer = null;
