@@ -124,6 +124,7 @@ namespace VisualStudioStandIn
         public readonly RegisterProjectTypesStandIn ProjectTypes = new RegisterProjectTypesStandIn();
         public readonly ComponentManagerStandIn ComponentManager = new ComponentManagerStandIn();
         public readonly Dictionary<string, Package> Packages = new Dictionary<string, Package>();
+        private static bool sPackagesLoaded;
 
         /// <summary>The services Visual Studio offers its packages.</summary>
         public ServiceProviderStandIn Services
@@ -157,6 +158,10 @@ namespace VisualStudioStandIn
             // Visual Studio is a WPF application: its UI thread is the application's dispatcher
             if (System.Windows.Application.Current == null)
                 new System.Windows.Application();
+            // one Visual Studio a process: a later one (a test's) makes the packages' global services its own
+            if (Packages.Count == 0 && sPackagesLoaded)
+                ServiceProvider.GlobalProvider.Dispose();
+            sPackagesLoaded = true;
             Assembly assembly = Assembly.LoadFrom(Path.Combine(BinFolder, assemblyName + ".dll"));
             Type type = assembly.GetTypes().First(t => t.GetCustomAttributes(typeof(PackageRegistrationAttribute), false).Length > 0);
             package = (Package)Activator.CreateInstance(type);

@@ -28,6 +28,9 @@ namespace VisualStudioStandIn
             ppWindowFrame = (IVsWindowFrame)new WindowFrameStandIn(mHost, (WindowPane)punkTool, pszCaption).Com;
             return VSConstants.S_OK;
         }
+
+        /// <summary>The commands' state is asked for again (the stand-in's menus ask at each use).</summary>
+        public int UpdateCommandUI(int fImmediateUpdate) { return VSConstants.S_OK; }
     }
 
     /// <summary>A tool window's frame: a window that hosts the pane's control.</summary>
@@ -110,13 +113,21 @@ namespace VisualStudioStandIn
         public void Delete(object PointOrCount)
         {
             int end = PointOrCount is int ? Offset + (int)PointOrCount : From<EditPointStandIn>(PointOrCount).Offset;
-            mDocument.Text.Remove(Math.Min(Offset, end), Math.Abs(end - Offset));
-            Offset = Math.Min(Offset, end);
+            int start = Math.Min(Offset, end), length = Math.Abs(end - Offset);
+            mDocument.Text.Remove(start, length);
+            Offset = start;
+            // the caret and the selection keep their place in the text
+            mDocument.Caret -= Math.Max(0, Math.Min(mDocument.Caret - start, length));
+            mDocument.Anchor -= Math.Max(0, Math.Min(mDocument.Anchor - start, length));
+            mDocument.SelectedTo -= Math.Max(0, Math.Min(mDocument.SelectedTo - start, length));
         }
 
         public void Insert(string Text)
         {
             mDocument.Text.Insert(Offset, Text);
+            mDocument.Caret += mDocument.Caret > Offset ? Text.Length : 0;
+            mDocument.Anchor += mDocument.Anchor > Offset ? Text.Length : 0;
+            mDocument.SelectedTo += mDocument.SelectedTo > Offset ? Text.Length : 0;
             Offset += Text.Length;
         }
     }
@@ -238,6 +249,17 @@ namespace VisualStudioStandIn
         public static void PrintClipboard(VisualStudioHost host, string[] args)
         {
             host.Out.WriteLine("clipboard:\n" + Clipboard.GetText());
+        }
+
+        [HostCommand("wait", "seconds  Visual Studio stays idle for a while, its windows shown and painted (to be looked at)")]
+        public static void Wait(VisualStudioHost host, string[] args)
+        {
+            DateTime end = DateTime.Now.AddSeconds(double.Parse(args[0]));
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
         }
 
         [HostCommand("invoke", "id  run a loaded package's command by its id (256 Find References, 257 the refactoring window, ...), as its menu item does")]
