@@ -1,0 +1,2 @@
+; helper definitions
+!define HELPERS_VERSION 1
