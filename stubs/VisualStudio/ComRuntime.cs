@@ -6,6 +6,9 @@
 // (ComInteropProxy.CanCastTo casts the proxy to __ComObject, which calls CanCastTo again).
 // A prefix (Lib.Harmony) gives back the managed object behind a pointer when there is one, as
 // the COM runtime does, and leaves every other pointer to Mono.
+// Strings handed to the editor as "Auto" (Marshal.StringToCoTaskMemAuto, as the SDK's Source
+// does when it edits the buffer) are UTF-16 on Windows, where Visual Studio runs; Mono on Linux
+// makes them UTF-8, which the buffer would read as UTF-16: a prefix makes them UTF-16.
 using System;
 using System.Runtime.InteropServices;
 using HarmonyLib;
@@ -25,6 +28,16 @@ namespace VisualStudioStandIn
             new Harmony("VisualStudioStandIn.ComRuntime").Patch(
                 typeof(Marshal).GetMethod("GetTypedObjectForIUnknown", new[] { typeof(IntPtr), typeof(Type) }),
                 prefix: new HarmonyMethod(typeof(ComRuntime).GetMethod("GetTypedObjectForIUnknown")));
+            new Harmony("VisualStudioStandIn.ComRuntime").Patch(
+                typeof(Marshal).GetMethod("StringToCoTaskMemAuto", new[] { typeof(string) }),
+                prefix: new HarmonyMethod(typeof(ComRuntime).GetMethod("StringToCoTaskMemAuto")));
+        }
+
+        /// <summary>A string in task memory as Windows gives it for Auto: UTF-16.</summary>
+        public static bool StringToCoTaskMemAuto(string s, ref IntPtr __result)
+        {
+            __result = Marshal.StringToCoTaskMemUni(s);
+            return false;
         }
 
         /// <summary>The managed object behind the pointer, when it is one; else Mono's own answer.</summary>

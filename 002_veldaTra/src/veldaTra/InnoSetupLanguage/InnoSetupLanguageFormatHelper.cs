@@ -370,6 +370,10 @@ namespace veldaTra.InnoSetupLanguage
             int tempLength = 0;
             string tempLine = null;
 
+            // a declaration on the first line has no line above it
+            if (line < 0)
+                return null;
+
             textLines.GetLengthOfLine(line, out tempLength);
             textLines.GetLineText(line, 0, line, tempLength, out tempLine);
             tempLine = tempLine.Trim();
@@ -409,9 +413,9 @@ namespace veldaTra.InnoSetupLanguage
                 // max 10 lines for comment
                 string[] commentLines = new string[InnoSetupLanguageFormatHelper.mMaxCommentLines];
                 // Reads the mMaxCommentLines lines that end at line, stored oldest first. With
-                // line = 20, commentLines[0] holds line 11 and commentLines[9] holds line 20. The
-                // call needs line to be at least mMaxCommentLines - 1.
-                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines; i++)
+                // line = 20, commentLines[0] holds line 11 and commentLines[9] holds line 20. Near
+                // the top the slots of lines before the first stay empty.
+                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines && i <= line; i++)
                 {
                     textLines.GetLengthOfLine(line - i, out tempLength);
                     textLines.GetLineText(line - i, 0, line - i, tempLength, out commentLines[(InnoSetupLanguageFormatHelper.mMaxCommentLines - 1) - i]);
@@ -481,7 +485,7 @@ namespace veldaTra.InnoSetupLanguage
             {
                 // max 10 lines for comment
                 string[] commentLines = new string[InnoSetupLanguageFormatHelper.mMaxCommentLines];
-                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines; i++)
+                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines && i <= line; i++)
                 {
                     textLines.GetLengthOfLine(line - i, out tempLength);
                     textLines.GetLineText(line - i, 0, line - i, tempLength, out commentLines[(InnoSetupLanguageFormatHelper.mMaxCommentLines - 1) - i]);
@@ -515,7 +519,7 @@ namespace veldaTra.InnoSetupLanguage
             {
                 // max 10 lines for comment
                 string[] commentLines = new string[InnoSetupLanguageFormatHelper.mMaxCommentLines];
-                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines; i++)
+                for (int i = 0; i < InnoSetupLanguageFormatHelper.mMaxCommentLines && i <= line; i++)
                 {
                     textLines.GetLengthOfLine(line - i, out tempLength);
                     textLines.GetLineText(line - i, 0, line - i, tempLength, out commentLines[(InnoSetupLanguageFormatHelper.mMaxCommentLines - 1) - i]);

@@ -105,6 +105,7 @@ namespace veldaTra.InnoSetupLanguage.Lexer
             {
                 mPosition++;
                 ScanWordChars();
+                mLastWord = yytext;
                 LanguageToken directive = Word(yytext);
                 return directive == LanguageToken.DEFINE ? directive : LanguageToken.PREPROCESSOR;
             }
@@ -255,6 +256,9 @@ namespace veldaTra.InnoSetupLanguage.Lexer
             mLastWord = word;
             LanguageToken token = Word(word);
 
+            // the name a #define (public, private or protected) defines
+            if (IsWord(lastWord, "#define") || (IsDefineScope(lastWord) && mSource.TrimStart().StartsWith("#define", StringComparison.OrdinalIgnoreCase)))
+                return LanguageToken.IDENTIFIER;
             if (section)
                 return token;
             if (code && (token == LanguageToken.KEYWORD || token == LanguageToken.PARAMETER || token == LanguageToken.FLAG))
@@ -302,6 +306,11 @@ namespace veldaTra.InnoSetupLanguage.Lexer
             while (i < mSource.Length && (mSource[i] == ' ' || mSource[i] == '\t'))
                 i++;
             return i;
+        }
+
+        private static bool IsDefineScope(string word)
+        {
+            return IsWord(word, "public") || IsWord(word, "private") || IsWord(word, "protected");
         }
 
         private static bool IsWord(string word, string expected)
