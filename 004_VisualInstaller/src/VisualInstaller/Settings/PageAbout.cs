@@ -24,6 +24,7 @@ namespace VisualInstaller.Settings
             labelInfo = new Label();
             labelInfo.Location = new Point(6, 32);
             labelInfo.Size = new Size(390, 80);
+            labelInfo.UseMnemonic = false;
             labelInfo.Text = string.Format("{0} v{1}\r\n\r\nSettings are stored per user in HKCU\\SOFTWARE\\calleFen\\Visual & Installer\\Settings.",
                 "Visual & Installer", "1.0.5.4");
 

@@ -24,6 +24,8 @@ namespace VisualInstaller.Settings
 
         public SettingsForm()
         {
+            // the pages enable and disable the OK button of the form that shows them
+            SettingsPage.FormSettings = this;
             InitializeComponent();
 
             ColorTheme = ThemeManager.GetTheme(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.DarkTheme));
