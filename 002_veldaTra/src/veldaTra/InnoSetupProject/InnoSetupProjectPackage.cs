@@ -13,11 +13,14 @@ using veldaTra.InnoSetupLanguage;
 namespace veldaTra.InnoSetupProject
 {
     /// <summary>
-    /// The Inno Setup package: it offers the Inno Setup language service for .iss scripts and
-    /// gives it idle time.
+    /// The Inno Setup package: it offers the Inno Setup language service for .iss scripts (and
+    /// the folder of its code snippets) and gives it idle time.
     /// </summary>
     [ProvideAutoLoad(VSConstants.UICONTEXT.NoSolution_string)]
     [ProvideAutoLoad(VSConstants.UICONTEXT.SolutionExists_string)]
+    [ProvideLanguageCodeExpansion(typeof(InnoSetupLanguageService), GuidList.nameInnoSetupLanguage, 0, GuidList.nameInnoSetupLanguage,
+        @"%InstallRoot%\InnoSetup Language\Snippets\%LCID%\SnippetsIndex.xml",
+        SearchPaths = @"%InstallRoot%\InnoSetup Language\Snippets\%LCID%\")]
     [ProvideService(typeof(InnoSetupLanguageService), ServiceName = GuidList.nameInnoSetupLanguageService)]
     [ProvideLanguageService(typeof(InnoSetupLanguageService),
                             GuidList.nameInnoSetupLanguage,
