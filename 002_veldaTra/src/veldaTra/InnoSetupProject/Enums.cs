@@ -19,13 +19,14 @@ namespace veldaTra.InnoSetupProject
         Constructor, Destructor, Function, Procedure, Property
     }
 
-    // Glyphs of the navigation bars: the language service's image list holds the editor's 216
-    // completion glyphs, then the strip IntelliSenseIcons.bmp (MemberDeclaration adds 216 to
-    // an offset in the strip). A global variable is 15 glyphs after a local one.
+    // Glyphs of the navigation bars: the language service's image list holds the editor's
+    // completion glyphs (0-216), then the strip IntelliSenseIcons.bmp from 217 (MemberDeclaration
+    // adds 216 to an offset, so offset 1 is the strip's first icon). A global variable is 15
+    // glyphs after a local one.
 
     public enum StandardIconIndex
     {
-        ImageListItem = 216
+        ImageListItem = 1
     }
 
     public enum VariableIconIndex
