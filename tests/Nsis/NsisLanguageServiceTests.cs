@@ -180,5 +180,15 @@ namespace VisualInstaller.Tests.Nsis
             Assert.Contains(plugins, p => p.Name == "nsDialogs::Create" && p.languageToken == veldaTra.NSISLanguage.Lexer.LanguageToken.PLUGIN);
             Assert.Empty(Directory.GetFiles(folder));
         }
+
+        [Fact]
+        public void F1LooksTheKeywordUpInTheCompilersHelpFile()
+        {
+            string log = Path.Combine(VisualStudioHost.BinFolder, "libhhctrl.log");
+            File.Delete(log);
+            string nsis = Path.Combine(VisualStudioHost.BinFolder, "NSIS");
+            new veldaTra.Common.ChmHelpLibrary(nsis, false).ShowHelpForKeyword("MessageBox");
+            Assert.Equal(new[] { "HtmlHelp(" + Path.Combine(nsis, "NSIS.chm") + ", command 0xd, keywords 'MessageBox')" }, File.ReadAllLines(log));
+        }
     }
 }
