@@ -141,6 +141,8 @@ namespace VisualStudioStandIn
                     mServices.Add(typeof(SVsActivityLog), new ActivityLogStandIn());
                     mServices.Add(typeof(SLocalRegistry), new LocalRegistryStandIn());
                     AddToolWindowServices(mServices);
+                    mServices.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new TextManagerStandIn());
+                    mServices.Services[ExpansionManagerStandIn.ServiceGuid] = new ExpansionManagerStandIn().Com;
                 }
                 return mServices;
             }
@@ -165,6 +167,7 @@ namespace VisualStudioStandIn
             Assembly assembly = Assembly.LoadFrom(Path.Combine(BinFolder, assemblyName + ".dll"));
             Type type = assembly.GetTypes().First(t => t.GetCustomAttributes(typeof(PackageRegistrationAttribute), false).Length > 0);
             package = (Package)Activator.CreateInstance(type);
+            InstalledPackages.Add(type);
             Packages[assemblyName] = package;
             ErrorHandler.ThrowOnFailure(((IVsPackage)package).SetSite((IOleServiceProvider)Services.Com));
             return package;

@@ -190,5 +190,24 @@ namespace VisualInstaller.Tests.Nsis
             new veldaTra.Common.ChmHelpLibrary(nsis, false).ShowHelpForKeyword("MessageBox");
             Assert.Equal(new[] { "HtmlHelp(" + Path.Combine(nsis, "NSIS.chm") + ", command 0xd, keywords 'MessageBox')" }, File.ReadAllLines(log));
         }
+
+        [Fact]
+        public void SnippetsAreListedAndCommittingOneInsertsItsCode()
+        {
+            var host = Editing("Section\n  i\nSectionEnd\n");
+            var declarations = new MemberDeclarations(Service(host));
+            declarations.LoadSnippets(Service(host).GetLanguageServiceGuid());
+            var snippets = Enumerable.Range(0, declarations.GetCount()).Select(declarations.GetMember).ToList();
+            Assert.Equal(new[] { "for", "if", "macro", "section" }, snippets.Select(m => m.Name));
+            Assert.All(snippets, m => Assert.Equal(veldaTra.NSISLanguage.Lexer.LanguageToken.SNIPPET, m.languageToken));
+            Assert.StartsWith("If (SNIPPET)\n\nLogicLib ${If} block\nShortcut: if", snippets[1].Description);
+
+            // "i" typed, "if" chosen from the list: the editor puts the shortcut in, then the snippet replaces it
+            var extent = new TextSpan { iStartLine = 1, iStartIndex = 3, iEndLine = 1, iEndIndex = 3 };
+            declarations.OnCommit((IVsTextView)host.View.Com, "i", '\t', 1, ref extent);
+            host.View.Buffer.Document.Text.Insert("Section\n  i".Length, "f");
+            declarations.OnAutoComplete((IVsTextView)host.View.Com, "if", '\t', 1);
+            Assert.Equal("Section\n  ${If} $0 == 1\n  \n${EndIf}\nSectionEnd\n", host.View.Buffer.Document.Text.ToString());
+        }
     }
 }

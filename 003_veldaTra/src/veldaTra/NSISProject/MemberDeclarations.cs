@@ -436,7 +436,11 @@ namespace veldaTra.NSISProject
                                 expansionEnum.Next(1, p, out fetched);
                                 if (fetched > 0)
                                 {
-                                    vsExpansion = (VsExpansion)System.Runtime.InteropServices.Marshal.PtrToStructure(p[0], typeof(VsExpansion));
+                                    // Its four BSTR fields are read one by one: Mono's PtrToStructure has no BSTR conversion.
+                                    IntPtr[] fields = new IntPtr[4];
+                                    System.Runtime.InteropServices.Marshal.Copy(p[0], fields, 0, fields.Length);
+                                    string[] texts = Array.ConvertAll(fields, f => f == IntPtr.Zero ? null : System.Runtime.InteropServices.Marshal.PtrToStringBSTR(f));
+                                    vsExpansion.path = texts[0]; vsExpansion.title = texts[1]; vsExpansion.shortcut = texts[2]; vsExpansion.description = texts[3];
 
                                     // Snippets without a shortcut cannot be typed, so they are
                                     // left out.
