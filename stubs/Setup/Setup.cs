@@ -5,6 +5,8 @@
 // \Inno Setup]), which the product writes into but does not create, and puts the shared data
 // it ships (bin/ProgramData: the Inno Setup directive hints) into %ProgramData%. With --giw it
 // also installs the wizard libraries (viGiwNSIS.dll, viGiwInnoSetup.dll: their stand-ins).
+// --update=ADDRESS points the product's update check at another version.xml (the setting
+// Settings\UpdateUrl); without it the product's own address serves.
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -16,13 +18,17 @@ namespace SetupStandIn
         public static int Main(string[] args)
         {
             bool giw = Array.IndexOf(args, "--giw") >= 0;
-            string folder = Array.Find(args, a => a != "--giw") ?? Path.Combine(".run", "install");
-            Console.WriteLine("installed into " + Install(folder, giw));
+            string update = Array.Find(args, a => a.StartsWith("--update="));
+            string folder = Array.Find(args, a => !a.StartsWith("--")) ?? Path.Combine(".run", "install");
+            Console.WriteLine("installed into " + Install(folder, giw, update == null ? null : update.Substring("--update=".Length)));
             return 0;
         }
 
-        /// <summary>Installs into the folder, with the wizard libraries or without them; returns its full path.</summary>
-        public static string Install(string folder, bool giw = false)
+        /// <summary>
+        /// Installs into the folder, with the wizard libraries or without them, with an update
+        /// address or without one; returns its full path.
+        /// </summary>
+        public static string Install(string folder, bool giw = false, string updateUrl = null)
         {
             string installPath = Path.GetFullPath(folder);
             Directory.CreateDirectory(installPath);
@@ -55,6 +61,13 @@ namespace SetupStandIn
                 product.SetValue("Path", installPath);
             foreach (string settings in new[] { @"\Settings\NSIS", @"\Settings\Inno Setup" })
                 Registry.CurrentUser.CreateSubKey(company + @"\Visual & Installer" + settings).Close();
+            using (RegistryKey settings = Registry.CurrentUser.CreateSubKey(company + @"\Visual & Installer\Settings"))
+            {
+                if (string.IsNullOrEmpty(updateUrl))
+                    settings.DeleteValue("UpdateUrl", false);
+                else
+                    settings.SetValue("UpdateUrl", updateUrl);
+            }
             return installPath;
         }
     }

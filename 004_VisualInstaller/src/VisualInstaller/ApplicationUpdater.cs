@@ -112,7 +112,7 @@ namespace VisualInstaller
         /// Loads the NSIS version... 
         /// </summary>
         /// <returns></returns>
-        private Version LoadNsisVersion()
+        static private Version LoadNsisVersion()
         {
             Version actualVersion = null;
 
@@ -152,7 +152,7 @@ namespace VisualInstaller
                         revision = Int32.Parse(data);
                     }
 
-                    actualVersion = new Version(major, build, minor, revision);
+                    actualVersion = new Version(major, minor, build, revision);
                 }
                 else
                 {
@@ -171,7 +171,7 @@ namespace VisualInstaller
         /// Loads the Inno Setup version...
         /// </summary>
         /// <returns></returns>
-        private Version LoadInnoSetupVersion()
+        static private Version LoadInnoSetupVersion()
         {
             Version actualVersion = null;
 
@@ -533,9 +533,15 @@ namespace VisualInstaller
                 return false;
             }
         }
+        /// <summary>
+        /// True when both compilers are installed: a version above 0.0.0.0 (what a failed read
+        /// gives) is read from the registry for each.
+        /// </summary>
         public static bool IsInnoSetupAndNsisInstalled()
         {
-            return false;
+            var none = new Version(0, 0, 0, 0);
+            Version innoSetup = LoadInnoSetupVersion(), nsis = LoadNsisVersion();
+            return innoSetup != null && innoSetup > none && nsis != null && nsis > none;
         }
     }
 }

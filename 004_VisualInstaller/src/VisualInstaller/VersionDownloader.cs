@@ -107,7 +107,9 @@ namespace VisualInstaller
         {
             this.mAppUpdater = updater;
 
-            this.mXmlFileUrl = xmlUrl;
+            // the settings may point the update check at another server
+            string updateUrl = SettingsManager.Instance.LoadString(SettingsPath.General, SettingsValues.UpdateUrl);
+            this.mXmlFileUrl = string.IsNullOrEmpty(updateUrl) ? xmlUrl : updateUrl;
 
             this.mDirectoryPath = SettingsManager.Instance.ReadPathFromRegistry();
 

@@ -25,7 +25,11 @@ namespace VisualInstaller.Settings
         CodePreviewInReferences,
         VariableTypeInNavBars,
         DarkTheme,
-        QuickActionsSection
+        QuickActionsSection,
+        /// <summary>
+        /// Address of version.xml when it is not the product's own (a text value, none by default).
+        /// </summary>
+        UpdateUrl
     }
 
     public enum SettingsPath
