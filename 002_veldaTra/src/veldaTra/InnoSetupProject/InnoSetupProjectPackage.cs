@@ -14,7 +14,8 @@ namespace veldaTra.InnoSetupProject
 {
     /// <summary>
     /// The Inno Setup package: it offers the Inno Setup language service for .iss scripts (and
-    /// the folder of its code snippets) and gives it idle time.
+    /// the folder of its code snippets), gives it idle time and registers the Inno Setup
+    /// project type (*.innoproj).
     /// </summary>
     [ProvideAutoLoad(VSConstants.UICONTEXT.NoSolution_string)]
     [ProvideAutoLoad(VSConstants.UICONTEXT.SolutionExists_string)]
@@ -40,6 +41,8 @@ namespace veldaTra.InnoSetupProject
     [ProvideObject(typeof(GeneralPropertyPage))]
     [Guid(GuidList.guidInnoSetupProjectPkgString)]
     [PackageRegistration(UseManagedResourcesOnly = true)]
+    [ProvideProjectFactory(typeof(InnoSetupProjectFactory), null, "Inno Setup Project Files (*.innoproj);*.innoproj", "innoproj", "innoproj",
+        @".\NullPath", LanguageVsTemplate = GuidList.nameInnoSetupProject)]
     public sealed class InnoSetupProjectPackage : Microsoft.VisualStudio.Project.ProjectPackage, IOleComponent
     {
         private uint m_componentID;
@@ -59,6 +62,8 @@ namespace veldaTra.InnoSetupProject
             Trace.WriteLine(string.Format(CultureInfo.CurrentCulture, "[InnoSetupProject] Entering Initialize() of: {0}", ToString()));
 
             base.Initialize();
+
+            this.RegisterProjectFactory(new InnoSetupProjectFactory(this));
 
             // The language service, sited before it is offered to the shell
             IServiceContainer container = this;
