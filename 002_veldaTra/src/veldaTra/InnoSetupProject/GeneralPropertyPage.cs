@@ -227,72 +227,71 @@ namespace veldaTra.InnoSetupProject
                 // Trim drops the trailing space written by ApplyChanges before the prefix is
                 // removed, e.g. "/OC:\Setups " becomes "C:\Setups".
                 Output = propertyValue.Trim();
-                // Replace removes the prefix wherever it occurs in the value, not only at the
-                // start.
-                Output = Output.Replace("/O", "");
+                // Only the prefix at the start goes: a path such as "Setups/Out" keeps its "/O".
+                Output = WithoutSwitch(Output, "/O");
             }
 
             propertyValue = Override_GetProjectProperty("CompilerBaseFileName", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 BaseFileName = propertyValue.Trim();
-                BaseFileName = BaseFileName.Replace("/F", "");
+                BaseFileName = WithoutSwitch(BaseFileName, "/F");
             }
 
             propertyValue = Override_GetProjectProperty("CompilerSignTool", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 SignTool = propertyValue.Trim();
-                SignTool = SignTool.Replace("/S", "");
+                SignTool = WithoutSwitch(SignTool, "/S");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesSymbol", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Symbol = propertyValue.Trim();
-                Symbol = Symbol.Replace("/D", "");
+                Symbol = WithoutSwitch(Symbol, "/D");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesOption", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Option = propertyValue.Trim();
-                Option = Option.Replace("/$", "");
+                Option = WithoutSwitch(Option, "/$");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesParseOption", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 ParseOption = propertyValue.Trim();
-                ParseOption = ParseOption.Replace("/P", "");
+                ParseOption = WithoutSwitch(ParseOption, "/P");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesInclude", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Include = propertyValue.Trim();
-                Include = Include.Replace("/I", "");
+                Include = WithoutSwitch(Include, "/I");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesIncludeFile", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 IncludeFile = propertyValue.Trim();
-                IncludeFile = IncludeFile.Replace("/J", "");
+                IncludeFile = WithoutSwitch(IncludeFile, "/J");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesInlineStart", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 InlineStart = propertyValue.Trim();
-                InlineStart = InlineStart.Replace("/{#", "");
+                InlineStart = WithoutSwitch(InlineStart, "/{#");
             }
 
             propertyValue = Override_GetProjectProperty("DirectivesInlineEnd", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 InlineEnd = propertyValue.Trim();
-                InlineEnd = InlineEnd.Replace("/}", "");
+                InlineEnd = WithoutSwitch(InlineEnd, "/}");
             }
 
             propertyValue = Override_GetProjectProperty("LaunchToolBeforeBuild", true);
@@ -330,6 +329,14 @@ namespace veldaTra.InnoSetupProject
             {
                 RunInstallerParameters = propertyValue.Trim();
             }
+        }
+
+        /// <summary>
+        /// The value without the switch prefix that ApplyChanges wrote before it.
+        /// </summary>
+        private static string WithoutSwitch(string value, string prefix)
+        {
+            return value.StartsWith(prefix, StringComparison.Ordinal) ? value.Substring(prefix.Length) : value;
         }
 
         /// <summary>
