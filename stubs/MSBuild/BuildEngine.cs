@@ -1,6 +1,6 @@
 // Stand-in for MSBuild's build engine and console logger: the tasks' errors and warnings are
 // written as MSBuild writes them ("file(line,col): error CODE: message"), their messages as
-// they are (low-importance ones left out, as at MSBuild's normal verbosity).
+// they are (low-importance ones left out, as at MSBuild's normal verbosity, unless it is diagnostic).
 using System;
 using System.Collections;
 using System.IO;
@@ -13,6 +13,8 @@ namespace MSBuildStandIn
         private readonly TextWriter mOutput;
         public int Errors { get; private set; }
         public int Warnings { get; private set; }
+        /// <summary>Diagnostic verbosity (/v:diag): low-importance messages are written too.</summary>
+        public bool Diagnostic { get; set; }
 
         public BuildEngine(TextWriter output)
         {
@@ -38,7 +40,7 @@ namespace MSBuildStandIn
 
         public void LogMessageEvent(BuildMessageEventArgs e)
         {
-            if (e.Importance != MessageImportance.Low)
+            if (e.Importance != MessageImportance.Low || Diagnostic)
                 lock (mOutput)
                     mOutput.WriteLine(e.Message);
         }

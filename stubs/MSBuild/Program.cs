@@ -1,5 +1,5 @@
 // Stand-in for MSBuild, the host of the Inno Setup project's tasks: the command line
-// ("msbuild Project.innoproj [/t:Target;...] [/p:Name=Value;...]"). It builds the targets with
+// ("msbuild Project.innoproj [/t:Target;...] [/p:Name=Value;...] [/v:diag]"). It builds the targets with
 // the ProjectFile and BuildEngine of this folder and ends with MSBuild's summary; Ctrl+C
 // cancels the running task, as MSBuild does.
 using System;
@@ -16,6 +16,7 @@ namespace MSBuildStandIn
             string projectPath = null;
             var targets = new List<string>();
             var properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            bool diagnostic = false;
             foreach (string arg in args)
             {
                 if (arg.StartsWith("/t:", StringComparison.OrdinalIgnoreCase) || arg.StartsWith("-t:", StringComparison.OrdinalIgnoreCase))
@@ -23,16 +24,18 @@ namespace MSBuildStandIn
                 else if (arg.StartsWith("/p:", StringComparison.OrdinalIgnoreCase) || arg.StartsWith("-p:", StringComparison.OrdinalIgnoreCase))
                     foreach (string property in arg.Substring(3).Split(';').Where(p => p.Contains("=")))
                         properties[property.Substring(0, property.IndexOf('=')).Trim()] = property.Substring(property.IndexOf('=') + 1);
+                else if (arg.StartsWith("/v:diag", StringComparison.OrdinalIgnoreCase) || arg.StartsWith("-v:diag", StringComparison.OrdinalIgnoreCase))
+                    diagnostic = true;
                 else
                     projectPath = arg;
             }
             if (projectPath == null)
             {
-                Console.WriteLine("usage: msbuild.exe Project.innoproj [/t:Target;...] [/p:Name=Value;...]");
+                Console.WriteLine("usage: msbuild.exe Project.innoproj [/t:Target;...] [/p:Name=Value;...] [/v:diag]");
                 return 1;
             }
 
-            var engine = new BuildEngine(Console.Out);
+            var engine = new BuildEngine(Console.Out) { Diagnostic = diagnostic };
             var project = new ProjectFile(projectPath, properties);
             Console.CancelKeyPress += (sender, e) =>
             {

@@ -200,7 +200,7 @@ namespace MSBuildStandIn
         }
 
         /// <summary>Creates the task from the assembly its UsingTask names and sets its parameters,
-        /// expanded.</summary>
+        /// expanded (each logged as MSBuild logs it, at diagnostic verbosity).</summary>
         public ITask CreateTask(TaskElement element, IBuildEngine engine)
         {
             KeyValuePair<string, string> usingTask;
@@ -215,7 +215,9 @@ namespace MSBuildStandIn
                 PropertyInfo property = type.GetProperty(parameter.Key, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (property == null)
                     throw new InvalidOperationException(string.Format("The \"{0}\" parameter is not supported by the \"{1}\" task.", parameter.Key, element.Name));
-                property.SetValue(task, Convert.ChangeType(Expand(parameter.Value, element.FileDirectory), property.PropertyType));
+                string value = Expand(parameter.Value, element.FileDirectory);
+                engine.LogMessageEvent(new BuildMessageEventArgs("  Task Parameter:" + property.Name + "=" + value, "", "MSBuild", MessageImportance.Low));
+                property.SetValue(task, Convert.ChangeType(value, property.PropertyType));
             }
             return task;
         }
