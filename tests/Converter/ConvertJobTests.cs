@@ -29,25 +29,18 @@ namespace VisualInstaller.Tests.Converter
             return path;
         }
 
-        /// <summary>The project selected, the command run; the progress dialog that reports on it.</summary>
-        private static Form Convert(string project, string command)
+        /// <summary>The project selected, the command run; the dialog's messages.</summary>
+        private static string Convert(string project, string command)
         {
             var host = new VisualStudioHost(null);
             host.LoadAddIn(ext_ConnectMode.ext_cm_Startup);
             host.Select(project);
             Assert.True(host.Exec(command));
             host.Shutdown();
-            // the dialog whose messages name this project
-            for (int wait = 0; wait < 200; wait++, Thread.Sleep(50))
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => On(f, () => Messages(f).Contains(project)));
-                if (dialog != null)
-                    return dialog;
-            }
-            throw new TimeoutException("no progress dialog");
+            return Finish(project);
         }
 
-        internal static T On<T>(Form form, Func<T> read)
+        private static T On<T>(Form form, Func<T> read)
         {
             return (T)form.Invoke(read);
         }
@@ -57,14 +50,26 @@ namespace VisualInstaller.Tests.Converter
             return dialog.Controls.OfType<TextBox>().Single().Text;
         }
 
-        /// <summary>The dialog's messages once its button is enabled (the conversion is over); then it is closed.</summary>
-        private static string Finish(Form dialog)
+        private static bool Enabled(Form dialog)
         {
-            for (int wait = 0; wait < 200 && !On(dialog, () => dialog.Controls.OfType<Button>().Single().Enabled); wait++)
-                Thread.Sleep(50);
-            Assert.True(On(dialog, () => dialog.Controls.OfType<Button>().Single().Enabled));
+            return dialog.Controls.OfType<Button>().Single().Enabled;
+        }
+
+        /// <summary>
+        /// The messages of the progress dialog that reports on the project, once its button is
+        /// enabled (the conversion is over); the dialog is closed, and gone, before the next one opens.
+        /// </summary>
+        internal static string Finish(string project)
+        {
+            Form dialog = null;
+            for (int wait = 0; wait < 200 && (dialog == null || !On(dialog, () => Enabled(dialog))); wait++, Thread.Sleep(50))
+                dialog = dialog ?? Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f =>
+                    f.Text == "Visual & Installer - Setup Project Converter" && On(f, () => Messages(f).Contains(project)));
+            Assert.True(On(dialog, () => Enabled(dialog)));
             string messages = On(dialog, () => Messages(dialog));
             dialog.Invoke(new Action(dialog.Close));
+            for (int wait = 0; wait < 200 && Application.OpenForms.Cast<Form>().ToArray().Contains(dialog); wait++)
+                Thread.Sleep(50);
             return messages;
         }
 
@@ -72,7 +77,7 @@ namespace VisualInstaller.Tests.Converter
         public void ConvertToNsisWritesTheScriptAndItsProject()
         {
             string project = Sample();
-            string messages = Finish(Convert(project, "ConvertVdProjectNSIS"));
+            string messages = Convert(project, "ConvertVdProjectNSIS");
 
             Assert.Contains("Conversion finished.", messages);
             string script = File.ReadAllText(Path.ChangeExtension(project, ".nsi")).Replace("\r\n", "\n");
@@ -100,7 +105,7 @@ namespace VisualInstaller.Tests.Converter
         public void ConvertToInnoSetupWritesTheScriptAndItsProject()
         {
             string project = Sample();
-            Assert.Contains("Conversion finished.", Finish(Convert(project, "ConvertVdProjectInnoSetup")));
+            Assert.Contains("Conversion finished.", Convert(project, "ConvertVdProjectInnoSetup"));
 
             string script = File.ReadAllText(Path.ChangeExtension(project, ".iss")).Replace("\r\n", "\n");
             Assert.Contains("[Setup]\nAppId={{4E5F6071-8293-44A4-B5C6-D7E8F90A1B2C}\nAppName=Contoso Viewer\nAppVersion=2.1.0\nAppPublisher=Contoso\n", script);
@@ -119,7 +124,7 @@ namespace VisualInstaller.Tests.Converter
             string project = Path.Combine(TestEnvironment.NewFolder("convert"), "Broken.vdproj");
             File.WriteAllText(project, "\"DeployProject\"\n{\n\"VSVersion\" = \"3:800\"\n\"Deployable\"\n{\n");
 
-            string messages = Finish(Convert(project, "ConvertVdProjectInnoSetup"));
+            string messages = Convert(project, "ConvertVdProjectInnoSetup");
 
             Assert.Contains("Exception: Broken.vdproj(6): a quoted string expected, found the end of the file", messages);
             Assert.False(File.Exists(Path.ChangeExtension(project, ".iss")));

@@ -40,7 +40,9 @@ namespace VisualInstaller.Tests.Converter
             }
             finally
             {
-                app.ProgressDialog.CloseDialog("", 1);
+                // as the command does when the conversion fails
+                app.ProgressDialog.EnableButton(true);
+                ConvertJobTests.Finish(project);
             }
             return File.ReadAllText(Path.ChangeExtension(project, output == OutputProject.Nsis ? ".nsi" : ".iss")).Replace("\r\n", "\n");
         }
