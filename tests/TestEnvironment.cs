@@ -1,9 +1,15 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using VisualInstaller.Settings;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: VisualInstaller.Tests.WindowsClosedAfterEachTest]
 
 namespace VisualInstaller.Tests
 {
@@ -34,6 +40,36 @@ namespace VisualInstaller.Tests
             string folder = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+    }
+
+    /// <summary>
+    /// Mono's WinForms draws from one thread at a time only (libgdiplus and Pango are not
+    /// thread-safe): a window a test left open on a thread of its own (a progress window, a
+    /// dialog on an STA thread) is closed, and its thread given time to end, before the next
+    /// test opens one.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class WindowsClosedAfterEachTestAttribute : BeforeAfterTestAttribute
+    {
+        public override void After(MethodInfo methodUnderTest)
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                try
+                {
+                    if (form.InvokeRequired)
+                        form.BeginInvoke(new MethodInvoker(form.Close));
+                    else
+                        form.Close();
+                }
+                catch (InvalidOperationException)
+                {
+                    // closed meanwhile
+                }
+            }
+            SpinWait.SpinUntil(() => Application.OpenForms.Count == 0, 10000);
+            Thread.Sleep(100);
         }
     }
 }
