@@ -1,7 +1,8 @@
 // Stand-in for MSBuild's evaluation engine (Microsoft.Build.Evaluation / Execution), which
 // refuses to run under Mono: the members the language services call, read from the project
-// XML. A loaded project lists its targets (its own and those of the files it imports by a
-// path that needs no property), each with its tasks and their unevaluated parameters.
+// XML. A loaded project lists its targets (its own and those of the files it imports; in an
+// import's path $(MSBuildExtensionsPath) is the folder of the stand-ins, as for the MSBuild
+// stand-in), each with its tasks and their unevaluated parameters.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -59,7 +60,9 @@ namespace Microsoft.Build.Evaluation
             {
                 if (element.Name.LocalName == "Import")
                 {
-                    string import = Path.Combine(Path.GetDirectoryName(file), element.Attribute("Project").Value.Replace('\\', Path.DirectorySeparatorChar));
+                    string import = Path.Combine(Path.GetDirectoryName(file), element.Attribute("Project").Value
+                        .Replace("$(MSBuildExtensionsPath)", Path.GetDirectoryName(typeof(Project).Assembly.Location))
+                        .Replace('\\', Path.DirectorySeparatorChar));
                     if (!import.Contains("$(") && File.Exists(import))
                         Read(import);
                 }
