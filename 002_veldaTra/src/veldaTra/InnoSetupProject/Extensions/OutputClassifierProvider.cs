@@ -3,6 +3,7 @@ using Microsoft.VisualStudio.Text.Classification;
 using Microsoft.VisualStudio.Utilities;
 using System.ComponentModel.Composition;
 
+using VisualInstaller.LanguageServices;
 using VisualInstaller.Settings;
 
 namespace veldaTra.InnoSetupProject.Extensions
