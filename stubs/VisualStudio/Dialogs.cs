@@ -45,18 +45,20 @@ namespace VisualStudioStandIn
 
     public static partial class Program
     {
-        [HostCommand("dialog", "name=value ... button  answer the next dialog: set its controls (\\n in a value is a new line), then click the button")]
+        [HostCommand("dialog", "name=value|button ...  answer the next dialog: set its controls (\\n in a value is a new line) and click its buttons, in order")]
         public static void Dialog(VisualStudioHost host, string[] args)
         {
             host.AnswerNextDialog(dialog =>
             {
-                foreach (string arg in args.Take(args.Length - 1))
+                host.Out.WriteLine("dialog \"" + dialog.Text + "\": " + string.Join(" ", args));
+                foreach (string arg in args)
                 {
                     int equals = arg.IndexOf('=');
-                    VisualStudioHost.SetControl(dialog, arg.Substring(0, equals), arg.Substring(equals + 1).Replace("\\n", Environment.NewLine));
+                    if (equals < 0)
+                        ((Button)dialog.Controls.Find(arg, true).Single()).PerformClick();
+                    else
+                        VisualStudioHost.SetControl(dialog, arg.Substring(0, equals), arg.Substring(equals + 1).Replace("\\n", Environment.NewLine));
                 }
-                host.Out.WriteLine("dialog \"" + dialog.Text + "\": " + string.Join(" ", args));
-                ((Button)dialog.Controls.Find(args[args.Length - 1], true).Single()).PerformClick();
             });
         }
     }

@@ -46,11 +46,11 @@ namespace VisualStudioStandIn
         }
     }
 
-    /// <summary>A text buffer over a document's text, as the document was when the buffer was made.</summary>
+    /// <summary>A text buffer over a document's text, as the document was when the buffer was made (edits: LightBulb.cs).</summary>
     public partial class TextBufferStandIn : StandInObject
     {
         public readonly DocumentStandIn Document;
-        public readonly TextSnapshotStandIn Snapshot;
+        public TextSnapshotStandIn Snapshot { get; private set; }
 
         public TextBufferStandIn(DocumentStandIn document, IContentType contentType) : base(typeof(ITextBuffer))
         {
@@ -64,7 +64,7 @@ namespace VisualStudioStandIn
         public PropertyCollection Properties { get; private set; }
         public ITextSnapshot CurrentSnapshot { get { return (ITextSnapshot)Snapshot.Com; } }
 
-        /// <summary>The stand-in's buffers are not edited: no change is raised.</summary>
+        /// <summary>No change is raised on an edit: each command asks the parts over a buffer of its own.</summary>
         public event EventHandler<TextContentChangedEventArgs> Changed { add { } remove { } }
     }
 

@@ -141,7 +141,7 @@ namespace VisualStudioStandIn
                     mServices.Add(typeof(SVsActivityLog), new ActivityLogStandIn());
                     mServices.Add(typeof(SLocalRegistry), new LocalRegistryStandIn());
                     AddToolWindowServices(mServices);
-                    mServices.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new TextManagerStandIn());
+                    mServices.Add(typeof(Microsoft.VisualStudio.TextManager.Interop.SVsTextManager), new TextManagerStandIn(this));
                     mServices.Services[ExpansionManagerStandIn.ServiceGuid] = new ExpansionManagerStandIn().Com;
                 }
                 return mServices;

@@ -52,14 +52,13 @@ namespace veldaTra.InnoSetupProject.Extensions
 					ITextSnapshot textSnapshot = tagSpan.TextBuffer.CurrentSnapshot;
 					string text = tagSpan.GetText(textSnapshot).ToUpper();
 
-					// The two calls see different extents: the probe matches the bare word, while
-					// the action request matches the word with its brackets. Each call site relies
-					// on its own spelling.
+					// The probe and the action request read the same extent: the bare word of the
+					// header, without its brackets.
 					if (text == "FILES" && !fromGet)
 					{
 						return true;
 					}
-					else if (text == "[FILES]" && fromGet)
+					else if (text == "FILES" && fromGet)
 					{
 						return true;
 					}
@@ -115,9 +114,9 @@ namespace veldaTra.InnoSetupProject.Extensions
 						}
 					}
 
-					// EdgeInclusive lets the span grow with typing at its edges, so insertion
-					// follows the header's current end.
-					var trackingSpan = range.Snapshot.CreateTrackingSpan(extent.Span, SpanTrackingMode.EdgeInclusive);
+					// The span is the header's line (the word has no brackets), so insertion follows
+					// the header's end; EdgeInclusive lets it grow with typing at its edges.
+					var trackingSpan = range.Snapshot.CreateTrackingSpan(extent.Span.Start.GetContainingLine().Extent, SpanTrackingMode.EdgeInclusive);
 					AddFileSuggestedAction a1 = new AddFileSuggestedAction(trackingSpan, dir);
 					AddFolderSuggestedAction a2 = new AddFolderSuggestedAction(trackingSpan, dir);
 
