@@ -97,10 +97,14 @@ namespace VisualStudioStandIn
         /// </summary>
         public void Invoke(ISuggestedAction action)
         {
-            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            action.Invoke(CancellationToken.None);
-            Application.DoEvents();
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            try
+            {
+                action.Invoke(CancellationToken.None);
+                Application.DoEvents();
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
         }
     }
 
