@@ -93,18 +93,49 @@ namespace VisualStudioStandIn
 
         /// <summary>
         /// Runs an action as the user's click does: on the UI thread, whose message loop then runs
-        /// what the action handed to it (the stand-in's UI thread is a WinForms one).
+        /// what the action handed to it, until all has run. Mono's WinForms would put a context of
+        /// its own in place of the UI thread's with the first control the action makes (AutoInstall),
+        /// one that posts to the thread that first used it: that is held off meanwhile.
         /// </summary>
         public void Invoke(ISuggestedAction action)
         {
             SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            try
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            using (var ui = new UiThreadContext())
             {
-                action.Invoke(CancellationToken.None);
-                Application.DoEvents();
+                SynchronizationContext.SetSynchronizationContext(ui);
+                try
+                {
+                    action.Invoke(CancellationToken.None);
+                    SpinWait.SpinUntil(() => { Application.DoEvents(); return ui.Pending == 0; }, 60000);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                }
             }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
+        }
+
+        /// <summary>The UI thread's context: what is posted runs in this thread's message loop; what has not run yet is counted.</summary>
+        private class UiThreadContext : SynchronizationContext, IDisposable
+        {
+            private readonly Control mLoop = new Control();
+            public int Pending;
+
+            public UiThreadContext()
+            {
+                // its window is this thread's: what BeginInvoke posts to it runs here
+                mLoop.Handle.ToString();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Interlocked.Increment(ref Pending);
+                mLoop.BeginInvoke((Action)(() => { try { d(state); } finally { Interlocked.Decrement(ref Pending); } }));
+            }
+
+            public void Dispose() { mLoop.Dispose(); }
         }
     }
 
