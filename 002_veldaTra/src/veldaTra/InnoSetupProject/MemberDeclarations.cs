@@ -890,7 +890,11 @@ namespace veldaTra.InnoSetupProject {
               for (uint i = 0; i < count; i++) {
                 snippets.Next(1, expansionArray, out fetched);
                 if (fetched > 0) {
-                  expansion = (VsExpansion)Marshal.PtrToStructure(expansionArray[0], typeof(VsExpansion));
+                  // Its four BSTR fields are read one by one: Mono's PtrToStructure has no BSTR conversion.
+                  IntPtr[] fields = new IntPtr[4];
+                  Marshal.Copy(expansionArray[0], fields, 0, fields.Length);
+                  string[] texts = Array.ConvertAll(fields, f => f == IntPtr.Zero ? null : Marshal.PtrToStringBSTR(f));
+                  expansion.path = texts[0]; expansion.title = texts[1]; expansion.shortcut = texts[2]; expansion.description = texts[3];
                   if (!String.IsNullOrEmpty(expansion.shortcut)) {
                     string descLong = String.Format("{0} ({3})\n\n{1}\nShortcut: {2}\n{4}",
                       expansion.title,
