@@ -58,7 +58,7 @@ namespace VisualInstaller.Tests.InnoSetup
         {
             Assert.Equal(new[] { "STRING_LITERAL['It''s']", "STRING_LITERAL[\"a\"\"b\"]", "NUMBER[$1F]", "FLOAT[2.5]", "NUMBER[#13]", "NUMBER[10]", "FLAG[64bit]" },
                 Scan("'It''s' \"a\"\"b\" $1F 2.5 #13 10 64bit"));
-            Assert.Equal(new[] { "DEFINE[#define]", "IDENTIFIER[public]", "IDENTIFIER[Name]", "STRING_LITERAL[\"x\"]", "PREPROCESSOR[#include]", "STRING_LITERAL[\"a.iss\"]" },
+            Assert.Equal(new[] { "DEFINE[#define]", "IDENTIFIER[public]", "IDENTIFIER[Name]", "STRING_LITERAL[\"x\"]", "PREPROCESSOR[#include \"a.iss\"]" },
                 Scan("#define public Name \"x\"", "  #include \"a.iss\""));
             Assert.Equal(new[] { "COMMENT_LINE[// note]" }, Scan("// note"));
         }

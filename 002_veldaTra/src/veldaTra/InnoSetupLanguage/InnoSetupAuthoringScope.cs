@@ -105,8 +105,9 @@ namespace veldaTra.InnoSetupLanguage
                         veldaTra.InnoSetupProject.InnoSetupDropDownMember InnoSetupDDM = null;
                         // Each entry is cast with as and then dereferenced, so the list must hold
                         // only InnoSetupDropDownMember items or this throws a
-                        // NullReferenceException.
-                        for (int i = 0; i < mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
+                        // NullReferenceException. With the navigation bars turned off there are
+                        // no entries.
+                        for (int i = 0; mInnoSetupLanguageSevice.mNavigationBars != null && i < mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
                         {
                             InnoSetupDDM = mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers[i] as veldaTra.InnoSetupProject.InnoSetupDropDownMember;
                             string name = TInfo.Name;
@@ -217,9 +218,10 @@ namespace veldaTra.InnoSetupLanguage
                     // decide which variables and parameters are visible at the caret.
                     bool isLocalScope = InnoSetupLanguageFormatHelper.IsLineInsideOfLocalScope(tstBuffer, mInnoSetupLanguageSevice.CodeSectionLine, line, out tSpan);
 
-                    // Script-level symbols are offered only below the [Code] section line; above
-                    // it, only section keywords, parameters, flags and constants apply.
-                    if (line > mInnoSetupLanguageSevice.CodeSectionLine)
+                    // Script-level symbols are offered only below the [Code] section line, and
+                    // only with the navigation bars that list them; above it, only section
+                    // keywords, parameters, flags and constants apply.
+                    if (line > mInnoSetupLanguageSevice.CodeSectionLine && mInnoSetupLanguageSevice.mNavigationBars != null)
                     {
                         veldaTra.InnoSetupProject.MemberDeclarations procFunc = new veldaTra.InnoSetupProject.MemberDeclarations(mInnoSetupLanguageSevice);
                         veldaTra.InnoSetupProject.MemberDeclarations tmpVariables = new veldaTra.InnoSetupProject.MemberDeclarations(mInnoSetupLanguageSevice);
@@ -462,7 +464,8 @@ namespace veldaTra.InnoSetupLanguage
             // We have to loop user defined and xml based
             veldaTra.InnoSetupProject.InnoMethods returnMethods = new veldaTra.InnoSetupProject.InnoMethods();
             veldaTra.InnoSetupProject.InnoSetupDropDownMember ddmember = null;
-            for (int i = 0; i < mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
+            // user routines are those of the navigation bars, none when they are turned off
+            for (int i = 0; mInnoSetupLanguageSevice.mNavigationBars != null && i < mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
             {
                 ddmember = mInnoSetupLanguageSevice.mNavigationBars.mDropDownMembers[i] as veldaTra.InnoSetupProject.InnoSetupDropDownMember;
                 if (ddmember.ImportanceToken == veldaTra.InnoSetupLanguage.Lexer.LanguageToken.FUNCTION ||

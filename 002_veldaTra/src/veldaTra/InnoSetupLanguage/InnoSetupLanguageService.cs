@@ -268,9 +268,9 @@ namespace veldaTra.InnoSetupLanguage
                     TextSpan localScopeTextSpan;
                     bool isLocalScope = InnoSetupLanguageFormatHelper.IsLineInsideOfLocalScope(buffer, CodeSectionLine, parseRequest.Line, out localScopeTextSpan);
 
-                    // This runs on every quick-info request and assumes CreateDropDownHelper has
-                    // already created mNavigationBars for this view.
-                    for (int i = 0; i < mNavigationBars.mDropDownMembers.Count; ++i)
+                    // This runs on every quick-info request over the members of the navigation
+                    // bars; with the bars turned off there are none, as in Goto.
+                    for (int i = 0; mNavigationBars != null && i < mNavigationBars.mDropDownMembers.Count; ++i)
                     {
                         currentDropDownItem = mNavigationBars.mDropDownMembers[i] as InnoSetupDropDownMember;
                         String word = tokenInfo.Name;
@@ -692,11 +692,11 @@ namespace veldaTra.InnoSetupLanguage
         }
 
         /// <summary>
-        /// This requires mNavigationBars to have been created by CreateDropDownHelper.
+        /// The scanner of the navigation bars, or one of its own when the bars are turned off.
         /// </summary>
         public Scanner GetLoadedScanner()
         {
-            return mNavigationBars.GetScanner();
+            return mNavigationBars != null ? mNavigationBars.GetScanner() : ScannerFactory.GetDefaultScanner().GetScanner();
         }
 
         public override int ValidateBreakpointLocation(IVsTextBuffer buffer, int line, int col, TextSpan[] pCodeSpan)
@@ -763,7 +763,8 @@ namespace veldaTra.InnoSetupLanguage
 
         public void FindAllReferences(string searchTerm, ref List<RefactoringResult> refResults, ref RefactoringOptions refOptions)
         {
-            if (base.LastActiveTextView == null)
+            // Without navigation bars no member is known to search for, as in Goto.
+            if (base.LastActiveTextView == null || mNavigationBars == null)
             {
                 return;
             }
@@ -910,9 +911,9 @@ namespace veldaTra.InnoSetupLanguage
 
                 if (symbolPos > -1)
                 {
-                    // A term given in the define form "{#...}" is reduced to the text after "{#"
-                    // before it is written.
-                    renameTerm = renameTerm.Substring(symbolPos + 2, renameTerm.Length - 3);
+                    // A term given in the define form "{#...}" is reduced to the text between
+                    // "{#" and the closing brace before it is written.
+                    renameTerm = renameTerm.Substring(symbolPos + 2, renameTerm.Length - symbolPos - 3);
                 }
 
                 IVsTextLines buffer = null;

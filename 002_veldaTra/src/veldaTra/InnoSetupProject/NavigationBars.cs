@@ -253,10 +253,10 @@ namespace veldaTra.InnoSetupProject
                             {
                                 var preview = new List<String>(7);
                                 // The preview holds up to three lines before and after the hit,
-                                // clipped at line 0 and at endLine. That is at most 7 lines,
-                                // matching the capacity. A hit on line 1 gives lines 0..4, shown
-                                // as "1:" to "5:".
-                                for (int k = Math.Max(i - 3, 0), n = Math.Min(i + 3, endLine); k <= n; ++k)
+                                // clipped at line 0 and at the line before endLine. That is at
+                                // most 7 lines, matching the capacity. A hit on line 1 gives lines
+                                // 0..4, shown as "1:" to "5:".
+                                for (int k = Math.Max(i - 3, 0), n = Math.Min(i + 3, endLine - 1); k <= n; ++k)
                                 {
                                     textLines.GetLengthOfLine(k, out len);
                                     textLines.GetLineText(k, 0, k, len, out line);
@@ -338,21 +338,10 @@ namespace veldaTra.InnoSetupProject
                             string type = GetVariableTypeFromLine(line);
                             string[] items = GetVariables(GetIdentifierFromLine(line, start, end), lineIndex, start, out TextSpan span);
 
-                            // skip all leading whitespace
-                            int skipTabs = 0;
-                            // skipTabs is used both as a string index and as a visual column.
-                            // After a tab it advances by TabSize, not by one character.
-                            while (line[skipTabs] == ' ' || line[skipTabs] == '\t')
-                            {
-                                if (line[skipTabs] == '\t')
-                                    skipTabs += mInnoSetupLanguageService.GetLanguagePreferences().TabSize;
-                                else
-                                    ++skipTabs;
-                            }
-                            span.iStartIndex = skipTabs;
-                            // The span starts after the leading whitespace. A tab counts as
-                            // TabSize columns, so one tab with TabSize 4 gives iStartIndex 4. For
-                            // a three-letter name the end index is then 6, inclusive.
+                            // The span starts where the token does: after the indent (a tab is one
+                            // character of the line) or after "var ". For a three-letter name
+                            // after one tab it is 1..3, inclusive.
+                            span.iStartIndex = start;
                             span.iEndIndex = span.iStartIndex + items[0].Length - 1;
 
                             imageIndex = GetImageIndex(lt);
@@ -376,17 +365,16 @@ namespace veldaTra.InnoSetupProject
                             {
                                 for (int i = 0; i < items.Length; ++i)
                                 {
+                                    if (i > 0)
+                                    {
+                                        // Each later name is found in the line after the end of
+                                        // the one before it.
+                                        span.iStartIndex = line.IndexOf(items[i], span.iEndIndex + 1);
+                                        span.iEndIndex = span.iStartIndex + items[i].Length - 1;
+                                    }
+
                                     if (items[i].Match_CS(search))
                                     {
-                                        if (i > 0)
-                                        {
-                                            // Each later match is shifted right by the previous
-                                            // end plus one. If items[0] spans 4..5, a match at i =
-                                            // 1 starts at 4 + 6 = 10.
-                                            span.iStartIndex = span.iStartIndex + (span.iEndIndex + 1);
-                                            span.iEndIndex = span.iStartIndex + items[i].Length - 1;
-                                        }
-
                                         InnoSetupDropDownMember newMember = new InnoSetupDropDownMember(importanceToken, lt, items[i], span, imageIndex, fontAttr);
                                         newMember.Data = type;
 
@@ -621,20 +609,9 @@ namespace veldaTra.InnoSetupProject
                             string type = GetVariableTypeFromLine(line);
                             string[] items = GetVariables(GetIdentifierFromLine(line, start, end), lineIndex, start, out TextSpan span);
 
-                            int skipTabs = 0;
-                            // This loop indexes the line directly, so the VAR branch expects at
-                            // least one character that is not a space or a tab.
-                            while (line[skipTabs] == ' ' || line[skipTabs] == '\t')
-                            {
-                                if (line[skipTabs] == '\t')
-                                    skipTabs += mInnoSetupLanguageService.GetLanguagePreferences().TabSize;
-                                else
-                                    ++skipTabs;
-                            }
-                            span.iStartIndex = skipTabs;
-                            // The same whitespace rule as in the reference scan applies. The start
-                            // is the visual column after the indent, and the end is inclusive, so
-                            // "  abc" gives 2..4.
+                            // As in the reference scan, the span starts where the token does, and
+                            // the end is inclusive, so "  abc" gives 2..4.
+                            span.iStartIndex = start;
                             span.iEndIndex = span.iStartIndex + items[0].Length - 1;
 
                             imageIndex = GetImageIndex(lt);
@@ -657,13 +634,12 @@ namespace veldaTra.InnoSetupProject
                                 // do not recreate the variable from line #0, because
                                 // it has already been created
                                 newFoundMembers = new InnoSetupDropDownMember[items.Length - 1];
+                                TextSpan varSpan = span;
                                 for (int i = 1; i < items.Length; ++i)
                                 {
-                                    TextSpan varSpan = new TextSpan();
-                                    // Each extra variable is placed three columns after the first
-                                    // item's end index. If items[0] spans 4..4, the next variable
-                                    // starts at 7, and a name of length 2 ends at 8.
-                                    varSpan.iStartIndex = span.iEndIndex + 3;
+                                    // Each extra variable is found in the line after the end of
+                                    // the one before it.
+                                    varSpan.iStartIndex = line.IndexOf(items[i], varSpan.iEndIndex + 1);
                                     varSpan.iStartLine = varSpan.iEndLine = lineIndex;
                                     varSpan.iEndIndex = varSpan.iStartIndex + items[i].Length - 1;
                                     newFoundMembers[i - 1] = new InnoSetupDropDownMember(importanceToken, lt, items[i],
@@ -1369,10 +1345,8 @@ namespace veldaTra.InnoSetupProject
                     }
                     else if (lt == LanguageToken.VAR)
                     {
-                        // Both values start at -2 so that the first pass through the loop at 1252
-                        // yields itemStart 0.
-                        int itemStart = -2;
-                        int itemEnd = -2;
+                        int itemStart = -1;
+                        int itemEnd = start;
 
                         // variable could be a statement like: "a,b,c,d: Integer"
                         string[] items = GetVariables(GetIdentifierFromLine(lineText, start, end), 0, start, out TextSpan span);
@@ -1380,12 +1354,10 @@ namespace veldaTra.InnoSetupProject
                         {
                             for (int i = 0; i < items.Length; ++i)
                             {
-                                // The offset starts at -2, so the first item covers 0..length and
-                                // each later item starts two past the previous end, which allows
-                                // for a comma and one space. For "a, bb: Integer" this gives a at
-                                // 0..1 and bb at 3..5. The ranges are compared with the caret
-                                // column, not with spans taken from the buffer.
-                                itemStart = itemEnd + 2; // we use offset...
+                                // Each name is found in the line after the one before it, the
+                                // first at the token's start. For "  a, bb: Integer" this gives a
+                                // at 2..3 and bb at 5..7, compared with the caret column.
+                                itemStart = lineText.IndexOf(items[i], itemEnd);
                                 itemEnd   = itemStart + items[i].Length;
 
                                 if (itemStart <= column && column <= itemEnd)

@@ -107,6 +107,9 @@ namespace veldaTra.InnoSetupLanguage.Lexer
                 ScanWordChars();
                 mLastWord = yytext;
                 LanguageToken directive = Word(yytext);
+                // #include "File.iss": the file the directive names is part of its token
+                if (IsWord(mLastWord, "#include"))
+                    mPosition = mSource.Length;
                 return directive == LanguageToken.DEFINE ? directive : LanguageToken.PREPROCESSOR;
             }
             if (c == '#' && (char.IsDigit(Peek(1)) || Peek(1) == '$'))
