@@ -1,0 +1,2 @@
+[Messages]
+WelcomeLabel1=Hi
