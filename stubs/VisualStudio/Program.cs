@@ -81,8 +81,32 @@ namespace VisualStudioStandIn
                 }
             }
             if (sExit)
+            {
+                CloseWindows();
                 Environment.Exit(result);
+            }
             return result;
+        }
+
+        /// <summary>
+        /// Visual Studio closing closes the windows still open, each on its own thread, before the
+        /// process ends (under Mono a window thread still running when the process ends can crash it).
+        /// </summary>
+        private static void CloseWindows()
+        {
+            foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray())
+            {
+                try
+                {
+                    form.BeginInvoke(new System.Windows.Forms.MethodInvoker(form.Close));
+                }
+                catch (InvalidOperationException)
+                {
+                    // closed meanwhile
+                }
+            }
+            System.Threading.SpinWait.SpinUntil(() => System.Windows.Forms.Application.OpenForms.Count == 0, 5000);
+            System.Threading.Thread.Sleep(100);
         }
 
         /// <summary>Words of a command; double quotes keep spaces in one word.</summary>
