@@ -201,6 +201,8 @@ int main(int argc, char **argv)
 {
     const char *script = NULL;
     char path[4096], folder[4096], full[4096], setup[8192], *slash;
+    /* a line at a time, as a console program's output, so that progress and errors keep their order */
+    setvbuf(stdout, NULL, _IOLBF, 0);
     struct stat info;
     clock_t start = clock();
     FILE *out;
