@@ -107,6 +107,31 @@ namespace VisualInstaller.Tests.NsisProject
             Assert.Equal(new[] { "No", "/P2", "", "No" }, new[] { "NoCD", "CompilerPriority", "Define", "RunInstaller" }.Select(n => Shown(page, n)));
         }
 
+        /// <summary>Issue 19: the project built by MSBuild (the template's Compile target): the page's
+        /// switches reach makensis, the tools run before and after it, then the installer it wrote.</summary>
+        [Fact]
+        public void BuildHandsThePageSwitchesToMakensisBetweenTheTools()
+        {
+            ProjectNode node = NewProject();
+            Apply(Page(node, "Release"), "Define (/D)=VER=2.0", "LaunchToolBeforeBuild=echo tool-before", "LaunchToolAfterBuild=echo tool-after",
+                "RunInstaller=Yes", "RunInstallerParameters=/S");
+            node.Save(null, 0, 0);
+            string folder = Path.GetDirectoryName(node.FileName);
+            File.WriteAllText(Path.Combine(folder, "Script.nsi"), "!ifndef VER\n!error \"no VER\"\n!endif\nOutFile \"Setup-${VER}.exe\"\nSection\nSectionEnd\n");
+            File.WriteAllText(node.FileName, File.ReadAllText(node.FileName).Replace(@"C:\Program Files (x86)\NSIS\makensis.exe", Path.Combine(VisualStudioHost.BinFolder, "NSIS", "makensis.exe")));
+
+            var msbuild = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "msbuild \"" + node.FileName + "\" /p:Configuration=Release /v:n /nodeReuse:false")
+                { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = msbuild.StandardOutput.ReadToEnd();
+            msbuild.WaitForExit();
+
+            string installer = Path.Combine(folder, "Setup-2.0.exe");
+            Assert.True(File.Exists(installer), output);
+            Assert.Contains("makensis.exe /P2 /DVER=2.0 \"", output);
+            int[] order = { output.IndexOf("tool-before"), output.IndexOf("Output: \""), output.IndexOf("tool-after"), output.IndexOf("\"" + installer + "\" /S") };
+            Assert.True(order[0] >= 0 && order.SequenceEqual(order.OrderBy(i => i)), output);
+        }
+
         [Fact]
         public void EachPropertyIsStoredAsItsMakensisSwitchAndClearedWithNo()
         {
