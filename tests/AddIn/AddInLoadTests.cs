@@ -17,7 +17,7 @@ namespace VisualInstaller.Tests.AddIn
             TestEnvironment.InstallPath.ToString();
         }
 
-        private static CommandBarPopupStandIn Menu(VisualStudioHost host)
+        internal static CommandBarPopupStandIn Menu(VisualStudioHost host)
         {
             return host.Dte.Bars.get_Item("MenuBar").ControlList.Items.OfType<CommandBarPopupStandIn>().Single(p => p.Caption == "Visual && &Installer");
         }

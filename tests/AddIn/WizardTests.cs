@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using EnvDTE;
 using Extensibility;
 using VisualStudioStandIn;
 using Xunit;
@@ -30,6 +31,26 @@ namespace VisualInstaller.Tests.AddIn
         private static string LastCall(string library)
         {
             return File.ReadAllLines(Path.Combine(TestEnvironment.InstallPath, library + ".log")).Last();
+        }
+
+        [Fact]
+        public void LibrariesEnableTheirCommandsAndMenusAtStartupAndAfterStartup()
+        {
+            var later = new VisualStudioHost(null);
+            later.LoadAddIn(ext_ConnectMode.ext_cm_AfterStartup);
+            try
+            {
+                foreach (var host in new[] { mHost, later })
+                {
+                    Assert.Equal(vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled, host.QueryStatus("WizardNSIS"));
+                    Assert.Equal(vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled, host.QueryStatus("AboutCommandInnoSetup"));
+                    Assert.All(AddInLoadTests.Menu(host).Controls.Items.OfType<CommandBarPopupStandIn>(), p => Assert.True(p.Enabled));
+                }
+            }
+            finally
+            {
+                later.Shutdown();
+            }
         }
 
         [Fact]

@@ -183,9 +183,8 @@ namespace VisualInstaller
 				mAddinInstance = (AddIn)addInInst;
 				switch (connectMode)
 				{
-					// At startup the GiW presence flags are read once. QueryStatus and
-					// CreateUserInterface rely on them, and in the other connect modes they keep
-					// their default of false.
+					// The GiW presence flags are read at startup and after startup, before the UI is
+					// built. QueryStatus and CreateUserInterface rely on them.
 					case ext_ConnectMode.ext_cm_Startup:
 						//detect installed GiW plugins
 						mIsGIWforNSISPresent = SettingsManager.Instance.IsGIWforNSISLoaded();
@@ -195,6 +194,9 @@ namespace VisualInstaller
 					// When loaded after startup the UI is built here. When loaded at startup,
 					// OnStartupComplete builds it instead.
 					case ext_ConnectMode.ext_cm_AfterStartup:
+						//detect installed GiW plugins
+						mIsGIWforNSISPresent = SettingsManager.Instance.IsGIWforNSISLoaded();
+						mIsGIWforInnoSetupPresent = SettingsManager.Instance.IsGIWforInnoSetupLoaded();
 						//create toolbars and menus
 						CreateUserInterface();
 						//show Tip of The Day
@@ -1404,9 +1406,9 @@ namespace VisualInstaller
 				visualInstallerMenuToolbarAboutInnoSetup.Style = MsoButtonStyle.msoButtonIcon;
 				//show toolbar
 				ConnectUtilities.LoadCommandBarSettings(ref mCommandToolbarInnoSetup);
-				// Only ever shows the toolbar when GiW for Inno Setup is present. When it is
-				// absent, the visibility restored from settings stands.
-				if (mIsGIWforInnoSetupPresent == true)
+				// Hides the toolbar when GiW for Inno Setup is absent. Otherwise the visibility
+				// restored from settings stands.
+				if (mIsGIWforInnoSetupPresent == false)
 					mCommandToolbarInnoSetup.Visible = mIsGIWforInnoSetupPresent;
 				//create menu
 				parentControl = (CommandBarControl)toolsCommandBar.Parent;
