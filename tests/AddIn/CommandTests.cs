@@ -101,6 +101,51 @@ namespace VisualInstaller.Tests.AddIn
             }
         }
 
+        /// <summary>
+        /// Leaving an edited page by keyboard asks to save it; Cancel keeps it shown, though the
+        /// tree's selection has moved on, and OK then saves the page shown.
+        /// </summary>
+        [Fact]
+        public void LeavingAnEditedPageAsksAndOkSavesThePageShown()
+        {
+            var host = new VisualStudioHost(null);
+            host.LoadAddIn(ext_ConnectMode.ext_cm_Startup);
+            try
+            {
+                Assert.True(host.Exec("SettingsCommandVI"));
+                var form = WaitForForm<SettingsForm>(GeneralPageLoaded);
+                var tree = (TreeView)Find(form, "treeViewPages");
+                form.BeginInvoke((MethodInvoker)(() =>
+                {
+                    ((CheckBox)Find(form, "checkBoxDarkTheme")).Checked = true;
+                    // the Down key as Windows' tree takes it: the selection moves, then AfterSelect ByKeyboard
+                    tree.SelectedNode = tree.Nodes[1];
+                    typeof(TreeView).GetMethod("OnAfterSelect", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(tree, new object[] { new TreeViewEventArgs(tree.Nodes[1], TreeViewAction.ByKeyboard) });
+                }));
+                Form prompt = null;
+                Assert.True(SpinWait.SpinUntil(() => (prompt = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Modal && f.Visible)) != null, 10000), "no prompt");
+                OnFormThread(prompt, () => { prompt.Controls.OfType<Button>().Single(b => b.Text == "Cancel").PerformClick(); return 0; });
+                var shown = OnFormThread(form, () =>
+                {
+                    var result = new { Selected = tree.SelectedNode.Text, Shown = Find(form, "checkBoxDarkTheme").Visible };
+                    form.buttonOK.PerformClick();
+                    return result;
+                });
+                Assert.Equal("Text Editor", shown.Selected);
+                Assert.True(shown.Shown);
+                Assert.True(SpinWait.SpinUntil(() => form.IsDisposed || !form.Visible, 10000), "closed");
+                Assert.True(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.DarkTheme), "saved");
+            }
+            finally
+            {
+                foreach (var open in Application.OpenForms.OfType<SettingsForm>().ToArray())
+                    open.BeginInvoke((MethodInvoker)open.Close);
+                SettingsManager.Instance.SaveBool(SettingsPath.General, SettingsValues.DarkTheme, false);
+                host.Shutdown();
+            }
+        }
+
         /// <summary>The editor pages join the tree only when licensed, so they are made here directly.</summary>
         [Theory]
         [InlineData(SettingsPath.Nsis, SettingsPath.InnoSetup)]

@@ -14,6 +14,7 @@ namespace VisualInstaller.Settings
     {
         public Theme ColorTheme;
         private List<SettingsPage> allPages;
+        private SettingsPage shownPage;
         private int pageIndex;
         private TreeView treeViewPages;
         private Panel panelSettings;
@@ -75,6 +76,7 @@ namespace VisualInstaller.Settings
         {
             panelSettings.Controls.Clear();
             panelSettings.Controls.Add(page);
+            shownPage = page;
         }
 
         /// <summary>
@@ -121,10 +123,9 @@ namespace VisualInstaller.Settings
 
         private void treeViewPages_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            // SelectedNode is treated as the page being left, and e.Node as the target.
-            if (treeViewPages.SelectedNode == null) return;
-
-            var page = GetPageByTag((PageTag)treeViewPages.SelectedNode.Tag);
+            // The page shown in the panel is the page being left, and e.Node the target (the
+            // tree's selection may already be the target, or stay there after Cancel).
+            var page = shownPage;
             if (page != null)
             {
                 if (page.WasChanged)
@@ -165,10 +166,8 @@ namespace VisualInstaller.Settings
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            // Only the selected page is saved.
-            if (treeViewPages.SelectedNode == null) return;
-
-            var page = GetPageByTag((PageTag)treeViewPages.SelectedNode.Tag);
+            // Only the page shown is saved.
+            var page = shownPage;
             if (page != null)
             {
                 page.SaveChanges();
