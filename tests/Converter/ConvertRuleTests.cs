@@ -119,13 +119,33 @@ namespace VisualInstaller.Tests.Converter
             Assert.DoesNotContain("e.txt", script);
         }
 
+        /// <summary>The registry rows of AiRegKey and IsleRegKey: only a leading '#x', '#%' or '#' marks the type.</summary>
         [Theory]
-        [InlineData(OutputProject.Nsis, "  WriteRegStr HKCU \"Software\\Contoso\\$$Cost{1}\" \"Path\" \"$INSTDIR\\bin\"\n"
+        [InlineData("#x0A0B", RegValueType.REG_BINARY, "0A0B")]
+        [InlineData("#%%PATH%", RegValueType.REG_EXPAND_SZ, "%PATH%")]
+        [InlineData("#16", RegValueType.REG_DWORD, "16")]
+        [InlineData("C#x Tools #1", RegValueType.REG_NONE, "C#x Tools #1")]
+        public void RegistryRowValuesAreTypedByTheirLeadingMarker(string data, RegValueType type, string value)
+        {
+            var row = new XmlDocument();
+            row.LoadXml("<ROW Registry='r' Root='1' Key='Software' Name='n'><td>r</td><td>1</td><td>Software</td><td>n</td><td/></ROW>");
+            row.DocumentElement.SetAttribute("Value", data);
+            row.DocumentElement.LastChild.InnerText = data;
+            var keys = new List<BaseRegKey>();
+            new AiRegKey(ref keys, row.DocumentElement);
+            new IsleRegKey(ref keys, row.DocumentElement);
+            Assert.All(keys, key => Assert.Equal(new { Type = type, Value = value }, new { key.Values[0].Type, key.Values[0].Value }));
+        }
+
+        [Theory]
+        [InlineData(OutputProject.Nsis, "  WriteRegStr HKCU \"Software\" \"Top\" \"yes\"\n"
+            + "  WriteRegStr HKCU \"Software\\Contoso\\$$Cost{1}\" \"Path\" \"$INSTDIR\\bin\"\n"
             + "  WriteRegExpandStr HKCU \"Software\\Contoso\\$$Cost{1}\" \"Data\" \"%APPDATA%\\x\"\n"
             + "  WriteRegDWORD HKCU \"Software\\Contoso\\$$Cost{1}\" \"Count\" \"7\"\n"
             + "  WriteRegBin HKCU \"Software\\Contoso\\$$Cost{1}\" \"Blob\" \"010Aff\"\n"
             + "  WriteRegStr HKLM \"Software\\Viewer\" \"\" \"1.0\"\nSectionEnd")]
-        [InlineData(OutputProject.InnoSetup, "Root: HKCU; Subkey: \"Software\\Contoso\\$Cost{{1}\"; ValueType: string; ValueName: \"Path\"; ValueData: \"{app}\\bin\"\n"
+        [InlineData(OutputProject.InnoSetup, "Root: HKCU; Subkey: \"Software\"; ValueType: string; ValueName: \"Top\"; ValueData: \"yes\"\n"
+            + "Root: HKCU; Subkey: \"Software\\Contoso\\$Cost{{1}\"; ValueType: string; ValueName: \"Path\"; ValueData: \"{app}\\bin\"\n"
             + "Root: HKCU; Subkey: \"Software\\Contoso\\$Cost{{1}\"; ValueType: expandsz; ValueName: \"Data\"; ValueData: \"%APPDATA%\\x\"\n"
             + "Root: HKCU; Subkey: \"Software\\Contoso\\$Cost{{1}\"; ValueType: dword; ValueName: \"Count\"; ValueData: \"7\"\n"
             + "Root: HKCU; Subkey: \"Software\\Contoso\\$Cost{{1}\"; ValueType: binary; ValueName: \"Blob\"; ValueData: \"01 0A ff\"\n"
@@ -136,7 +156,7 @@ namespace VisualInstaller.Tests.Converter
             // HKPU is the user's hive when the product is not installed for all users
             string script = Convert(output, AppFolder + @" } 'Registry' {
                 'HKPU' { 'Keys' {
-                    '{k}:_K1' { 'Name' = '8:Software' 'Keys' { '{k}:_K2' { 'Name' = '8:[Manufacturer]\\$Cost{1}' 'Values' {
+                    '{k}:_K1' { 'Name' = '8:Software' 'Values' { '{v}:_V0' { 'Name' = '8:Top' 'ValueTypes' = '3:1' 'Value' = '8:yes' } } 'Keys' { '{k}:_K2' { 'Name' = '8:[Manufacturer]\\$Cost{1}' 'Values' {
                         '{v}:_V1' { 'Name' = '8:Path' 'ValueTypes' = '3:1' 'Value' = '8:[TARGETDIR]bin' }
                         '{v}:_V2' { 'Name' = '8:Data' 'ValueTypes' = '3:2' 'Value' = '8:%APPDATA%\\x' }
                         '{v}:_V3' { 'Name' = '8:Count' 'ValueTypes' = '3:3' 'Value' = '3:7' }

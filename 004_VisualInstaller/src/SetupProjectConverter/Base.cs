@@ -140,12 +140,17 @@ namespace SetupProjectConverter
             var type = RegValueType.REG_NONE;
 
             string valueData = TdValue(ref keyNode, 4); // hex: "#xDATA"; dword: "#000 000 000"; string: "string"
-            if (valueData.Contains("#x"))
+            if (valueData.StartsWith("#x"))
             {
                 type = RegValueType.REG_BINARY;
                 valueData = valueData.Substring(2).Trim();
             }
-            if (valueData.IndexOf('#') > -1)
+            else if (valueData.StartsWith("#%"))
+            {
+                type = RegValueType.REG_EXPAND_SZ;
+                valueData = valueData.Substring(2);
+            }
+            else if (valueData.StartsWith("#"))
             {
                 type = RegValueType.REG_DWORD;
                 valueData = valueData.Substring(1).Trim();

@@ -159,15 +159,20 @@ namespace SetupProjectConverter
 
             RegValueType type = RegValueType.REG_NONE;
             string value = RowValue(ref keyNode, "Value");
-            // The binary test must run first. "#x0A0B" becomes REG_BINARY "0A0B", which has no '#'
-            // left for the DWORD test, while "#123" becomes REG_DWORD "123". A value with neither
-            // marker stays REG_NONE.
-            if (value.Contains("#x"))
+            // Only a leading marker counts: "#x0A0B" becomes REG_BINARY "0A0B", "#%%PATH%"
+            // REG_EXPAND_SZ "%PATH%" and "#123" REG_DWORD "123". A value with no marker stays
+            // REG_NONE.
+            if (value.StartsWith("#x"))
             {
                 type = RegValueType.REG_BINARY;
                 value = value.Substring(2).Trim();
             }
-            if (value.IndexOf('#') > -1)
+            else if (value.StartsWith("#%"))
+            {
+                type = RegValueType.REG_EXPAND_SZ;
+                value = value.Substring(2);
+            }
+            else if (value.StartsWith("#"))
             {
                 type = RegValueType.REG_DWORD;
                 value = value.Substring(1).Trim();

@@ -45,7 +45,7 @@ namespace SetupProjectConverter
 
             // set values
             XmlNode node = keyNode.SelectSingleNode("Values");
-            // When a key has values, only the values are read and any Keys child is not walked.
+            // A key's values are read first, then any Keys child is walked.
             if (node != null && node.HasChildNodes)
             {
                 // Values
@@ -63,30 +63,28 @@ namespace SetupProjectConverter
                     this.Values.Add(new RegValue(valueName, valueType, value));
                 }
 
-                // Only leaf keys are listed: those with values, or with neither values nor
-                // sub-keys. A key that only has sub-keys is represented by its descendants.
+                // Only keys with values, or with neither values nor sub-keys, are listed. A key
+                // that only has sub-keys is represented by its descendants.
                 mRegistryKeys.Add(this);
             }
-            else
+
+            // Keys
+            XmlNode keysNode = keyNode.SelectSingleNode("Keys");
+            if (keysNode != null && keysNode.HasChildNodes)
             {
                 // Keys
-                XmlNode keysNode = keyNode.SelectSingleNode("Keys");
-                if (keysNode != null && keysNode.HasChildNodes)
+                for (int n = 0; n < keysNode.ChildNodes.Count; ++n)
                 {
-                    // Keys
-                    for (int n = 0; n < keysNode.ChildNodes.Count; ++n)
-                    {
-                        XmlNode subKeyNode = keysNode.ChildNodes[n];
-                        // The result is not kept here, because the sub-key adds itself to the
-                        // shared list. Passing this.Path makes the paths accumulate down the tree.
-                        VdRegKey subKey = new VdRegKey(ref mRegistryKeys, this.Root, this.Path, subKeyNode);
-                    }
+                    XmlNode subKeyNode = keysNode.ChildNodes[n];
+                    // The result is not kept here, because the sub-key adds itself to the
+                    // shared list. Passing this.Path makes the paths accumulate down the tree.
+                    VdRegKey subKey = new VdRegKey(ref mRegistryKeys, this.Root, this.Path, subKeyNode);
                 }
-                else
-                {
-                    // sam nema ani subkeys, ani values
-                    mRegistryKeys.Add(this);
-                }
+            }
+            else if (this.Values == null)
+            {
+                // sam nema ani subkeys, ani values
+                mRegistryKeys.Add(this);
             }
         }
 
