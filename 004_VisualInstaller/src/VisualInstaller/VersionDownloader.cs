@@ -347,9 +347,9 @@ namespace VisualInstaller
                     {
                         Process.Start(Path.GetTempPath() + "vi-setup-latest.exe");
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        this.mProgressDialog.CloseDialog("Error while starting the downloaded file:\r\n" + ex.Message, 3000);
                     }
                 }
             }

@@ -78,10 +78,10 @@ namespace VisualInstaller.Settings
                 // Opens HKCU\SOFTWARE\[Wow6432Node\]calleFen\Visual & Installer\Settings, with
                 // only Settings writable. A missing intermediate key gives null, and the next call
                 // throws into the catch.
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -100,7 +100,7 @@ namespace VisualInstaller.Settings
 
                         // The sub-key is not created. If it is absent, the value is silently
                         // dropped.
-                        RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(sName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value ? 1 : 0, RegistryValueKind.DWord);
@@ -123,10 +123,10 @@ namespace VisualInstaller.Settings
         {
             try
             {
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -140,7 +140,7 @@ namespace VisualInstaller.Settings
 
                         if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
 
-                        RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(sName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value, RegistryValueKind.DWord);
@@ -162,10 +162,10 @@ namespace VisualInstaller.Settings
         {
             try
             {
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -179,7 +179,7 @@ namespace VisualInstaller.Settings
 
                         if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
 
-                        RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(sName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value, RegistryValueKind.String);
@@ -209,10 +209,10 @@ namespace VisualInstaller.Settings
             // supplies the default.
             try
             {
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -226,7 +226,7 @@ namespace VisualInstaller.Settings
 
                         if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
 
-                        RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(sName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -273,10 +273,10 @@ namespace VisualInstaller.Settings
 
             try
             {
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -290,7 +290,7 @@ namespace VisualInstaller.Settings
 
                         if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
 
-                        RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(sName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -327,10 +327,10 @@ namespace VisualInstaller.Settings
 
             try
             {
-                RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = viss.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -345,7 +345,7 @@ namespace VisualInstaller.Settings
 
                         if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
 
-                        RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(sName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -475,9 +475,9 @@ namespace VisualInstaller.Settings
             try
             {
                 // PRIMARY. skontrolujeme 32 biit machinu
-                RegistryKey SOFTWARE = Registry.LocalMachine.OpenSubKey("SOFTWARE");
-                RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey SOFTWARE = Registry.LocalMachine.OpenSubKey("SOFTWARE");
+                using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
 
                 // A missing "Path" value throws at ToString and ends up as an empty string.
                 if (viss != null)
@@ -502,9 +502,9 @@ namespace VisualInstaller.Settings
                 // Ďalej skontrolujeme pre 32 bit user verziu :(
                 try
                 {
-                    RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                    RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                    RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                    using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                    using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
+                    using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
 
                     if (viss != null)
                     {
