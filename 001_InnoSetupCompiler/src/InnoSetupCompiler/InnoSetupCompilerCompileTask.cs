@@ -335,7 +335,9 @@ namespace InnoSetupCompiler
                                 int currErrorLine = ParseErrorLineNumber(lastLine, string.Empty);
                                 string sectionName = GetSectionName(lastLine);
 
-                                if (currErrorLine > 0 && sectionName != string.Empty)
+                                // A line past the script's end lies in an included file, which
+                                // mSourceFile does not hold.
+                                if (currErrorLine > 0 && currErrorLine <= mSourceFile.Length && sectionName != string.Empty)
                                 {
                                     // For [Setup], the directive name is the text before "=" on
                                     // the failing source line; other sections use "Name: value"
@@ -430,6 +432,8 @@ namespace InnoSetupCompiler
                                         currErrorPosition = ParseErrorColumnNumber(lastButTwoLine);
                                         if (currErrorLine != 0)
                                             Log.LogError("", "", "", fileName, currErrorLine, currErrorPosition, currErrorLine, currErrorPosition, "Error on line {0}: {1}", currErrorLine, lastButOneLine);
+                                        else
+                                            Log.LogError("", "", "", fileName, 1, 1, 1, 1, lastButOneLine.Trim());
                                     }
                                 }
                                 else if (lastButOneLine.Contains(fileName))
@@ -490,9 +494,8 @@ namespace InnoSetupCompiler
                         }
                         else if (GetLastLogLine().Contains(coSpecifiedMore))
                         {
-                            // This branch does not return, so execution goes on to log a
-                            // successful compile and look for an installer.
                             Log.LogError("", "", "", fileName, 1, 1, 1, 1, "Cannot initialize Inno Setup 5 Command-Line Compiler! Please check project properties - items containing spaces must be enclosed with quotes (e.g.: \"spaced string\")!");
+                            return false;
                         }
                         else
                         {
@@ -511,9 +514,7 @@ namespace InnoSetupCompiler
                     // The installer path is whatever the final log line says. It is queued only if
                     // that line contains ".exe", and the compiler's success output is expected to
                     // end with the output file name.
-                    GetInstallerNameFromLog(ref pathInstaller);
-
-                    if (!string.IsNullOrEmpty(pathInstaller))
+                    if (GetInstallerNameFromLog(ref pathInstaller) && !string.IsNullOrEmpty(pathInstaller))
                         mInstallersToRun.Add(pathInstaller);
                 }
             }  // for each SourceFile
