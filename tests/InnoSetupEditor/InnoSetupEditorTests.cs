@@ -186,7 +186,7 @@ namespace VisualInstaller.Tests.InnoSetupEditor
             Action<FileActionForm> files = form => form.Folder = Path.Combine(folder, "files") + Path.DirectorySeparatorChar;
             Assert.Equal(new[] { "Source: \"" + Path.Combine(folder, "files") + Slash("/\\*\"; DestDir: \"{app}/\"; Flags: ;"), "" },
                 Built(AddMode.Folder, InstallerType.InnoSetup, folder, files));
-            Assert.Equal(new[] { Slash("SetOutPath \"$INSTDIR/\""), Slash("File /r \"files/\"*.*"), "" },
+            Assert.Equal(new[] { Slash("SetOutPath \"$INSTDIR/\""), Slash("File /r \"files/*.*\""), "" },
                 Built(AddMode.Folder, InstallerType.Nsis, folder, files, "checkBoxRelative=true", "checkBoxRecursive=true"));
             // listed: a line for each file, those of subfolders too when recursive
             Assert.Equal(new[] { "", Slash("Source: \"files/a.txt\"; DestDir: \"{app}/\"; Flags: ;"), Slash("Source: \"files/b.dll\"; DestDir: \"{app}/\"; Flags: ;"),
@@ -194,6 +194,30 @@ namespace VisualInstaller.Tests.InnoSetupEditor
                 Built(AddMode.Folder, InstallerType.InnoSetup, folder, files, "checkBoxRelative=true", "checkBoxListFiles=true", "checkBoxRecursive=true").OrderBy(l => l));
             Assert.Equal(new[] { "", Slash("File \"files/a.txt\""), Slash("File \"files/b.dll\""), Slash("SetOutPath \"$INSTDIR/\"") },
                 Built(AddMode.Folder, InstallerType.Nsis, folder, files, "checkBoxRelative=true", "checkBoxListFiles=true").OrderBy(l => l));
+            // Preview or OK before a folder is chosen: no line
+            Assert.Equal(new[] { "" }, Built(AddMode.Folder, InstallerType.InnoSetup, folder, form => { }, "checkBoxRelative=true"));
+            Assert.Equal(new[] { "" }, Built(AddMode.Folder, InstallerType.Nsis, folder, form => { }, "checkBoxListFiles=true"));
+        }
+
+        [Fact]
+        public void PreviewDoublesTheDialogsHeightAndHidingItHalvesItOnce()
+        {
+            using (var form = new FileActionForm(script => { }, AddMode.Folder, InstallerType.InnoSetup, TestEnvironment.Root))
+            {
+                form.Show();
+                int collapsed = form.Height;
+                Action<string> click = name => ((Button)form.Controls.Find(name, true).Single()).PerformClick();
+                VisualStudioHost.SetControl(form, "textBoxDest", "{app}/bin");
+                VisualStudioHost.SetControl(form, "checkBoxRecursive", "true");
+                Assert.Equal(collapsed, form.Height);
+                click("buttonPreview");
+                Assert.Equal(2 * collapsed, form.Height);
+                VisualStudioHost.SetControl(form, "textBoxDest", "{app}");
+                Assert.Equal(collapsed, form.Height);
+                click("buttonPreview");
+                click("buttonPreview");
+                Assert.Equal(collapsed, form.Height);
+            }
         }
 
         [Fact]

@@ -15,7 +15,8 @@ namespace calleFen.AllProjects.Extensions
 		private readonly AddMode mMode;
 		private readonly InstallerType mType;
 		private readonly string mScriptDir;
-		private bool mIsPreview;
+		// The designer's height is the expanded one, so the form starts as if the preview were shown.
+		private bool mIsPreview = true;
 
 		public List<string> Files;
 		public string Folder;
@@ -226,11 +227,13 @@ namespace calleFen.AllProjects.Extensions
 		{
 			this.buttonPreview.Text             = "&Preview ⇊";
 
+			// The form height is halved here, only while the preview is shown, and doubled in
+			// ShowPreview. The first change in InitDialog collapses the designer's expanded size.
+			if(this.mIsPreview)
+			{
+				this.Height          /= 2;
+			}
 			this.mIsPreview = false;
-			// The form height is halved here and doubled in ShowPreview, so the two must stay
-			// paired. InitDialog calls this once, so the designer height is the expanded size and
-			// the form opens collapsed.
-			this.Height          /= 2;
 		}
 
 		private void ShowPreview()
@@ -245,12 +248,16 @@ namespace calleFen.AllProjects.Extensions
 
 		/// <summary>
 		/// Builds the script text from the current fields. It returns an empty string for any mode
-		/// or type not handled. In folder mode with file listing, Folder must be set, or
-		/// Directory.GetFiles throws.
+		/// or type not handled, and in folder mode while no folder is chosen.
 		/// </summary>
 		public string BuildScript()
 		{
 			string code = string.Empty;
+
+			if(this.mMode == AddMode.Folder && string.IsNullOrEmpty(this.Folder))
+			{
+				return code;
+			}
 
 			switch(this.mType)
 			{
@@ -341,7 +348,7 @@ namespace calleFen.AllProjects.Extensions
 							{
 								// Unlisted folders produce a single wildcard File line, with /r
 								// added when Recursive is checked.
-								code += string.Format("File{0} \"{1}\"*.*", this.checkBoxRecursive.Checked ? " /r" : "", this.checkBoxRelative.Checked ? GetRelativePath(this.Folder, this.mScriptDir) : this.Folder);
+								code += string.Format("File{0} \"{1}*.*\"", this.checkBoxRecursive.Checked ? " /r" : "", this.checkBoxRelative.Checked ? GetRelativePath(this.Folder, this.mScriptDir) : this.Folder);
 								code += Environment.NewLine;
 							}
 							
@@ -431,10 +438,7 @@ namespace calleFen.AllProjects.Extensions
 
 		private void buttonPreview_Click(object sender, EventArgs e)
 		{
-			// The flag is toggled first, so it records the state that is about to be shown.
-			this.mIsPreview = !this.mIsPreview;
-
-			if(this.mIsPreview)
+			if(!this.mIsPreview)
 			{
 				this.ShowPreview();
 			}
