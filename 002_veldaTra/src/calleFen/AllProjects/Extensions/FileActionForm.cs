@@ -17,6 +17,7 @@ namespace calleFen.AllProjects.Extensions
 		private readonly string mScriptDir;
 		// The designer's height is the expanded one, so the form starts as if the preview were shown.
 		private bool mIsPreview = true;
+		private ToolTip mToolTip;
 
 		public List<string> Files;
 		public string Folder;
@@ -95,7 +96,7 @@ namespace calleFen.AllProjects.Extensions
 			}
 
 
-			var toolTip = new ToolTip()
+			var toolTip = this.mToolTip = new ToolTip()
 			{
 				AutoPopDelay = 5000,
 				InitialDelay = 1000,
@@ -179,7 +180,7 @@ namespace calleFen.AllProjects.Extensions
 
 						this.labelFiles.Text = string.Format("{0} Files selected (move mouse over for details).", this.Files.Count);
 
-						ToolTip toolTip = new ToolTip();
+						ToolTip toolTip = this.mToolTip;
 
 						toolTip.SetToolTip(this.labelFiles, null);
 
@@ -208,7 +209,7 @@ namespace calleFen.AllProjects.Extensions
 
 						this.labelFiles.Text = string.Format("{0} Folder selected (move mouse over for details).", 1);
 
-						ToolTip toolTip = new ToolTip();
+						ToolTip toolTip = this.mToolTip;
 
 						toolTip.SetToolTip(this.labelFiles, null);
 
@@ -489,7 +490,9 @@ namespace calleFen.AllProjects.Extensions
 			}
 
 			Uri folderUri = new Uri(folder);
-			return Uri.UnescapeDataString(folderUri.MakeRelativeUri(pathUri).ToString().Replace('/', Path.DirectorySeparatorChar));
+			Uri relativeUri = folderUri.MakeRelativeUri(pathUri);
+			// A file that has no path relative to the folder (another drive or share) keeps its own.
+			return relativeUri.IsAbsoluteUri ? filespec : Uri.UnescapeDataString(relativeUri.ToString().Replace('/', Path.DirectorySeparatorChar));
 		}
 
 		private void checkBoxListFiles_CheckedChanged(object sender, EventArgs e)

@@ -14,10 +14,10 @@ namespace calleFen.AllProjects.Extensions
             // like the file dialog.
             Thread thread = new Thread(() =>
             {
-                FolderBrowserDialog folder = new FolderBrowserDialog();
+                using FolderBrowserDialog folder = new FolderBrowserDialog();
                 folder.RootFolder = Environment.SpecialFolder.Desktop;
 
-                Form openDialog = new Form();
+                using Form openDialog = new Form();
                 openDialog.StartPosition = FormStartPosition.Manual;
                 openDialog.Location = this.StartupLocation;
                 openDialog.DesktopLocation = this.StartupLocation;

@@ -16,7 +16,7 @@ namespace calleFen.AllProjects.Extensions
 
             Thread thread = new Thread(() =>
             {
-                OpenFileDialog openFile = new OpenFileDialog();
+                using OpenFileDialog openFile = new OpenFileDialog();
                 openFile.Multiselect = true;
                 openFile.RestoreDirectory = true;
                 openFile.ShowHelp = true;
@@ -38,7 +38,7 @@ namespace calleFen.AllProjects.Extensions
 
                 // A zero-size form placed at StartupLocation is used as the owner, so the dialog
                 // appears near the calling form.
-                Form fileDialog = new Form();
+                using Form fileDialog = new Form();
                 fileDialog.StartPosition      = FormStartPosition.Manual;
                 fileDialog.Location           = this.StartupLocation;
                 fileDialog.DesktopLocation    = this.StartupLocation;
