@@ -47,7 +47,12 @@ namespace VisualInstaller.Tests.InnoSetupEditor
 
         private List<string> Regions()
         {
-            TextBufferStandIn buffer = mHost.OpenBuffer(Path.Combine(Samples, "Setup.iss"));
+            return Regions(Path.Combine(Samples, "Setup.iss"));
+        }
+
+        private List<string> Regions(string file)
+        {
+            TextBufferStandIn buffer = mHost.OpenBuffer(file);
             return VisualStudioHost.Tags(mHost.Taggers<IOutliningRegionTag>(buffer), buffer).Select(t => Lines(t.Span) + " " + t.Tag.CollapsedHintForm).ToList();
         }
 
@@ -103,6 +108,18 @@ namespace VisualInstaller.Tests.InnoSetupEditor
             Assert.Equal(new[] { "2-5 //region Defines", "6-9 [Setup]", "11-12 [Files]", "14-16 [Code]", "19-22 procedure Hello();", "24-27 function InitializeSetup(): Boolean;" },
                 With(SettingsPath.InnoSetup, SettingsValues.AutomaticOutlining, true, Regions));
             Assert.Equal(new[] { "2-5 //region Defines" }, With(SettingsPath.InnoSetup, SettingsValues.AutomaticOutlining, false, Regions));
+        }
+
+        [Fact]
+        public void OutliningClosesAnEmptyRegionIntoItsParent()
+        {
+            string folder = TestEnvironment.NewFolder("outline");
+            File.WriteAllText(Path.Combine(folder, "Top.iss"), "//region Top\nprocedure Foo;\nbegin\nend;\n");
+            File.WriteAllText(Path.Combine(folder, "Nested.iss"), "//region Outer\n//region Inner\n[Setup]\nAppName=x\n//endregion\n//endregion\n");
+            // a marker on the first line right above a routine: the scan for comments above it stops there
+            Assert.Equal(new[] { "2-4 procedure Foo;" }, With(SettingsPath.InnoSetup, SettingsValues.AutomaticOutlining, true, () => Regions(Path.Combine(folder, "Top.iss"))));
+            // a section right after an inner marker: the outer region stays open
+            Assert.Equal(new[] { "3-5 [Setup]", "1-6 //region Outer" }, With(SettingsPath.InnoSetup, SettingsValues.AutomaticOutlining, true, () => Regions(Path.Combine(folder, "Nested.iss"))));
         }
 
         [Fact]

@@ -223,10 +223,10 @@ namespace veldaTra.InnoSetupProject.Extensions
                             
                             // Before a procedure or function, comment lines and blank lines above
                             // it are skipped, so any leading comment block stays outside the
-                            // previous region.
+                            // previous region; the skip stops at that region's first line.
                             if (currentTag > 17)
                             {
-                                while (string.IsNullOrEmpty(str) || str.Contains("//") || str.Contains("{") || str.Contains("(*") || str.Contains("*)") || str.Contains("}"))
+                                while (lineNumber > currentRegion.StartLine && (string.IsNullOrEmpty(str) || str.Contains("//") || str.Contains("{") || str.Contains("(*") || str.Contains("*)") || str.Contains("}")))
                                 {
                                     lineNumber--;
                                     str = newSnapshot.GetLineFromLineNumber(lineNumber).GetText();
@@ -248,7 +248,8 @@ namespace veldaTra.InnoSetupProject.Extensions
                             }
                             else
                             {
-                                currentRegion = null;
+                                // A region without lines of its own is dropped; the enclosing ones stay open.
+                                currentRegion = currentRegion.PartialParent;
                             }
                         }
                     }
@@ -284,7 +285,7 @@ namespace veldaTra.InnoSetupProject.Extensions
                         }
                         else
                         {
-                            currentRegion = null;
+                            currentRegion = currentRegion.PartialParent;
                         }
                     }
                 }
