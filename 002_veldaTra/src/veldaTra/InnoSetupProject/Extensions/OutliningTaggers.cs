@@ -162,12 +162,8 @@ namespace veldaTra.InnoSetupProject.Extensions
                 return;
             }
 
-            // Edits that stay within a line cannot move region boundaries, so no reparse is
-            // needed.
-            if (e.Changes.IncludesLineChanges)
-            {
-                ReparseText();
-            }
+            // Any edit can add or remove a marker or header, within a line too.
+            ReparseText();
         }
 
         void ReparseText()
@@ -340,12 +336,12 @@ namespace veldaTra.InnoSetupProject.Extensions
                     changeEnd = removed[removed.Count - 1].End;
                 }
 
-                if (newSpans.Count > 0)
+                if (newSpanCollection.Count > 0)
                 {
-                    changeStart = Math.Min(changeStart, newSpans[0].Start);
-                    // The new spans are not normalized, so the first and last give the range only
-                    // as far as the regions come out in line order.
-                    changeEnd = Math.Max(changeEnd, newSpans[newSpans.Count - 1].End);
+                    // The new spans come out in the order their regions close; the normalized
+                    // collection's first and last give the whole range.
+                    changeStart = Math.Min(changeStart, newSpanCollection[0].Start);
+                    changeEnd = Math.Max(changeEnd, newSpanCollection[newSpanCollection.Count - 1].End);
                 }
 
                 
