@@ -165,8 +165,8 @@ namespace veldaTra.InnoSetupLanguage
 				}
 				else if (currentToken.LanguageToken == LanguageToken.UNDEFINED)
 				{
-					// After a comma the whole line is rescanned from column 0 to recover both the
-					// method name and how many commas precede the caret.
+					// After a comma the line is rescanned from column 0 up to the caret to recover
+					// both the call open there and how many of its commas precede the caret.
 					if (currentToken.Name == ",")
 					{
 						Scanner scanner = mInnoSetupLanguageService.GetLoadedScanner();
@@ -175,6 +175,8 @@ namespace veldaTra.InnoSetupLanguage
 						int end;
 						int parameterNumber = 0;
 						string functionName = String.Empty;
+						// The calls around the one being read, each with its commas so far.
+						var outerCalls = new Stack<KeyValuePair<string, int>>();
 
 						bool leftParenthesisFound = false;
 						scanner.SetSource(line, 0);
@@ -188,12 +190,16 @@ namespace veldaTra.InnoSetupLanguage
 							int identifierEnd = end;
 
 							tok = (LanguageToken)scanner.GetNext(ref state, out start, out end);
+							if (start >= request.Col)
+								break;
 
 							if (tok == LanguageToken.LEFT_PARENTHESIS)
 							{
-								// Each left parenthesis replaces the name, so the name used is the
-								// one before the last '(' met before a ')' or the line end.
+								// A call inside another one: the outer call waits until its ')'.
+								if (leftParenthesisFound)
+									outerCalls.Push(new KeyValuePair<string, int>(functionName, parameterNumber));
 								functionName = NavigationBars.GetIdentifierFromLine(line, identifierStart, identifierEnd);
+								parameterNumber = 0;
 								leftParenthesisFound = true;
 							}
 							else if (tok == LanguageToken.UNDEFINED && leftParenthesisFound != false)
@@ -203,9 +209,18 @@ namespace veldaTra.InnoSetupLanguage
 									parameterNumber++;
 							}
 							else if (tok == LanguageToken.RIGHT_PARENTHESIS)
-								break;
+							{
+								// The call is closed; the one around it, if any, goes on.
+								leftParenthesisFound = outerCalls.Count > 0;
+								if (leftParenthesisFound)
+								{
+									KeyValuePair<string, int> outer = outerCalls.Pop();
+									functionName = outer.Key;
+									parameterNumber = outer.Value;
+								}
+							}
 						}
-						// With no parenthesis on the line there is no call to describe, and
+						// With no call open at the caret there is none to describe, and
 						// execution falls through to dismissal.
 						if (leftParenthesisFound)
 						{
