@@ -36,7 +36,7 @@ namespace veldaTra.InnoSetupProject
         /// </summary>
         public void FillParam(int parameter, out string name, out string display, out string description)
         {
-            if (parameter > GetParamsCount())
+            if (parameter >= GetParamsCount())
             {
                 name = "!";
                 display = "!";
