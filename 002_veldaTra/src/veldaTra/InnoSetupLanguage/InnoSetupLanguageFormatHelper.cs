@@ -541,9 +541,8 @@ namespace veldaTra.InnoSetupLanguage
 
                         if (innerIdx > -1)
                         {
-                            // Skips the ';' and one more character, which assumes a single space
-                            // follows the semicolon.
-                            temp = temp.Substring(innerIdx + 2).Trim();
+                            // Skips the ';'; a line that is only ';' gives an empty line.
+                            temp = temp.Substring(innerIdx + 1).Trim();
                         }
 
                         commentMethod += temp + "\n";
