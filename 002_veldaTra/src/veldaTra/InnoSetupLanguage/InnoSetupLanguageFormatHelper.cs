@@ -950,16 +950,18 @@ namespace veldaTra.InnoSetupLanguage
                 if (-1 < index)
                 {
                     string sub = tempLine.Substring(index + defineSymbol.Length).Trim();
-                    // The value is cut at the first ';' and then at the first '/'. For example,
-                    // #define AppName "Tool" ; name gives "Tool" with its quotes.
-                    index = sub.IndexOf(";");
+                    // The value is cut at the first ';' and then at the first '/' after its quoted
+                    // string, if it starts with one. For example, #define AppName "Tool" ; name
+                    // gives "Tool" with its quotes, and #define Url "http://a/b" the whole address.
+                    int from = sub.StartsWith("\"") ? Math.Max(0, sub.IndexOf('"', 1)) : 0;
+                    index = sub.IndexOf(";", from);
 
                     if (-1 < index)
                     {
                         return sub.Substring(0, index).Trim();
                     }
 
-                    index = sub.IndexOf("/");
+                    index = sub.IndexOf("/", from);
                     if (-1 < index)
                     {
                         return sub.Substring(0, index).Trim();

@@ -312,7 +312,7 @@ namespace veldaTra.InnoSetupLanguage
                             String defineConst = "{#" + currentDropDownItem.Label + "}";
 
                             // Search for a symbol or const especified, example: {#MyAppName} or MyAppName
-                            if (word.Contains(defineConst) || word.Contains(currentDropDownItem.Label))
+                            if (word.Contains(defineConst) || word == currentDropDownItem.Label)
                             {
                                 string comment = InnoSetupLanguageFormatHelper.GetCommentForFunction(ref buffer, currentDropDownItem.Span.iStartLine - 1, true);
                                 string symbolComment = InnoSetupLanguageFormatHelper.GetCommentForVariable(ref buffer, currentDropDownItem.Span.iStartLine, true);
