@@ -119,6 +119,15 @@ namespace VisualInstaller.Tests.InnoSetupNavigation
         }
 
         [Fact]
+        public void ARoutineWhoseParametersHaveNoTypeYetIsListed()
+        {
+            var host = InnoSetupLanguageServiceTests.Editing("[Code]\nprocedure Hello(Name);\nbegin\nend;\n");
+            InnoSetupLanguageServiceTests.BehindTheCheck(host);
+            host.DropdownBar.Synchronize((IVsTextView)host.View.Com, 2, 0);
+            Assert.Contains("Hello(Name);", Entries(host, 1));
+        }
+
+        [Fact]
         public void GoToDefinitionOfARoutineOrVariableAndOpenAnIncludeBesideTheScript()
         {
             var host = Editing();

@@ -838,9 +838,8 @@ namespace veldaTra.InnoSetupProject
             for (int i = 0; i < items.Length; ++i)
             {
                 string type = GetVariableTypeFromLine(items[i]);
-                // Groups with no type after ':' are skipped. The Substring call below needs a ':'
-                // in the group.
-                if (type == string.Empty || string.IsNullOrEmpty(items[i])) continue;
+                // Groups with no ':' or no type after it are skipped, as while the header is typed.
+                if (type == string.Empty || string.IsNullOrEmpty(items[i]) || items[i].IndexOf(':') < 0) continue;
 
                 string shrink = items[i].Substring(0, items[i].IndexOf(':')).Trim();
                 string[] varz = shrink.Split(new char[] { ',' });
