@@ -124,6 +124,20 @@ namespace VisualInstaller.Tests.InnoSetupProject
         }
 
         [Fact]
+        public void AnotherConfigurationChosenOnThePageShowsAndKeepsItsOwnValues()
+        {
+            ProjectNode node = NewProject();
+            SettingsPage page = Page(node, "Release");
+            Apply(page, Names, Values);
+            // the user picks Debug in the page's configuration list: the page is bound again
+            page.SetObjects(1, new object[] { new ProjectConfig(node, "Debug") });
+            Assert.Equal(Enumerable.Repeat("", 12).Concat(new[] { "No", "" }), Shown(page));
+            Apply(page, new[] { "IncludeFile" }, new[] { "Defs.iss" });
+            node.Save(null, 0, 0);
+            Assert.Equal(Enumerable.Repeat("", 7).Concat(new[] { "/JDefs.iss " }).Concat(Enumerable.Repeat("", 4)).Concat(new[] { "No", "" }), Group(node.FileName, "Debug"));
+        }
+
+        [Fact]
         public void BindingTrimsAndStripsOnlyTheLeadingSwitch()
         {
             string file = Path.Combine(TestEnvironment.NewFolder("innoproj"), "Hand.innoproj");

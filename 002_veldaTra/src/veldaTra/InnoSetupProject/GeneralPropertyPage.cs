@@ -215,11 +215,14 @@ namespace veldaTra.InnoSetupProject
         }
         /// <summary>
         /// Loads each stored value and strips the switch prefix and trailing space that
-        /// ApplyChanges adds, so the grid shows only the user's part.
+        /// ApplyChanges adds, so the grid shows only the user's part. A value the configuration
+        /// does not hold is empty, not the one of the configuration bound before.
         /// </summary>
         protected override void BindProperties()
         {
             string propertyValue = string.Empty;
+            output = baseFileName = signTool = symbol = option = parseOption = include = includeFile = inlineStart = inlineEnd = null;
+            launchToolBeforeBuild = launchToolAfterBuild = runInstallerParameters = null;
 
             propertyValue = Override_GetProjectProperty("CompilerOutput", true);
             if (!string.IsNullOrEmpty(propertyValue))
