@@ -101,7 +101,7 @@ namespace veldaTra.InnoSetupLanguage
                         tokenInfo.Type = TokenType.Keyword;
 						// A TYPE token may hold "name=value". If the part before '=' is a known
 						// keyword, only that part is colored. For example, "Source=x" at startPos
-						// 4 gives i = 6 and EndIndex = 10.
+						// 4 gives i = 6 and EndIndex = 9, inclusive.
 						int i = mScanner.yytext.IndexOf('=');
 						// With i == 0 the keyword would be empty, and with -1 there is no '=', so
 						// the full span is kept in both cases.
@@ -111,7 +111,7 @@ namespace veldaTra.InnoSetupLanguage
 							if (mScanner.LanguageTokenProvider.GetTokenFromIdentifier(keyword) == Lexer.LanguageToken.KEYWORD)
 							{
 								tokenInfo.StartIndex = startPos;
-								tokenInfo.EndIndex = startPos + keyword.Length;
+								tokenInfo.EndIndex = startPos + keyword.Length - 1;
 							}
 						}
 						break;

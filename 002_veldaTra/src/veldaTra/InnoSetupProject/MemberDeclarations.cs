@@ -194,7 +194,7 @@ namespace veldaTra.InnoSetupProject {
 
       Trace.WriteLine(String.Format("[InnoSetupProject] Declarations loaded"));
 
-      TextReader textReader = new StreamReader(reader);
+      using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
 
       while ((line = textReader.ReadLine()) != null) {
@@ -333,7 +333,7 @@ namespace veldaTra.InnoSetupProject {
         return;
       }
       Trace.WriteLine(String.Format("[InnoSetupProject] Sections Declarations loaded"));
-      TextReader textReader = new StreamReader(reader);
+      using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
       // Parameters and flags that appear before any section header are tagged as Files.
       DisplayTokenInSection tokenInSection = DisplayTokenInSection.Files;
@@ -539,7 +539,7 @@ namespace veldaTra.InnoSetupProject {
         return;
       }
       Trace.WriteLine(String.Format("[InnoSetupProject] TObjects loaded"));
-      TextReader textReader = new StreamReader(reader);
+      using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
       bool classFound = false;
       String className = null;

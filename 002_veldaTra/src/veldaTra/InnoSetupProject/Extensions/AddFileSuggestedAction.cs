@@ -67,8 +67,8 @@ namespace veldaTra.InnoSetupProject.Extensions
 		public AddFileSuggestedAction(ITrackingSpan span, string scriptFile)
 		{
 			this.mTrackingSpan = span;
-			// The snapshot taken at creation fixes the insert position. Later edits are mapped by
-			// the tracking span when the end point is resolved against this snapshot.
+			// The insert position is the span's end resolved in the buffer's snapshot at insertion,
+			// so edits made meanwhile are mapped by the tracking span.
 			this.mSnapshot = span.TextBuffer.CurrentSnapshot;
 			this.mScriptFile = scriptFile;
 		}
@@ -100,7 +100,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 				// The leading newline starts the inserted text on its own line after the span end.
 				// Empty output inserts nothing.
 				script = Environment.NewLine + script;
-				this.mTrackingSpan.TextBuffer.Insert(this.mTrackingSpan.GetEndPoint(this.mSnapshot).Position, script);
+				this.mTrackingSpan.TextBuffer.Insert(this.mTrackingSpan.GetEndPoint(this.mTrackingSpan.TextBuffer.CurrentSnapshot).Position, script);
 			}
 		}
 

@@ -48,9 +48,8 @@ namespace veldaTra.InnoSetupProject.Extensions
 		public AddFolderSuggestedAction(ITrackingSpan span, string scriptFile)
 		{
 			mTrackingSpan = span;
-			// The snapshot is captured at construction so the insertion point is the header's end
-			// as it stood when the light bulb was built, mapped forward through later edits by the
-			// tracking span.
+			// The insertion point is the header's end in the buffer as it is when the dialog
+			// inserts, mapped through later edits by the tracking span.
 			mSnapshot = span.TextBuffer.CurrentSnapshot;
 			mScriptFile = scriptFile;
 		}
@@ -86,7 +85,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 				// instead of joining the header text.
 				script = Environment.NewLine + script;
 
-				mTrackingSpan.TextBuffer.Insert(mTrackingSpan.GetEndPoint(mSnapshot).Position, script);
+				mTrackingSpan.TextBuffer.Insert(mTrackingSpan.GetEndPoint(mTrackingSpan.TextBuffer.CurrentSnapshot).Position, script);
 			}
 		}
 
