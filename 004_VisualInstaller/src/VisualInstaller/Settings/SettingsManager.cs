@@ -483,12 +483,10 @@ namespace VisualInstaller.Settings
                 if (viss != null)
                 {
                     path = viss.GetValue("Path").ToString();
-                    // Appending "\" and then collapsing "\\" turns both "C:\Tools" and "C:\Tools\"
-                    // into "C:\Tools\".
-                    path += "\\";
-
-                    //cleanup
-                    path = path.Replace(@"\\", @"\");
+                    // A backslash is appended unless one is already there: "C:\Tools" and
+                    // "C:\Tools\" both give "C:\Tools\", and a share's "\\server\Tools" keeps its "\\".
+                    if (!path.EndsWith("\\"))
+                        path += "\\";
                 }
             }
             catch (Exception)
