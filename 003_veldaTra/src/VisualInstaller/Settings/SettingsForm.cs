@@ -31,6 +31,7 @@ namespace VisualInstaller.Settings
         }
 
         private List<SettingsPage> allPages;
+        private SettingsPage shownPage;
         private int pageIndex;
 
         /// <summary>
@@ -86,6 +87,7 @@ namespace VisualInstaller.Settings
         {
             panelSettings.Controls.Clear();
             panelSettings.Controls.Add(page);
+            shownPage = page;
         }
 
 
@@ -136,15 +138,13 @@ namespace VisualInstaller.Settings
         }
 
         /// <summary>
-        /// The page checked for unsaved changes belongs to the tree's selected node, while the page
-        /// shown belongs to the clicked node e.Node.
+        /// The page checked for unsaved changes is the page shown in the panel, the page being left
+        /// (the tree's selection may already be the target, or stay there after Cancel), while the
+        /// page shown next belongs to the clicked node e.Node.
         /// </summary>
         private void treeViewPages_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            if (treeViewPages.SelectedNode == null)
-                return;
-
-            SettingsPage currentPage = GetPageByTag((PageTag)treeViewPages.SelectedNode.Tag);
+            SettingsPage currentPage = shownPage;
 
             if (currentPage != null)
             {
@@ -182,14 +182,11 @@ namespace VisualInstaller.Settings
         }
 
         /// <summary>
-        /// Only the selected node's page is saved; other pages are left as they are.
+        /// Only the page shown is saved; other pages are left as they are.
         /// </summary>
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            if (treeViewPages.SelectedNode == null)
-                return;
-
-            SettingsPage currentPage = GetPageByTag((PageTag)treeViewPages.SelectedNode.Tag);
+            SettingsPage currentPage = shownPage;
             if (currentPage != null)
             {
                 currentPage.SaveChanges();
