@@ -148,6 +148,19 @@ namespace VisualInstaller.Tests.Nsis
         }
 
         [Fact]
+        public void QuickInfoCommentIsTheCommentBlockAboveTheDeclaration()
+        {
+            // ten ';' lines above A, a /* */ block of ten lines above B, a stray */ ten code lines below it
+            var host = Editing("Name \"x\"\n" + string.Concat(Enumerable.Range(1, 10).Select(i => "; note " + i + "\n")) + "Function A\nFunctionEnd\n"
+                + "/* first\n" + string.Concat(Enumerable.Range(2, 8).Select(i => i + "\n")) + "last */\nFunction B\nFunctionEnd\n"
+                + string.Concat(Enumerable.Repeat("  Nop\n", 10)) + "*/\nFunction C\nFunctionEnd\n");
+            IVsTextLines lines = host.Buffer;
+            Assert.Equal(string.Join("\n", Enumerable.Range(1, 10).Select(i => "note " + i)), NSISLanguageFormatHelper.GetCommentForFunction(ref lines, 10));
+            Assert.Equal("first\n2\n3\n4\n5\n6\n7\n8\n9\nlast", NSISLanguageFormatHelper.GetCommentForFunction(ref lines, 22));
+            Assert.Null(NSISLanguageFormatHelper.GetCommentForFunction(ref lines, 35));
+        }
+
+        [Fact]
         public void DeclarationsLoadKeywordsWithParameterTips()
         {
             var declarations = new MemberDeclarations(null);

@@ -175,8 +175,10 @@ namespace veldaTra.NSISLanguage
                 int start = mMaxCommentLines - 1;
                 while (!NSISLanguageFormatHelper.IsStartComment(line_contents[start--]))
                 {
-                    if (start == 0)
+                    // slot 0 checked too; with no comment start in reach nothing is extracted
+                    if (start < 0)
                     {
+                        start = mMaxCommentLines - 1;
                         break;
                     }
                 }
@@ -217,9 +219,9 @@ namespace veldaTra.NSISLanguage
 
                 // we search a comment start and keep count; maximum will be "mMaxCommentLines" evaluation loops
                 int start = mMaxCommentLines - 1;
-                // Walks up while the lines hold ';' or '#'. There is no lower bound, so ten
-                // comment lines in a row run past index 0.
-                while (NSISLanguageFormatHelper.IsSlashComment(line_contents[start]))
+                // Walks up while the lines hold ';' or '#', down to index 0 at most: ten comment
+                // lines in a row are all taken.
+                while (start >= 0 && NSISLanguageFormatHelper.IsSlashComment(line_contents[start]))
                 {
                     start--;
                 }
