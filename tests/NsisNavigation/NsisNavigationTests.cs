@@ -107,6 +107,36 @@ namespace VisualInstaller.Tests.NsisNavigation
         }
 
         [Fact]
+        public void WithTheBarsOffQuickInfoCompletionParameterInfoAndReferencesGoOnWithoutThem()
+        {
+            string file = Path.Combine(TestEnvironment.NewFolder("nobars"), "Setup.nsi");
+            File.WriteAllText(file, "Var Counter\nSection\n  StrCpy $Counter 0\n  MessageBox\nSectionEnd\n");
+            var host = new VisualStudioHost(null);
+            host.LoadPackage("veldaTra.NSISProject");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\VisualStudio\17.0\Text Editor\NSIS Language"))
+            {
+                key.SetValue("Dropdown Bar", 0);
+                host.Edit(file);
+                key.DeleteValue("Dropdown Bar");
+            }
+            // behind the licence check: the keyword declarations it guards
+            var service = host.LanguageServiceFor(file);
+            ((veldaTra.NSISProject.MemberDeclarations)service.GetType().GetField("mMemberDeclarations", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service)).LoadAllDeclarations();
+
+            TextSpan span;
+            Assert.StartsWith("StrCpy user_var", host.Parse(ParseReason.QuickInfo, 2, 3).GetDataTipText(2, 3, out span));
+            Declarations declarations = host.Parse(ParseReason.CompleteWord, 2, 3).GetDeclarations((IVsTextView)host.View.Com, 2, 3, new TokenInfo(), ParseReason.CompleteWord);
+            Assert.Contains("StrCpy", Enumerable.Range(0, declarations.GetCount()).Select(declarations.GetName));
+            Assert.StartsWith("',': MessageBox mb_option_list <messagebox_text> ", host.Type(3, 12, "(MB_OK,")[1]);
+            // the script's own members are the bars': none to find references of, as Go To Definition has it
+            host.Dte.Active.MoveToLine(3);
+            host.Dte.Active.Caret += 11;
+            Program.Invoke(host, new[] { "256" });
+            Assert.Equal("No references found (Unrecognized token)", ((Label)host.ToolWindowControl("labelSearch")).Text);
+            host.ToolWindow.Window.Close();
+        }
+
+        [Fact]
         public void GoToDefinitionOfAFunctionAndOpenAnInclude()
         {
             var host = Editing(Sample);

@@ -497,9 +497,10 @@ namespace veldaTra.NSISLanguage
                             #region Member declaration from DropDownBar members
                             // The navigation-bar members describe symbols defined in the current
                             // script. When one matches, its tooltip overrides any loaded
-                            // declaration found above.
+                            // declaration found above. With the bars turned off there are none, as
+                            // in Goto.
                             NSISDropDownMember member = null;
-                            for (int i = 0; i < mNavigationBars.mDropDownMembers.Count; i++)
+                            for (int i = 0; mNavigationBars != null && i < mNavigationBars.mDropDownMembers.Count; i++)
                             {
                                 member = mNavigationBars.mDropDownMembers[i] as NSISDropDownMember;
 
@@ -814,7 +815,8 @@ namespace veldaTra.NSISLanguage
         public override TypeAndMemberDropdownBars CreateDropDownHelper(IVsTextView textView)
         {
             // The navigation bars exist only when the drop-down bar setting is on. Quick info,
-            // completion lists, Goto, references and GetLoadedScanner all read mNavigationBars.
+            // completion lists, Goto, references and GetLoadedScanner read mNavigationBars, and
+            // without it go on with what they know otherwise.
             if (NSISLanguageFormatHelper.GetDropDownBarProperty())
             {
                 mNavigationBars = new NavigationBars(this, ref textView);
@@ -887,9 +889,12 @@ namespace veldaTra.NSISLanguage
             }
         }
 
+        /// <summary>
+        /// The scanner of the navigation bars, or one of its own when the bars are turned off.
+        /// </summary>
         public Scanner GetLoadedScanner()
         {
-            return mNavigationBars.GetScanner();
+            return mNavigationBars != null ? mNavigationBars.GetScanner() : ScannerFactory.GetDefaultScanner().GetScanner();
         }
 
         /// <summary>
@@ -914,7 +919,8 @@ namespace veldaTra.NSISLanguage
         /// <param name="refOptions">References options list</param>
         public void FindAllReferences(string searchTerm, ref List<RefactoringResult> refResults, ref RefactoringOptions refOptions)
         {
-            if (LastActiveTextView == null)
+            // Without navigation bars no member is known to search for, as in Goto.
+            if (LastActiveTextView == null || mNavigationBars == null)
             {
                 return;
             }
@@ -1124,9 +1130,9 @@ namespace veldaTra.NSISLanguage
                 MemberDeclarations contextMemberDeclarations = new MemberDeclarations(mNsisLanguageSevice);
                 MemberDeclarations macroMemberDeclarations = new MemberDeclarations(mNsisLanguageSevice);
 
-                // Loop DropDownMembers
+                // Loop DropDownMembers (none with the bars turned off, as in Goto)
                 NSISDropDownMember dropDownMember = null;
-                for (int i = 0; i < mNsisLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
+                for (int i = 0; mNsisLanguageSevice.mNavigationBars != null && i < mNsisLanguageSevice.mNavigationBars.mDropDownMembers.Count; i++)
                 {
                     dropDownMember = mNsisLanguageSevice.mNavigationBars.mDropDownMembers[i] as NSISDropDownMember;
                     
