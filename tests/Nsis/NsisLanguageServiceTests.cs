@@ -93,6 +93,8 @@ namespace VisualInstaller.Tests.Nsis
             var host = Editing(Script);
             AuthoringScope scope = host.Parse(ParseReason.CompleteWord, 3, 4);
             Assert.Equal(0, scope.GetDeclarations((IVsTextView)host.View.Com, 3, 4, new TokenInfo(), ParseReason.CompleteWord).GetCount());
+            // List Members (Edit.ListMembers) lists what Complete Word lists
+            Assert.Equal(0, host.Parse(ParseReason.DisplayMemberList, 3, 4).GetDeclarations((IVsTextView)host.View.Com, 3, 4, new TokenInfo(), ParseReason.DisplayMemberList).GetCount());
             TextSpan span;
             Assert.Equal("", host.Parse(ParseReason.QuickInfo, 3, 4).GetDataTipText(3, 4, out span));
         }

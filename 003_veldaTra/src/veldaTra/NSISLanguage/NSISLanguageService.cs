@@ -389,9 +389,11 @@ namespace veldaTra.NSISLanguage
             {
                 // ********************************************************************
                 // Gets information about a Member List. Used for "Complete Word"
-                // intellisence.
+                // intellisence, and the same list for "List Members" and member select.
                 //********************************************************************
                 #region Parse reason CompleteWord
+                case ParseReason.DisplayMemberList:
+                case ParseReason.MemberSelect:
                 case ParseReason.CompleteWord:
                     // Have to initialize declarations
                     if (mIsFirstTimeCall && IsModuleEnabled())
