@@ -253,6 +253,21 @@ namespace VisualInstaller.Tests.NsisNavigation
         }
 
         [Fact]
+        public void NextAndPreviousWithEveryReferenceDeletedStayWhereTheyAre()
+        {
+            var host = FindingReferences(3, 6);
+            var tree = (TreeView)host.ToolWindowControl("treeViewReferences");
+            // every reference deleted (Windows' tree takes each out of the root; Mono's Delete leaves it)
+            References(host).Clear();
+            Program.Window(host, new[] { "buttonNext", "buttonPrev" });
+            Assert.Null(tree.SelectedNode);
+            Program.Node(host, new[] { "treeViewReferences", "0", "select" });
+            Program.Window(host, new[] { "buttonNext", "buttonPrev" });
+            Assert.Same(tree.Nodes[0], tree.SelectedNode);
+            host.ToolWindow.Window.Close();
+        }
+
+        [Fact]
         public void NextPreviousCopyAndFindWalkTheReferences()
         {
             var host = FindingReferences(3, 6);

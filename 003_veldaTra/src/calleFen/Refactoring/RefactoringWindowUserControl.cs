@@ -388,11 +388,11 @@ namespace calleFen.Refactoring
         }
         /// <summary>
         /// Steps to the next reference and wraps to the first after the last. It then navigates to
-        /// it, unless the selection is the root.
+        /// it, unless the selection is the root. With no reference listed it does nothing.
         /// </summary>
         private void buttonNext_Click(object sender, EventArgs e)
         {
-            if (this.treeViewReferences.Nodes.Count < 1)
+            if (this.treeViewReferences.Nodes.Count < 1 || this.treeViewReferences.Nodes[0].Nodes.Count < 1)
             {
                 return;
             }
@@ -416,11 +416,11 @@ namespace calleFen.Refactoring
 
         /// <summary>
         /// Steps to the previous reference. When there is no selection or the first one is passed,
-        /// it wraps to the last child by walking NextNode.
+        /// it wraps to the last child by walking NextNode. With no reference listed it does nothing.
         /// </summary>
         private void buttonPrev_Click(object sender, EventArgs e)
         {
-            if (this.treeViewReferences.Nodes.Count < 1)
+            if (this.treeViewReferences.Nodes.Count < 1 || this.treeViewReferences.Nodes[0].Nodes.Count < 1)
             {
                 return;
             }
