@@ -220,6 +220,23 @@ namespace VisualInstaller.Tests.NsisNavigation
         }
 
         [Fact]
+        public void ReferencesAfterAStringWithAVariableAreFound()
+        {
+            string file = Path.Combine(TestEnvironment.NewFolder("strings"), "Setup.nsi");
+            File.WriteAllText(file, "Var Counter\nSection\n  StrCpy $1 \"$INSTDIR\\$Counter\" $Counter\n  StrCmp \"$1\" \"\" done\ndone:\nSectionEnd\n");
+            var host = Editing(file);
+            ScanBehindTheCheck(host);
+            host.Dte.Active.MoveToLine(1);
+            host.Dte.Active.Caret += 5;
+            Program.Invoke(host, new[] { "256" });
+            Assert.Equal(new[] { "0:4", "2:23", "2:33" }, References(host).Cast<TreeNode>().Select(n => ((DropDownMember)n.Tag).Span.iStartLine + ":" + ((DropDownMember)n.Tag).Span.iStartIndex));
+            host.Dte.Active.MoveToLine(5);
+            Program.Invoke(host, new[] { "256" });
+            Assert.Equal(new[] { "3:17", "4:0" }, References(host).Cast<TreeNode>().Select(n => ((DropDownMember)n.Tag).Span.iStartLine + ":" + ((DropDownMember)n.Tag).Span.iStartIndex));
+            host.ToolWindow.Window.Close();
+        }
+
+        [Fact]
         public void RenameSkipsUncheckedReferencesAndRenamesTwoOnOneLine()
         {
             var host = FindingReferences(3, 6);

@@ -355,7 +355,9 @@ namespace veldaTra.NSISProject
                             {
                                 if (inception < 3)
                                 {
-                                    ScanLineForReference(testSource, lineIndex, search, ref foundReferences, ++inception, startIndex + 1);
+                                    ScanLineForReference(testSource, lineIndex, search, ref foundReferences, inception + 1, startIndex + 1);
+                                    // the shared scanner read the string: this line goes on after it
+                                    mScanner.SetSource(line, endIndex + 1);
                                 }
                             }
                             break;
