@@ -57,13 +57,15 @@ namespace VisualInstaller.Tests.NsisEditor
             return VisualStudioHost.Tags(mHost.Taggers<IOutliningRegionTag>(buffer), buffer).Select(t => Lines(t.Span) + " " + t.Tag.CollapsedHintForm).ToList();
         }
 
-        private List<string> Highlighted(int line, int column)
+        /// <summary>The highlights the editor gets for the lines in view, from fromLine to the end.</summary>
+        private List<string> Highlighted(int line, int column, int fromLine = 1)
         {
             TextBufferStandIn buffer = Open("Setup.nsi");
             var view = new EditorViewStandIn(buffer);
             var taggers = mHost.Taggers<ITextMarkerTag>(buffer, view);
             view.CaretStandIn.MoveTo(buffer.CurrentSnapshot.GetLineFromLineNumber(line - 1).Start + column - 1);
-            return VisualStudioHost.Tags(taggers, buffer).Select(t => Lines(t.Span).Split('-')[0] + ":" + (t.Span.Start - t.Span.Start.GetContainingLine().Start + 1)).Distinct().ToList();
+            var inView = new NormalizedSnapshotSpanCollection(new SnapshotSpan(buffer.CurrentSnapshot.GetLineFromLineNumber(fromLine - 1).Start, buffer.CurrentSnapshot.GetLineFromLineNumber(buffer.CurrentSnapshot.LineCount - 1).End));
+            return taggers.SelectMany(t => t.GetTags(inView)).Select(t => Lines(t.Span).Split('-')[0] + ":" + (t.Span.Start - t.Span.Start.GetContainingLine().Start + 1)).Distinct().ToList();
         }
 
         private List<string> Output(string text)
@@ -103,6 +105,8 @@ namespace VisualInstaller.Tests.NsisEditor
             Assert.Equal(new[] { "15:10", "4:5", "13:11", "15:19", "16:11", "29:16", "29:28" },
                 With(SettingsPath.Nsis, SettingsValues.HighlightWordUnderCursor, true, () => Highlighted(15, 10)));
             Assert.Empty(With(SettingsPath.Nsis, SettingsValues.HighlightWordUnderCursor, false, () => Highlighted(15, 10)));
+            // scrolled down: the lines in view hold matches but not the caret's word
+            Assert.Equal(new[] { "29:16", "29:28" }, With(SettingsPath.Nsis, SettingsValues.HighlightWordUnderCursor, true, () => Highlighted(15, 10, 27)));
         }
 
         [Fact]

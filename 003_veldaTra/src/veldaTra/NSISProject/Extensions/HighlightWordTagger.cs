@@ -101,13 +101,12 @@ namespace veldaTra.NSISProject.Extensions
                 currentWord = currentWord.TranslateTo(spans[0].Snapshot, SpanTrackingMode.EdgeExclusive);
             }
 
-            // Tags come only from ranges that contain the caret's word; other ranges get none,
-            // even if they hold other occurrences.
-            if (!spans.OverlapsWith(new NormalizedSnapshotSpanCollection(currentWord)))
+            // The caret's word first, when the ranges hold it (it comes again among the matches
+            // below); then every occurrence in the ranges, whether or not they hold the caret's word.
+            if (spans.OverlapsWith(new NormalizedSnapshotSpanCollection(currentWord)))
             {
-                yield break;
+                yield return new TagSpan<HighlightWordTag>(currentWord, new HighlightWordTag());
             }
-            yield return new TagSpan<HighlightWordTag>(currentWord, new HighlightWordTag());
 
             foreach (SnapshotSpan span in NormalizedSnapshotSpanCollection.Overlap(spans, wordSpans))
             {
