@@ -155,6 +155,17 @@ namespace VisualInstaller.Tests.NsisProject
         }
 
         [Fact]
+        public void SwitchingTheConfigurationOnTheOpenPageShowsThatConfigurationsValues()
+        {
+            ProjectNode node = NewProject();
+            SettingsPage page = Page(node, "Release");
+            Apply(page, "RunInstallerParameters=/S");
+            // the dialog's configuration list: Visual Studio hands the same page the other configuration
+            page.SetObjects(1, new object[] { new ProjectConfig(node, "Debug") });
+            Assert.Equal("", Shown(page, "RunInstallerParameters"));
+        }
+
+        [Fact]
         public void BindingReadsSwitchesWrittenByHandAndDefaultsMissingOnes()
         {
             string folder = TestEnvironment.NewFolder("nsisproj");

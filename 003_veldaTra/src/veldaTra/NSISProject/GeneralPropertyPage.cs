@@ -371,11 +371,13 @@ namespace veldaTra.NSISProject
             //Run installer parameters
             tbVal = assert_GetProjectProperty("RunInstallerParameters");
 
-            // When the property is empty, no assignment happens and the field keeps its earlier
-            // value.
             if (!string.IsNullOrEmpty(tbVal))
             {
                 this.RunInstallerParameters = tbVal.Trim();
+            }
+            else
+            {
+                this.RunInstallerParameters = string.Empty;
             }
         }
 
