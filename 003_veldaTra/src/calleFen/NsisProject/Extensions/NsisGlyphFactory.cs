@@ -24,6 +24,9 @@ namespace calleFen.NsisProject.Extensions
         private SVsServiceProvider _ServiceProvider;
         private DrawingUtils _DrawingUtils;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public NsisGlyphFactory(SVsServiceProvider serviceProvider)
         {
             _ServiceProvider = serviceProvider;
@@ -48,14 +51,17 @@ namespace calleFen.NsisProject.Extensions
             {
                 // GetBitmap may return null; the call on it then throws and is caught below.
                 Bitmap drawingBitmap = _DrawingUtils.GetBitmap((tag as NsisTag).ImageIndex);
+                // The GDI bitmap is the caller's to delete once the source has copied it.
+                IntPtr hBitmap = drawingBitmap.GetHbitmap();
                 System.Windows.Controls.Image image = new System.Windows.Controls.Image()
                 {
                     Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                         drawingBitmap.GetHbitmap(),
+                                                         hBitmap,
                                                          IntPtr.Zero,
                                                          Int32Rect.Empty,
                                                          System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions())
                 };
+                DeleteObject(hBitmap);
 
                 return image;
             }
