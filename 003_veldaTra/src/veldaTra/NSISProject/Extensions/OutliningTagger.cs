@@ -173,7 +173,8 @@ namespace veldaTra.NSISProject.Extensions
                 }
 
                 // The start is pushed before the end is checked. A line that both opens and closes
-                // therefore hits the else branch below, which drops every open block.
+                // therefore hits the else branch below, which drops that block and returns to the
+                // enclosing one.
                 if (start != -1) {
                     currentRegion = new PartialRegion {Level = 2, StartLine = line.LineNumber, StartOffset = start, PartialParent = currentRegion};
                 }
@@ -194,7 +195,7 @@ namespace veldaTra.NSISProject.Extensions
 
                         currentRegion = currentRegion.PartialParent;
                     } else {
-                        currentRegion = null;
+                        currentRegion = currentRegion.PartialParent;
                     }
                 }
             }
