@@ -81,12 +81,12 @@ namespace VisualInstaller.Settings
         {
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
                 // Only the last key is opened for writing, because SetValue needs a writable
                 // handle while the parent keys are only traversed.
-                var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
 
                 if (settingsKey != null)
                 {
@@ -107,7 +107,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
                         if (innerSubKey != null)
                         {
                             innerSubKey.SetValue(key.ToString(), value ? 1 : 0, RegistryValueKind.DWord);
@@ -128,10 +128,10 @@ namespace VisualInstaller.Settings
         {
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
-                var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
 
                 if (settingsKey != null)
                 {
@@ -149,7 +149,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
                         if (innerSubKey != null)
                         {
                             innerSubKey.SetValue(key.ToString(), value, RegistryValueKind.DWord);
@@ -170,10 +170,10 @@ namespace VisualInstaller.Settings
         {
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
-                var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings", true);
 
                 if (settingsKey != null)
                 {
@@ -191,7 +191,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName, true);
                         if (innerSubKey != null)
                         {
                             innerSubKey.SetValue(key.ToString(), value, RegistryValueKind.String);
@@ -215,10 +215,10 @@ namespace VisualInstaller.Settings
 
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
-                var settingsKey = sideProfileKey.OpenSubKey("Settings");
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings");
 
                 if (settingsKey != null)
                 {
@@ -235,7 +235,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName);
                         if (innerSubKey != null)
                         {
                             subValue = innerSubKey.GetValue(key.ToString()).ToString();
@@ -280,10 +280,10 @@ namespace VisualInstaller.Settings
 
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
-                var settingsKey = sideProfileKey.OpenSubKey("Settings");
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings");
 
                 if (settingsKey != null)
                 {
@@ -300,7 +300,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName);
                         if (innerSubKey != null)
                         {
                             subValue = innerSubKey.GetValue(key.ToString()).ToString();
@@ -333,10 +333,10 @@ namespace VisualInstaller.Settings
 
             try
             {
-                var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
-                var settingsKey = sideProfileKey.OpenSubKey("Settings");
+                using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var settingsKey = sideProfileKey.OpenSubKey("Settings");
 
                 if (settingsKey != null)
                 {
@@ -353,7 +353,7 @@ namespace VisualInstaller.Settings
                         else if (path == SettingsPath.InnoSetup)
                             subKeyName = "Inno Setup";
 
-                        var innerSubKey = settingsKey.OpenSubKey(subKeyName);
+                        using var innerSubKey = settingsKey.OpenSubKey(subKeyName);
                         if (innerSubKey != null)
                         {
                             subValue = innerSubKey.GetValue(key.ToString()).ToString();
