@@ -314,6 +314,8 @@ namespace calleFen.Refactoring
                 Font rootFont = new Font(this.Font, FontStyle.Regular);
                 Brush rootBrush = new System.Drawing.SolidBrush(_colorTheme.GetColor(ThemeColor.TreeRootText));
                 e.Graphics.DrawString(e.Node.Text, rootFont, rootBrush, (float)e.Bounds.Left, (float)e.Bounds.Top);
+                rootFont.Dispose();
+                rootBrush.Dispose();
             }
             else
             {
@@ -371,6 +373,10 @@ namespace calleFen.Refactoring
 
                     // draw remaining unhighlighted part of line
                     e.Graphics.DrawString(nodeLeftLine, lineFont, lineBrush, (float)e.Bounds.Left + refWidth.Width + unrefWidth.Width, (float)e.Bounds.Top);
+                    lineFont.Dispose();
+                    lineBrush.Dispose();
+                    refFont.Dispose();
+                    refBrush.Dispose();
                 }
                 catch (Exception ex)
                 {
