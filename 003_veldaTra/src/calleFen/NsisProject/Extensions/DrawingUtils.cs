@@ -111,7 +111,10 @@ namespace calleFen.NsisProject.Extensions
             }
             catch (Exception)
             {
-
+                // not themed (and perhaps still locked): no bitmap is returned
+                if (invertedBitmap != null)
+                    invertedBitmap.Dispose();
+                invertedBitmap = null;
             }
 
             return invertedBitmap;
