@@ -124,7 +124,7 @@ namespace calleFen.NsisProject.Extensions
         {
             // This line is outside the try, so an index out of range throws to the caller.
             Bitmap drawingImage = new Bitmap(_ImageList.Images[pictureIndex]);
-            Bitmap bitmap = new Bitmap(drawingImage.Width, drawingImage.Height);
+            Bitmap bitmap = null;
 
             try
             {
@@ -142,6 +142,7 @@ namespace calleFen.NsisProject.Extensions
             }
             catch (Exception)
             {
+                drawingImage.Dispose();
                 return null;
             }
         }        
