@@ -140,7 +140,8 @@ namespace veldaTra.NSISProject
             }
 
             // A missing resource is only traced; the reader is still built on the null stream.
-            TextReader tr = new StreamReader(stream);
+            // The reader, and the stream with it, is closed at the method's end.
+            using TextReader tr = new StreamReader(stream);
             string line = String.Empty;
 
             while ((line = tr.ReadLine()) != null)
