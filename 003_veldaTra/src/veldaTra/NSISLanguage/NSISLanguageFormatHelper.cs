@@ -71,11 +71,12 @@ namespace veldaTra.NSISLanguage
                     {
                         int s, e;
                         // Inside a string, narrow the result to the variable or define at the
-                        // cursor. Its offsets are relative to the token, so start is added back.
+                        // cursor. Its offsets are relative to the token, so start is added back;
+                        // they are the delimiters around the name, so the name begins after s.
                         tokenInfo.Name = NSISLanguageFormatHelper.GetCleanIndentifierFromLine(tokenInfo.Name, column - start, out s, out e); // There might be a variable inside!
                         if (s > -1 && e > -1)
                         {
-                            tokenInfo.TextSpan.iStartIndex = s + start;
+                            tokenInfo.TextSpan.iStartIndex = s + 1 + start;
                             tokenInfo.TextSpan.iEndIndex = e + start;
                         }
                     }
