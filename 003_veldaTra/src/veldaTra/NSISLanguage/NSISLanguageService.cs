@@ -510,12 +510,10 @@ namespace veldaTra.NSISLanguage
                                 if (member.ImportanceToken == LanguageToken.VAR)
                                 {
                                     string memberLabel = string.Format("${0}", member.Label);
-                                    // Variables are matched by substring on the raw token text,
-                                    // with or without the '$'. A label that is part of a longer
-                                    // name also matches, and the first such member in list order
-                                    // is taken.
-                                    if (!currentToken.Name.Contains(memberLabel)
-                                        && !currentToken.Name.Contains(member.Label))
+                                    // Variables are matched exactly, as the other kinds are, on
+                                    // the token with its '$' stripped ("$Counter" or, inside a
+                                    // string, "Counter").
+                                    if (tokenName != member.Label)
                                     {
                                         continue;
                                     }
