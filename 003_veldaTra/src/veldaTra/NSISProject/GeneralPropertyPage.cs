@@ -310,9 +310,9 @@ namespace veldaTra.NSISProject
             {
                 this.Define = tbVal.Trim();
 
-                // This removes every "/D" in the text, not only the leading prefix, so a "/D"
-                // inside a value is dropped as well.
-                this.Define = this.Define.Replace("/D", "");                
+                // Only the leading "/D" prefix goes; a "/D" inside a value, as in a path, stays.
+                if (this.Define.StartsWith("/D"))
+                    this.Define = this.Define.Substring(2);
             }
 
             //User defined: Execute            
