@@ -157,8 +157,9 @@ namespace veldaTra.NSISLanguage
                                 // start is the first column of the token just read.
                                 char c = line[start];
 
-                                // Check if there are commas in the parameters
-                                if (c == ',')
+                                // Check if there are commas in the parameters, up to the one
+                                // just typed (those after the caret belong to later parameters)
+                                if (c == ',' && start < request.Col)
                                 {
                                     // For "Foo(a, b," this counts 2, which makes the third
                                     // parameter the current one in the tip.
