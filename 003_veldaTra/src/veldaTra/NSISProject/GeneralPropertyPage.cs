@@ -326,8 +326,9 @@ namespace veldaTra.NSISProject
             {
                 this.Execute = tbVal.Trim();
 
-                // As with Define, every "/X" in the text is removed.
-                this.Execute = this.Execute.Replace("/X", "");                
+                // As with Define, only the leading "/X" prefix goes.
+                if (this.Execute.StartsWith("/X"))
+                    this.Execute = this.Execute.Substring(2);
             }
 
             //Launch Tool Before Build
