@@ -471,9 +471,9 @@ namespace VisualInstaller.Settings
 
             try
             {
-                var userSettingsKey = Registry.LocalMachine.OpenSubKey("SOFTWARE");
-                var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                using var userSettingsKey = Registry.LocalMachine.OpenSubKey("SOFTWARE");
+                using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
 
                 if (sideProfileKey != null)
                 {
@@ -493,9 +493,9 @@ namespace VisualInstaller.Settings
             {
                 try
                 {
-                    var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
-                    var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
-                    var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
+                    using var userSettingsKey = Registry.CurrentUser.OpenSubKey("SOFTWARE");
+                    using var profilesKey = userSettingsKey.OpenSubKey(GetSubkeyPath(PackageHelpers.enUniCode));
+                    using var sideProfileKey = profilesKey.OpenSubKey(PackageHelpers.enCaption);
 
                     if (sideProfileKey != null)
                     {
