@@ -478,10 +478,10 @@ namespace VisualInstaller.Settings
                 if (sideProfileKey != null)
                 {
                     path = sideProfileKey.GetValue("Path").ToString();
-                    // The appended backslash is collapsed if one was already there. For example,
-                    // "C:\A" and "C:\A\" both become "C:\A\".
-                    path = path + "\\";
-                    path = path.Replace("\\\\", "\\");
+                    // A backslash is appended unless one is already there. For example, "C:\A" and
+                    // "C:\A\" both become "C:\A\", and a share's "\\server\A" keeps its "\\".
+                    if (!path.EndsWith("\\"))
+                        path = path + "\\";
                 }
             }
             catch (Exception)
