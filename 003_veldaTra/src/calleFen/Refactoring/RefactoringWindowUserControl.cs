@@ -496,7 +496,7 @@ namespace calleFen.Refactoring
             }
 
             TreeNode node = treeViewReferences.GetNodeAt(e.X, e.Y);
-            if (node != null)
+            if (node != null && tooltipsToolStripMenuItem.Checked)
             {
                 string currentToolTip = toolTip.GetToolTip(treeViewReferences);
                 // The tooltip is only reset when the hovered node's text differs, so moving within
@@ -513,8 +513,8 @@ namespace calleFen.Refactoring
             }
             else
             {
-                // Clearing the tooltip when the pointer is off any node hides it over empty tree
-                // space.
+                // Clearing the tooltip when the pointer is off any node, or tooltips are turned
+                // off, hides it.
                 toolTip.SetToolTip(treeViewReferences, String.Empty);
             }
         }
@@ -825,7 +825,8 @@ namespace calleFen.Refactoring
         {
             try
             {
-                this.treeViewReferences.ShowNodeToolTips = !this.treeViewReferences.ShowNodeToolTips;
+                // the menu item is checked already; the dark theme draws its own tooltips instead
+                this.treeViewReferences.ShowNodeToolTips = this.tooltipsToolStripMenuItem.Checked && !_darkTheme;
             }
             catch (Exception)
             {
