@@ -1,5 +1,6 @@
 using System;
 using AppProtector;
+using Compilers;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Build.Framework;
@@ -73,10 +74,10 @@ namespace InnoSetupCompiler
         #endregion
 
         private string[] mCleanLog;
-        private string[] mSourceFile;
+        private string[] mSourceLines;
         private string[] mSourceFiles;
-        private List<string> mOutputFile;
-        private List<string> mErrorOutputFile;
+        private List<string> mOutputLines;
+        private List<string> mErrorOutputLines;
         private List<string> mInstallersToRun;
         private Dictionary<string, string> mDefinedSymbols;
         private Dictionary<string, string[]> mSetupDirectivesXmlDoc;
@@ -231,8 +232,8 @@ namespace InnoSetupCompiler
                     else
                         IsccOptions = "/DVISUAL_INSTALLER=VISUAL_INSTALLER " + IsccOptions;
 
-                    mOutputFile = new List<string>();
-                    mErrorOutputFile = new List<string>();
+                    mOutputLines = new List<string>();
+                    mErrorOutputLines = new List<string>();
 
                     Process p = new Process();
                     p.StartInfo.FileName = PathInnoSetup;
@@ -273,19 +274,19 @@ namespace InnoSetupCompiler
                     // Standard error is appended after standard output, so any stderr lines become
                     // the last lines of mCleanLog. The checks on the last, last-but-one and
                     // last-but-two log lines below depend on this order.
-                    for (int j = 0; j < mErrorOutputFile.Count; j++)
+                    for (int j = 0; j < mErrorOutputLines.Count; j++)
                     {
-                        mOutputFile.Add(mErrorOutputFile[j]);
+                        mOutputLines.Add(mErrorOutputLines[j]);
                     }
    
                     // The captured output goes through a file and is read back so that mCleanLog
                     // holds one entry per physical line. A received line with embedded line breaks
                     // is split into separate entries.
-                    File.WriteAllLines(tempFile, mOutputFile.ToArray());
+                    File.WriteAllLines(tempFile, mOutputLines.ToArray());
                     try
                     {
                         mCleanLog = File.ReadAllLines(tempFile);
-                        mSourceFile = File.ReadAllLines(fileName);
+                        mSourceLines = File.ReadAllLines(fileName);
                         // A file name that does not exist as written is made relative to
                         // ProjectPath, so errors point at the project's own copy.
                         if (!File.Exists(fileName) && !string.IsNullOrEmpty(ProjectPath))
@@ -336,17 +337,17 @@ namespace InnoSetupCompiler
                                 string sectionName = GetSectionName(lastLine);
 
                                 // A line past the script's end lies in an included file, which
-                                // mSourceFile does not hold.
-                                if (currErrorLine > 0 && currErrorLine <= mSourceFile.Length && sectionName != string.Empty)
+                                // mSourceLines does not hold.
+                                if (currErrorLine > 0 && currErrorLine <= mSourceLines.Length && sectionName != string.Empty)
                                 {
                                     // For [Setup], the directive name is the text before "=" on
                                     // the failing source line; other sections use "Name: value"
                                     // parameters, so the text before ":" is reported instead.
-                                    // currErrorLine is 1-based, hence the "- 1" into mSourceFile.
+                                    // currErrorLine is 1-based, hence the "- 1" into mSourceLines.
                                     if (sectionName == coAllSections[0])
-                                        Log.LogError("", "", "", fileName, currErrorLine, 1, currErrorLine, 1, "Unrecognized " + sectionName + " section directive '{0}'", GetSetupDirective(mSourceFile[currErrorLine - 1]));
+                                        Log.LogError("", "", "", fileName, currErrorLine, 1, currErrorLine, 1, "Unrecognized " + sectionName + " section directive '{0}'", GetSetupDirective(mSourceLines[currErrorLine - 1]));
                                     else
-                                        Log.LogError("", "", "", fileName, currErrorLine, 1, currErrorLine, 1, "An error occurred during parsing '{0}' section - Unrecognized parameter name '{1}'", sectionName, GetParameterName(mSourceFile[currErrorLine - 1]));
+                                        Log.LogError("", "", "", fileName, currErrorLine, 1, currErrorLine, 1, "An error occurred during parsing '{0}' section - Unrecognized parameter name '{1}'", sectionName, GetParameterName(mSourceLines[currErrorLine - 1]));
 
                                     return false;
                                 }
@@ -370,7 +371,7 @@ namespace InnoSetupCompiler
                             // A compile-stage failure gives no line number, so the error is placed
                             // on the first source line that contains the section header, for
                             // example "[Files]" on line 12 gives 12.
-                            int currErrorLine = GetSectionLineNumber(sectionName, mSourceFile);
+                            int currErrorLine = GetSectionLineNumber(sectionName, mSourceLines);
 
                             if (currErrorLine > 0 && sectionName != string.Empty)
                             {
@@ -759,7 +760,7 @@ namespace InnoSetupCompiler
 
         #region Parsing Error Methods
 
-        private Object GetErrorDetail(string line)
+        private string GetErrorDetail(string line)
         {
             if (line.Contains("[ISPP]"))
             {
@@ -786,7 +787,7 @@ namespace InnoSetupCompiler
 
         }
 
-        private Object GetParameterName(string line)
+        private string GetParameterName(string line)
         {
             if (line.Contains(":"))
                 return line.Substring(0, line.IndexOf(":"));
@@ -1069,7 +1070,7 @@ namespace InnoSetupCompiler
             // Empty lines are dropped, so mCleanLog never holds blank entries from the compiler.
             if (!String.IsNullOrEmpty(outLine.Data))
             {
-                mOutputFile.Add(outLine.Data);
+                mOutputLines.Add(outLine.Data);
                 Log.LogMessage(MessageImportance.High, outLine.Data);
             }
         }
@@ -1078,7 +1079,7 @@ namespace InnoSetupCompiler
         {
             if (!String.IsNullOrEmpty(outLine.Data))
             {
-                mErrorOutputFile.Add(outLine.Data);
+                mErrorOutputLines.Add(outLine.Data);
                 Log.LogMessage(MessageImportance.High, outLine.Data);
             }
         }
@@ -1299,7 +1300,7 @@ namespace InnoSetupCompiler
 
                 if (!string.IsNullOrEmpty(engineVersion))
                 {
-                    Version compilerversion = new Version("6.2.2.0");
+                    Version compilerversion = new Version(LatestInstallerVersion.coLatestVersion);
                     if ((new Version(engineVersion) > compilerversion))
                     {
                         Log.LogWarning("", "", "", "Visual & Installer", 1, 1, 1, 1, "You are using a newer version of Inno Setup than is supported in this version of Visual & Installer. Some features may not work correctly.");
