@@ -11,7 +11,7 @@ using Xunit;
 
 namespace VisualInstaller.Tests.MSBuild
 {
-    /// <summary>Issue 3: an Inno Setup project built by the MSBuild stand-in with 001's tasks; the
+    /// <summary>Issue 3: an Inno Setup project built by the MSBuild stand-in with InnoSetupCompiler's tasks; the
     /// code behind the licence check called directly.</summary>
     public class InnoSetupProjectTests
     {
