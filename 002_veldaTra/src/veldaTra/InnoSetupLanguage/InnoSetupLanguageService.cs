@@ -24,7 +24,7 @@ using VisualInstaller.Settings;
 namespace veldaTra.InnoSetupLanguage
 {
     // This is a generic guid for the language service.
-    [Guid("F1899C18-F8A8-4CC0-A471-A440387D303A")]
+    [Guid(GuidList.guidInnoSetupLanguageService)]
     public class InnoSetupLanguageService : Microsoft.VisualStudio.Package.LanguageService
     {
         #region Fields
@@ -83,34 +83,34 @@ namespace veldaTra.InnoSetupLanguage
                 {
                     mColorableItems = new ColorableItem[]
                     {
-                        new LanguageColorableItem(Name + " - Keyword", Name + " - Keyword", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-16746284), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Comment", Name + " - Comment", COLORINDEX.CI_DARKGREEN, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-13395661), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Identifier", Name + " - Identifier", COLORINDEX.CI_SYSPLAINTEXT_FG, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-2039068), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - String", Name + " - String", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-1734562), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Keyword", Name + " - Keyword", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoKeyword_Dark), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Comment", Name + " - Comment", COLORINDEX.CI_DARKGREEN, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoComment_Dark), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Identifier", Name + " - Identifier", COLORINDEX.CI_SYSPLAINTEXT_FG, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrDkWhite), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - String", Name + " - String", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoString_Dark), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Number", Name + " - Number", COLORINDEX.CI_LIGHTGRAY, COLORINDEX.CI_USERTEXT_BK),
-                        new LanguageColorableItem(Name + " - Parameter", Name + " - Parameter", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-16746284), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Constant", Name + " - Constant", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-6270419), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Preprocessor", Name + " - Preprocessor", COLORINDEX.CI_RED, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-3397315), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Pascal", Name + " - Pascal", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-6257987), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Parameter", Name + " - Parameter", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoParam_Dark), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Constant", Name + " - Constant", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrLtMaroon), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Preprocessor", Name + " - Preprocessor", COLORINDEX.CI_RED, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoPreproc_Dark), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Pascal", Name + " - Pascal", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrLtPurple), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Section", Name + " - Section", COLORINDEX.CI_DARKGRAY, COLORINDEX.CI_USERTEXT_BK, FONTFLAGS.FF_BOLD),
-                        new LanguageColorableItem(Name + " - Flag", Name + " - Flag", COLORINDEX.CI_BLACK, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-32704), Color.Empty, FONTFLAGS.FF_DEFAULT)
+                        new LanguageColorableItem(Name + " - Flag", Name + " - Flag", COLORINDEX.CI_BLACK, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrOrange), Color.Empty, FONTFLAGS.FF_DEFAULT)
                     };
                 }
                 else
                 {
                     mColorableItems = new ColorableItem[]
                     {
-                        new LanguageColorableItem(Name + " - Keyword", Name + " - Keyword", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-16746284), Color.Empty, FONTFLAGS.FF_DEFAULT),
-                        new LanguageColorableItem(Name + " - Comment", Name + " - Comment", COLORINDEX.CI_DARKGREEN, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-13395661), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Keyword", Name + " - Keyword", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoKeyword_Light), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Comment", Name + " - Comment", COLORINDEX.CI_DARKGREEN, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoComment_Light), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Identifier", Name + " - Identifier", COLORINDEX.CI_SYSPLAINTEXT_FG, COLORINDEX.CI_USERTEXT_BK),
-                        new LanguageColorableItem(Name + " - String", Name + " - String", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-1734562), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - String", Name + " - String", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoString_Light), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Number", Name + " - Number", COLORINDEX.CI_DARKBLUE, COLORINDEX.CI_USERTEXT_BK),
-                        new LanguageColorableItem(Name + " - Parameter", Name + " - Parameter", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-16746284), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Parameter", Name + " - Parameter", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoParam_Light), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Constant", Name + " - Constant", COLORINDEX.CI_MAROON, COLORINDEX.CI_USERTEXT_BK),
-                        new LanguageColorableItem(Name + " - Preprocessor", Name + " - Preprocessor", COLORINDEX.CI_RED, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-3397315), Color.Empty, FONTFLAGS.FF_DEFAULT),
+                        new LanguageColorableItem(Name + " - Preprocessor", Name + " - Preprocessor", COLORINDEX.CI_RED, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrInnoPreproc_Light), Color.Empty, FONTFLAGS.FF_DEFAULT),
                         new LanguageColorableItem(Name + " - Pascal", Name + " - Pascal", COLORINDEX.CI_BLUE, COLORINDEX.CI_USERTEXT_BK),
                         new LanguageColorableItem(Name + " - Section", Name + " - Section", COLORINDEX.CI_BLACK, COLORINDEX.CI_USERTEXT_BK, FONTFLAGS.FF_BOLD),
-                        new LanguageColorableItem(Name + " - Flag", Name + " - Flag", COLORINDEX.CI_BLACK, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(-32704), Color.Empty, FONTFLAGS.FF_DEFAULT)
+                        new LanguageColorableItem(Name + " - Flag", Name + " - Flag", COLORINDEX.CI_BLACK, COLORINDEX.CI_USERTEXT_BK, Color.FromArgb(LanguageColorableItem.clrOrange), Color.Empty, FONTFLAGS.FF_DEFAULT)
                     };
                 }
             }
@@ -473,12 +473,12 @@ namespace veldaTra.InnoSetupLanguage
                                     // Only the first member of the object's member list is used.
                                     // Both loops then stop at the first variable whose type
                                     // resolves to a TObject.
-                                    foreach (KeyValuePair<string, KeyValuePair<string, TObjectMemberType>> obj in tObject.Members)
+                                    foreach (KeyValuePair<string, KeyValuePair<string, TObjectMemberType>> tObjectMember in tObject.Members)
                                     {
                                         mLastQuickInfo = tokenInfo;
                                         string label = string.Format("{0}: {1}\n\n{2} ({3})\n\n{4}: {5}", guessTObjectMemberAccess, declItem.Data, guessTObjectMemberAccess, LanguageToken.VAR.ToString(), parseRequest.FileName, declItem.Span.iStartLine + 1);
 
-                                        mLastQuickInfo.MemberDeclaration = new MemberDeclaration(obj.Key, 0, label, label, LanguageToken.TOBJECT, DisplayTokenInSection.Code);
+                                        mLastQuickInfo.MemberDeclaration = new MemberDeclaration(tObjectMember.Key, 0, label, label, LanguageToken.TOBJECT, DisplayTokenInSection.Code);
                                         break;
                                     }
 
@@ -648,7 +648,7 @@ namespace veldaTra.InnoSetupLanguage
         {
             get
             {
-                return ("InnoSetup Language");
+                return GuidList.nameInnoSetupLanguage;
             }
         }
 

@@ -18,7 +18,7 @@ namespace veldaTra.InnoSetupLanguage
 		private const TokenColor SectionColor = (TokenColor)10;
 		private const TokenColor FlagColor = (TokenColor)11;
 
-		private const TokenTriggers ParameterInfoTrigger = (TokenTriggers)128;
+		private const TokenTriggers ParameterInfoTrigger = TokenTriggers.Parameter;
 
 		private string mName;
         private Lexer.Scanner mScanner;
@@ -217,8 +217,8 @@ namespace veldaTra.InnoSetupLanguage
 							{
 								// the comma char is used to separate parameters.
 								tokenInfo.Trigger = tokenInfo.Trigger | TokenTriggers.ParameterNext;
-								// A comma raises both the standard ParameterNext trigger and the
-								// custom trigger together.
+								// A comma raises both the ParameterNext trigger and the Parameter
+								// trigger together.
 								tokenInfo.Trigger = tokenInfo.Trigger | ParameterInfoTrigger;
 							}
 						}
