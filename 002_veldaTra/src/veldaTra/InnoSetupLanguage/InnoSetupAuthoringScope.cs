@@ -209,7 +209,7 @@ namespace veldaTra.InnoSetupLanguage
 
                     return tmpDeclarations;
                 case ParseReason.CompleteWord:
-                    veldaTra.InnoSetupProject.MemberDeclarations mDeclarations = new veldaTra.InnoSetupProject.MemberDeclarations(mInnoSetupLanguageSevice);
+                    veldaTra.InnoSetupProject.MemberDeclarations declarations = new veldaTra.InnoSetupProject.MemberDeclarations(mInnoSetupLanguageSevice);
                     IVsTextLines tstBuffer = null;
                     view.GetBuffer(out tstBuffer);
                     TextSpan tSpan;
@@ -351,19 +351,19 @@ namespace veldaTra.InnoSetupLanguage
                         // and types, each group sorted by name on its own; the static declarations
                         // follow after these.
                         tmpVariables.SortMembersByName();
-                        for (int i = 0; i < tmpVariables.GetCount(); i++) { mDeclarations.AddDeclaration(tmpVariables.GetMember(i)); }
+                        for (int i = 0; i < tmpVariables.GetCount(); i++) { declarations.AddDeclaration(tmpVariables.GetMember(i)); }
                         tmpParameters.SortMembersByName();
-                        for (int i = 0; i < tmpParameters.GetCount(); i++) { mDeclarations.AddDeclaration(tmpParameters.GetMember(i)); }
+                        for (int i = 0; i < tmpParameters.GetCount(); i++) { declarations.AddDeclaration(tmpParameters.GetMember(i)); }
                         procFunc.SortMembersByName();
-                        for (int i = 0; i < procFunc.GetCount(); i++) { mDeclarations.AddDeclaration(procFunc.GetMember(i)); }
+                        for (int i = 0; i < procFunc.GetCount(); i++) { declarations.AddDeclaration(procFunc.GetMember(i)); }
                         tmpIncludes.SortMembersByName();
-                        for (int i = 0; i < tmpIncludes.GetCount(); i++) { mDeclarations.AddDeclaration(tmpIncludes.GetMember(i)); }
+                        for (int i = 0; i < tmpIncludes.GetCount(); i++) { declarations.AddDeclaration(tmpIncludes.GetMember(i)); }
 
                     }
 
                     #region Parse line for section data
                     veldaTra.InnoSetupProject.MemberDeclaration member = null;
-                    veldaTra.InnoSetupProject.DisplayTokenInSection DTS = InnoSetupLanguageFormatHelper.GetCurrentSectionByLine(tstBuffer, line);
+                    veldaTra.InnoSetupProject.DisplayTokenInSection caretSection = InnoSetupLanguageFormatHelper.GetCurrentSectionByLine(tstBuffer, line);
 
                     if (line > mInnoSetupLanguageSevice.CodeSectionLine)
                     {
@@ -383,13 +383,13 @@ namespace veldaTra.InnoSetupLanguage
                                 }
                                 else
                                 {
-                                    mDeclarations.AddDeclaration(member);
+                                    declarations.AddDeclaration(member);
                                 }
                             }
                         }
                         // Constants are added after all other static code members and are not
                         // sorted, so they keep the order they have in the declarations list.
-                        for (int x = 0; x < tmpConsts.GetCount(); x++) { mDeclarations.AddDeclaration(tmpConsts.GetMember(x)); }
+                        for (int x = 0; x < tmpConsts.GetCount(); x++) { declarations.AddDeclaration(tmpConsts.GetMember(x)); }
                     }
                     else
                     {
@@ -406,7 +406,7 @@ namespace veldaTra.InnoSetupLanguage
                             // Outside [Code], a member must belong to the section at the caret or
                             // to all sections; token kinds other than the five listed are only
                             // traced and left out.
-                            if (member.TokenInSection == DTS || member.TokenInSection == veldaTra.InnoSetupProject.DisplayTokenInSection.AllSections)
+                            if (member.TokenInSection == caretSection || member.TokenInSection == veldaTra.InnoSetupProject.DisplayTokenInSection.AllSections)
                             {
                                 switch (member.Token)
                                 {
@@ -432,19 +432,19 @@ namespace veldaTra.InnoSetupLanguage
                             }
                         }
                         tmpSymbols.SortMembersByName();
-                        for (int i = 0; i < tmpSymbols.GetCount(); i++) { mDeclarations.AddDeclaration(tmpSymbols.GetMember(i)); }
+                        for (int i = 0; i < tmpSymbols.GetCount(); i++) { declarations.AddDeclaration(tmpSymbols.GetMember(i)); }
                         tmpParams.SortMembersByName();
-                        for (int i = 0; i < tmpParams.GetCount(); i++) { mDeclarations.AddDeclaration(tmpParams.GetMember(i)); }
+                        for (int i = 0; i < tmpParams.GetCount(); i++) { declarations.AddDeclaration(tmpParams.GetMember(i)); }
                         tmpFlags.SortMembersByName();
-                        for (int i = 0; i < tmpFlags.GetCount(); i++) { mDeclarations.AddDeclaration(tmpFlags.GetMember(i)); }
+                        for (int i = 0; i < tmpFlags.GetCount(); i++) { declarations.AddDeclaration(tmpFlags.GetMember(i)); }
                         tmpPreproc.SortMembersByName();
-                        for (int i = 0; i < tmpPreproc.GetCount(); i++) { mDeclarations.AddDeclaration(tmpPreproc.GetMember(i)); }
+                        for (int i = 0; i < tmpPreproc.GetCount(); i++) { declarations.AddDeclaration(tmpPreproc.GetMember(i)); }
                         tmpConsts.SortMembersByName();
-                        for (int i = 0; i < tmpConsts.GetCount(); i++) { mDeclarations.AddDeclaration(tmpConsts.GetMember(i)); }
+                        for (int i = 0; i < tmpConsts.GetCount(); i++) { declarations.AddDeclaration(tmpConsts.GetMember(i)); }
                     }
                     #endregion
 
-                    return mDeclarations;
+                    return declarations;
             }
             return null;
         }
@@ -521,7 +521,7 @@ namespace veldaTra.InnoSetupLanguage
 
             veldaTra.InnoSetupProject.InnoSetupDropDownMember member = mInnoSetupLanguageSevice.mNavigationBars.GetMemberFromLineAndPosition(ref buffer, lineText, line, column);
 
-            if ((DropDownMember)member != (DropDownMember)null)
+            if (member != null)
             {
                 // if its preprocessor
                 if (member.ImportanceToken == Lexer.LanguageToken.PREPROCESSOR)
@@ -529,9 +529,9 @@ namespace veldaTra.InnoSetupLanguage
                     // First remove the define
                     string temp = member.Label.Replace("#include", "");
                     // Then the start "
-                    string temp2 = temp.Replace('"', ' ');
+                    temp = temp.Replace('"', ' ');
                     // last trim
-                    temp = temp2.Trim();
+                    temp = temp.Trim();
                     bool isCompilerInclude = false;
                     // A path starting with "compiler:" points to the compiler's own directory. The
                     // prefix is nine characters and is stripped here. Such a file is never opened

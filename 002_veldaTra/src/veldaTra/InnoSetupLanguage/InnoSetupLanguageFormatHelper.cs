@@ -60,15 +60,15 @@ namespace veldaTra.InnoSetupLanguage
                     // "Count: Integer" gives the name "Count".
                     if (type == LanguageToken.VAR)
                     {
-                        string textToken1 = source.Substring(start, end + 1 - start);
-                        int lastDot1 = textToken1.LastIndexOf(':');
-                        if (lastDot1 > -1)
+                        string textToken = source.Substring(start, end + 1 - start);
+                        int lastColon = textToken.LastIndexOf(':');
+                        if (lastColon > -1)
                         {
-                            tokenInfo.Name = textToken1.Substring(0, lastDot1).Trim();
+                            tokenInfo.Name = textToken.Substring(0, lastColon).Trim();
                         }
                         else
                         {
-                            tokenInfo.Name = textToken1.Trim();
+                            tokenInfo.Name = textToken.Trim();
                         }
 
                         tokenInfo.LanguageToken = type;
@@ -310,7 +310,7 @@ namespace veldaTra.InnoSetupLanguage
             {
                 // Errors from the text buffer are only traced. The method then returns whatever
                 // bReturn held when the error occurred.
-                Trace.WriteLine(string.Format("[InnoSetupProject] IsLineInsideOfLocalScope {0}", e.Message.ToString()));
+                Trace.WriteLine(string.Format("[InnoSetupProject] IsLineInsideOfLocalScope {0}", e.Message));
             }
 
             return bReturn;
@@ -329,15 +329,15 @@ namespace veldaTra.InnoSetupLanguage
             if (dte2 != null)
             {
                 string regRoot = dte2.RegistryRoot;
-                string regRoot2 = regRoot.Substring(regRoot.LastIndexOf('\\') + 1);
+                string hiveName = regRoot.Substring(regRoot.LastIndexOf('\\') + 1);
 
-                if (!string.IsNullOrEmpty(regRoot2))
+                if (!string.IsNullOrEmpty(hiveName))
                 {
 
                     try
                     {
                         Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
-                            "Software\\Microsoft\\VisualStudio\\" + regRoot2 + "\\Text Editor\\InnoSetup Language");
+                            "Software\\Microsoft\\VisualStudio\\" + hiveName + "\\Text Editor\\InnoSetup Language");
                         // A missing key or value, or a value that is not an integer, throws and
                         // falls to the catch. Any failure therefore means the dropdown bar is
                         // shown.
@@ -686,7 +686,7 @@ namespace veldaTra.InnoSetupLanguage
             }
             catch (Exception e)
             {
-                Trace.WriteLine(string.Format("[InnoSetupProject] IsLineInsideOfLocalScope {0}", e.Message.ToString()));
+                Trace.WriteLine(string.Format("[InnoSetupProject] IsLineInsideOfLocalScope {0}", e.Message));
             }
 
             return section;

@@ -186,7 +186,7 @@ namespace veldaTra.InnoSetupLanguage
 			}
 			catch (Exception ex)
 			{
-				Trace.WriteLine(string.Format("[InnoSetupProject] LanguageSource HandleMethodTipResponse {0}", ex.Message.ToString()));
+				Trace.WriteLine(string.Format("[InnoSetupProject] LanguageSource HandleMethodTipResponse {0}", ex.Message));
 			}
 		}
 
