@@ -224,7 +224,7 @@ namespace veldaTra.InnoSetupProject
             output = baseFileName = signTool = symbol = option = parseOption = include = includeFile = inlineStart = inlineEnd = null;
             launchToolBeforeBuild = launchToolAfterBuild = runInstallerParameters = null;
 
-            propertyValue = Override_GetProjectProperty("CompilerOutput", true);
+            propertyValue = GetConfigurationProperty("CompilerOutput", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 // Trim drops the trailing space written by ApplyChanges before the prefix is
@@ -234,70 +234,70 @@ namespace veldaTra.InnoSetupProject
                 Output = WithoutSwitch(Output, "/O");
             }
 
-            propertyValue = Override_GetProjectProperty("CompilerBaseFileName", true);
+            propertyValue = GetConfigurationProperty("CompilerBaseFileName", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 BaseFileName = propertyValue.Trim();
                 BaseFileName = WithoutSwitch(BaseFileName, "/F");
             }
 
-            propertyValue = Override_GetProjectProperty("CompilerSignTool", true);
+            propertyValue = GetConfigurationProperty("CompilerSignTool", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 SignTool = propertyValue.Trim();
                 SignTool = WithoutSwitch(SignTool, "/S");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesSymbol", true);
+            propertyValue = GetConfigurationProperty("DirectivesSymbol", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Symbol = propertyValue.Trim();
                 Symbol = WithoutSwitch(Symbol, "/D");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesOption", true);
+            propertyValue = GetConfigurationProperty("DirectivesOption", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Option = propertyValue.Trim();
                 Option = WithoutSwitch(Option, "/$");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesParseOption", true);
+            propertyValue = GetConfigurationProperty("DirectivesParseOption", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 ParseOption = propertyValue.Trim();
                 ParseOption = WithoutSwitch(ParseOption, "/P");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesInclude", true);
+            propertyValue = GetConfigurationProperty("DirectivesInclude", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 Include = propertyValue.Trim();
                 Include = WithoutSwitch(Include, "/I");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesIncludeFile", true);
+            propertyValue = GetConfigurationProperty("DirectivesIncludeFile", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 IncludeFile = propertyValue.Trim();
                 IncludeFile = WithoutSwitch(IncludeFile, "/J");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesInlineStart", true);
+            propertyValue = GetConfigurationProperty("DirectivesInlineStart", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 InlineStart = propertyValue.Trim();
                 InlineStart = WithoutSwitch(InlineStart, "/{#");
             }
 
-            propertyValue = Override_GetProjectProperty("DirectivesInlineEnd", true);
+            propertyValue = GetConfigurationProperty("DirectivesInlineEnd", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 InlineEnd = propertyValue.Trim();
                 InlineEnd = WithoutSwitch(InlineEnd, "/}");
             }
 
-            propertyValue = Override_GetProjectProperty("LaunchToolBeforeBuild", true);
+            propertyValue = GetConfigurationProperty("LaunchToolBeforeBuild", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 // Launch tool values are stored without a switch prefix, so only trimming is
@@ -305,7 +305,7 @@ namespace veldaTra.InnoSetupProject
                 LaunchToolBeforeBuild = propertyValue.Trim();
             }
 
-            propertyValue = Override_GetProjectProperty("LaunchToolAfterBuild", true);
+            propertyValue = GetConfigurationProperty("LaunchToolAfterBuild", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 LaunchToolAfterBuild = propertyValue.Trim();
@@ -313,7 +313,7 @@ namespace veldaTra.InnoSetupProject
 
             // Stored as the enum member name "Yes" or "No"; a missing or empty value falls back to
             // No.
-            propertyValue = Override_GetProjectProperty("RunInstaller", false);
+            propertyValue = GetConfigurationProperty("RunInstaller", false);
             if (string.IsNullOrEmpty(propertyValue))
             {
                 // This assigns the field directly, so the setter is bypassed and this step does
@@ -327,7 +327,7 @@ namespace veldaTra.InnoSetupProject
                 runInstaller = (YesNoType)Enum.Parse(typeof(YesNoType), propertyValue);
             }
 
-            propertyValue = Override_GetProjectProperty("RunInstallerParameters", true);
+            propertyValue = GetConfigurationProperty("RunInstallerParameters", true);
             if (!string.IsNullOrEmpty(propertyValue))
             {
                 RunInstallerParameters = propertyValue.Trim();
@@ -346,11 +346,11 @@ namespace veldaTra.InnoSetupProject
         /// The resetCache argument is ignored; every read goes to the property of the current
         /// configuration.
         /// </summary>
-        private string Override_GetProjectProperty(string propertyName, bool resetCache)
+        private string GetConfigurationProperty(string propertyName, bool resetCache)
         {
             return GetConfigProperty(mConfiguration, propertyName);
         }
-        private void Override_SetProjectProperty(string propertyName, string value)
+        private void SetConfigurationProperty(string propertyName, string value)
         {
             SetConfigProperty(mConfiguration, propertyName, value);
         }
@@ -364,121 +364,121 @@ namespace veldaTra.InnoSetupProject
         {
             if (!string.IsNullOrEmpty(Output))
             {
-                Override_SetProjectProperty("CompilerOutput", "/O" + Output + " ");
+                SetConfigurationProperty("CompilerOutput", "/O" + Output + " ");
             }
             else
             {
                 // An empty value is written as an empty string rather than skipped, so clearing a
                 // field removes its switch from the saved configuration.
-                Override_SetProjectProperty("CompilerOutput", string.Empty);
+                SetConfigurationProperty("CompilerOutput", string.Empty);
             }
             if (!string.IsNullOrEmpty(BaseFileName))
             {
-                Override_SetProjectProperty("CompilerBaseFileName", "/F" + BaseFileName + " ");
+                SetConfigurationProperty("CompilerBaseFileName", "/F" + BaseFileName + " ");
             }
             else
             {
-                Override_SetProjectProperty("CompilerBaseFileName", string.Empty);
+                SetConfigurationProperty("CompilerBaseFileName", string.Empty);
             }
             if (!string.IsNullOrEmpty(SignTool))
             {
-                Override_SetProjectProperty("CompilerSignTool", "/S" + SignTool + " ");
+                SetConfigurationProperty("CompilerSignTool", "/S" + SignTool + " ");
             }
             else
             {
-                Override_SetProjectProperty("CompilerSignTool", string.Empty);
+                SetConfigurationProperty("CompilerSignTool", string.Empty);
             }
             if (!string.IsNullOrEmpty(Symbol))
             {
-                Override_SetProjectProperty("DirectivesSymbol", "/D" + Symbol + " ");
+                SetConfigurationProperty("DirectivesSymbol", "/D" + Symbol + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesSymbol", string.Empty);
+                SetConfigurationProperty("DirectivesSymbol", string.Empty);
             }
             if (!string.IsNullOrEmpty(Option))
             {
-                Override_SetProjectProperty("DirectivesOption", "/$" + Option + " ");
+                SetConfigurationProperty("DirectivesOption", "/$" + Option + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesOption", string.Empty);
+                SetConfigurationProperty("DirectivesOption", string.Empty);
             }
             if (!string.IsNullOrEmpty(ParseOption))
             {
-                Override_SetProjectProperty("DirectivesParseOption", "/P" + ParseOption + " ");
+                SetConfigurationProperty("DirectivesParseOption", "/P" + ParseOption + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesParseOption", string.Empty);
+                SetConfigurationProperty("DirectivesParseOption", string.Empty);
             }
             if (!string.IsNullOrEmpty(Include))
             {
-                Override_SetProjectProperty("DirectivesInclude", "/I" + Include + " ");
+                SetConfigurationProperty("DirectivesInclude", "/I" + Include + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesInclude", string.Empty);
+                SetConfigurationProperty("DirectivesInclude", string.Empty);
             }
             if (!string.IsNullOrEmpty(IncludeFile))
             {
-                Override_SetProjectProperty("DirectivesIncludeFile", "/J" + IncludeFile + " ");
+                SetConfigurationProperty("DirectivesIncludeFile", "/J" + IncludeFile + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesIncludeFile", string.Empty);
+                SetConfigurationProperty("DirectivesIncludeFile", string.Empty);
             }
             if (!string.IsNullOrEmpty(InlineStart))
             {
-                Override_SetProjectProperty("DirectivesInlineStart", "/{#" + InlineStart + " ");
+                SetConfigurationProperty("DirectivesInlineStart", "/{#" + InlineStart + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesInlineStart", string.Empty);
+                SetConfigurationProperty("DirectivesInlineStart", string.Empty);
             }
             if (!string.IsNullOrEmpty(InlineEnd))
             {
-                Override_SetProjectProperty("DirectivesInlineEnd", "/}" + InlineEnd + " ");
+                SetConfigurationProperty("DirectivesInlineEnd", "/}" + InlineEnd + " ");
             }
             else
             {
-                Override_SetProjectProperty("DirectivesInlineEnd", string.Empty);
+                SetConfigurationProperty("DirectivesInlineEnd", string.Empty);
             }
             // The build hooks and installer parameters are saved as typed, with no prefix and no
             // trailing space.
             if (!string.IsNullOrEmpty(LaunchToolBeforeBuild))
             {
-                Override_SetProjectProperty("LaunchToolBeforeBuild", LaunchToolBeforeBuild);
+                SetConfigurationProperty("LaunchToolBeforeBuild", LaunchToolBeforeBuild);
             }
             else
             {
-                Override_SetProjectProperty("LaunchToolBeforeBuild", string.Empty);
+                SetConfigurationProperty("LaunchToolBeforeBuild", string.Empty);
             }
             if (!string.IsNullOrEmpty(LaunchToolAfterBuild))
             {
-                Override_SetProjectProperty("LaunchToolAfterBuild", LaunchToolAfterBuild);
+                SetConfigurationProperty("LaunchToolAfterBuild", LaunchToolAfterBuild);
             }
             else
             {
-                Override_SetProjectProperty("LaunchToolAfterBuild", string.Empty);
+                SetConfigurationProperty("LaunchToolAfterBuild", string.Empty);
             }
             // Anything other than Yes is saved as "No", so the stored text always parses back in
             // BindProperties.
             if (runInstaller == YesNoType.Yes)
             {
-                Override_SetProjectProperty("RunInstaller", "Yes");
+                SetConfigurationProperty("RunInstaller", "Yes");
             }
             else
             {
-                Override_SetProjectProperty("RunInstaller", "No");
+                SetConfigurationProperty("RunInstaller", "No");
             }
             if (!string.IsNullOrEmpty(RunInstallerParameters))
             {
-                Override_SetProjectProperty("RunInstallerParameters", RunInstallerParameters);
+                SetConfigurationProperty("RunInstallerParameters", RunInstallerParameters);
             }
             else
             {
-                Override_SetProjectProperty("RunInstallerParameters", string.Empty);
+                SetConfigurationProperty("RunInstallerParameters", string.Empty);
             }
             // The dirty flag is cleared only after every property has been written, and S_OK tells
             // the host the apply succeeded.

@@ -188,11 +188,11 @@ namespace veldaTra.InnoSetupProject {
       Stream reader = assembly.GetManifestResourceStream("veldaTra.InnoSetupProject.Resources.IntelliSense.dat");
 
       if (reader == null) {
-        Trace.WriteLine(String.Format("[InnoSetupProject] Error: Loading declarations failed"));
+        Trace.WriteLine("[InnoSetupProject] Error: Loading declarations failed");
         return;
       }
 
-      Trace.WriteLine(String.Format("[InnoSetupProject] Declarations loaded"));
+      Trace.WriteLine("[InnoSetupProject] Declarations loaded");
 
       using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
@@ -329,10 +329,10 @@ namespace veldaTra.InnoSetupProject {
       Stream reader = assembly.GetManifestResourceStream("veldaTra.InnoSetupProject.Resources.Sections.dat");
 
       if (reader == null) {
-        Trace.WriteLine(String.Format("[InnoSetupProject] Error: Loading Sections declarations failed"));
+        Trace.WriteLine("[InnoSetupProject] Error: Loading Sections declarations failed");
         return;
       }
-      Trace.WriteLine(String.Format("[InnoSetupProject] Sections Declarations loaded"));
+      Trace.WriteLine("[InnoSetupProject] Sections Declarations loaded");
       using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
       // Parameters and flags that appear before any section header are tagged as Files.
@@ -497,7 +497,7 @@ namespace veldaTra.InnoSetupProject {
           string funcDesc = function[0]
             + "\n» " + function[1]
             + "\n\n" + (mDeclarations[i] as MemberDeclaration).Description;
-          string funcDesc2 = function[0]
+          string funcShortDesc = function[0]
             + "\n» " + function[1]
             + "\n\n" + (mDeclarations[i] as MemberDeclaration).ShortDescription;
 
@@ -508,7 +508,7 @@ namespace veldaTra.InnoSetupProject {
             (mDeclarations[i] as MemberDeclaration).Name,
             (mDeclarations[i] as MemberDeclaration).TypeImageIndex - 216,
             funcDesc,
-            funcDesc2,
+            funcShortDesc,
             (mDeclarations[i] as MemberDeclaration).Token,
             (mDeclarations[i] as MemberDeclaration).TokenInSection);
           mDeclarations[i] = decl;
@@ -535,10 +535,10 @@ namespace veldaTra.InnoSetupProject {
       Stream reader = assembly.GetManifestResourceStream("veldaTra.InnoSetupProject.Resources.TObjects.dat");
 
       if (reader == null) {
-        Trace.WriteLine(String.Format("[InnoSetupProject] Error: Loading TObjects failed"));
+        Trace.WriteLine("[InnoSetupProject] Error: Loading TObjects failed");
         return;
       }
-      Trace.WriteLine(String.Format("[InnoSetupProject] TObjects loaded"));
+      Trace.WriteLine("[InnoSetupProject] TObjects loaded");
       using TextReader textReader = new StreamReader(reader);
       string line = string.Empty;
       bool classFound = false;
@@ -670,14 +670,14 @@ namespace veldaTra.InnoSetupProject {
           KeyValuePair<String, TObject> objFromFile = TObjectsFromFile[i];
           currentClass = objFromFile.Value;
 
-          string sSmallDesc = String.Format("{0}\n\n{1} ({2})\n{3}",
+          string sDesc = String.Format("{0}\n\n{1} ({2})\n{3}",
             currentClass.GetDescription(),
             objFromFile.Key, LanguageToken.TOBJECT.ToString(), coAcceptString);
-          string sDesc = String.Format("{0}\n\n{1} ({2})",
+          string sShortDesc = String.Format("{0}\n\n{1} ({2})",
             currentClass.GetDescription(),
             objFromFile.Key, LanguageToken.TOBJECT.ToString());
 
-          AddDeclaration(new MemberDeclaration(objFromFile.Key, 11, sSmallDesc, sDesc, LanguageToken.TOBJECT, DisplayTokenInSection.Code));
+          AddDeclaration(new MemberDeclaration(objFromFile.Key, 11, sDesc, sShortDesc, LanguageToken.TOBJECT, DisplayTokenInSection.Code));
 
           mTObjects.Add(objFromFile.Key, currentClass);
         }
@@ -693,7 +693,7 @@ namespace veldaTra.InnoSetupProject {
         ProcessInheritanceMembers();
       }
       catch (Exception e) {
-        Trace.WriteLine(String.Format(CultureInfo.CurrentCulture, "[InnoSetupProject] ProcessInheritanceMembers() failed!"));
+        Trace.WriteLine("[InnoSetupProject] ProcessInheritanceMembers() failed!");
       }
 
       // This must run after the inheritance pass so that inherited properties are included. It
@@ -703,7 +703,7 @@ namespace veldaTra.InnoSetupProject {
         CreateStaticVariablesFromProperties();
       }
       catch (Exception e) {
-        Trace.WriteLine(String.Format(CultureInfo.CurrentCulture, "[InnoSetupProject] CreateStaticVariablesFromProperties() failed!"));
+        Trace.WriteLine("[InnoSetupProject] CreateStaticVariablesFromProperties() failed!");
       }
     }
 
@@ -971,8 +971,8 @@ namespace veldaTra.InnoSetupProject {
         return '\0';
 
       // Check if completion is a code snippet - if so insert it
-      MemberDeclaration enumerator = mDeclarations[index] as MemberDeclaration;
-      if (enumerator != null && enumerator.Token == LanguageToken.SNIPPET) {
+      MemberDeclaration declaration = mDeclarations[index] as MemberDeclaration;
+      if (declaration != null && declaration.Token == LanguageToken.SNIPPET) {
         Source source = mLanguageService.GetSource(textView);
         if (source != null) {
           ExpansionProvider exp = source.GetExpansionProvider();

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Package;
 using Microsoft.VisualStudio.TextManager.Interop;
 using veldaTra.Helpers;
@@ -91,7 +92,7 @@ namespace veldaTra.InnoSetupProject
             catch (Exception e)
             {
                 Trace.WriteLine("[InnoSetupProject] OnItemChosen(): " + e.Message);
-                return 0; // S_OK
+                return VSConstants.S_OK;
             }
         }
 
@@ -210,12 +211,12 @@ namespace veldaTra.InnoSetupProject
             // Procedures and functions keep the whole declaration in Label, for example "Foo(A:
             // Integer)". VAR members keep the bare name in ShortName, so the search compares
             // against ShortName for these kinds.
-            string searchLower = searchMember.Label;
+            string searchName = searchMember.Label;
             if ((searchMember.ImportanceToken == LanguageToken.PROCEDURE) ||
                 (searchMember.ImportanceToken == LanguageToken.FUNCTION) ||
                 (searchMember.ImportanceToken == LanguageToken.VAR))
             {
-                searchLower = searchMember.ShortName;
+                searchName = searchMember.ShortName;
             }
 
             // The preview setting is read once per search, not once per hit.
@@ -231,20 +232,20 @@ namespace veldaTra.InnoSetupProject
                 {
                     List<InnoSetupDropDownMember> tmpMembers = new List<InnoSetupDropDownMember>();
 
-                    ScanLineForReference(textLines, line, i, searchLower, ref tmpMembers);
+                    ScanLineForReference(textLines, line, i, searchName, ref tmpMembers);
 
                     for (int j = 0; j < tmpMembers.Count; j++)
                     {
-                        string tmpSearchLower = tmpMembers[j].Label;
+                        string foundName = tmpMembers[j].Label;
                         // Procedure and function hits from the scan carry the full trimmed line as
                         // Label, so their bare name is taken from ShortName before comparing.
                         if (tmpMembers[j].ImportanceToken == LanguageToken.PROCEDURE ||
                             tmpMembers[j].ImportanceToken == LanguageToken.FUNCTION)
                         {
-                            tmpSearchLower = tmpMembers[j].ShortName;
+                            foundName = tmpMembers[j].ShortName;
                         }
 
-                        if (tmpSearchLower == searchLower)
+                        if (foundName == searchName)
                         {
                             // Line is captured before the preview loop reuses the variable.
                             var result = new RefactoringResult {Line = line, Member = tmpMembers[j]};
@@ -540,7 +541,7 @@ namespace veldaTra.InnoSetupProject
                                 // The directive keyword is stripped, so "  #ifdef Foo" becomes
                                 // "Foo". The scanner is then re-pointed at that text, which ends
                                 // the token loop for the original line.
-                                line = string.Format("{0}", tmp.Substring(keyStart, tmp.Length - keyStart).Trim());
+                                line = tmp.Substring(keyStart, tmp.Length - keyStart).Trim();
 
                                 mScanner.SetSource(line, 0);
                                 lt = (LanguageToken) mScanner.GetNext(ref state, out start, out end);
@@ -952,8 +953,7 @@ namespace veldaTra.InnoSetupProject
         public static string GetIdentifierFromLine(string line, int start, int end)
         {
             // end is inclusive, so start 2 and end 4 take three characters.
-            string tmp = line.Substring(start, end - start + 1);
-            return CleanIdentifier(tmp);
+            return CleanIdentifier(line.Substring(start, end - start + 1));
         }
         
         private string GetStringIdentifierFromLine(string identifier, int column)

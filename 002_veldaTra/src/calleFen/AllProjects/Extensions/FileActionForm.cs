@@ -55,7 +55,7 @@ namespace calleFen.AllProjects.Extensions
 			{
 				case AddMode.File:
 
-					this.Text               = string.Format("Visual & Installer - Add File(s)");
+					this.Text               = "Visual & Installer - Add File(s)";
 					this.labelSelect.Text   = "Select File(s) you want to add to your installer:";
 
 					this.checkBoxListFiles.Visible  = false;
@@ -68,7 +68,7 @@ namespace calleFen.AllProjects.Extensions
 
 				case AddMode.Folder:
 
-					this.Text               = string.Format("Visual & Installer - Add Folder");
+					this.Text               = "Visual & Installer - Add Folder";
 					this.labelSelect.Text   = "Select a Folder you want to add to your installer:";
 
 					this.checkBoxListFiles.Visible  = true;
@@ -96,7 +96,7 @@ namespace calleFen.AllProjects.Extensions
 			}
 
 
-			var toolTip = this.mToolTip = new ToolTip()
+			this.mToolTip = new ToolTip()
 			{
 				AutoPopDelay = 5000,
 				InitialDelay = 1000,
@@ -104,7 +104,7 @@ namespace calleFen.AllProjects.Extensions
 				ShowAlways   = true
 			};
 
-			toolTip.SetToolTip(this.checkBoxRelative, string.Format("Script path: {0}", this.mScriptDir));
+			this.mToolTip.SetToolTip(this.checkBoxRelative, string.Format("Script path: {0}", this.mScriptDir));
 
 			this.HidePreview();
 		}

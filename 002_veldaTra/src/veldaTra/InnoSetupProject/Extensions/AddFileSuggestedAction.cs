@@ -20,7 +20,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 		private ITrackingSpan mTrackingSpan;
 		private ITextSnapshot mSnapshot;
 
-		private string mScriptFile;
+		private string mScriptDir;
 
 		public bool HasActionSets
 		{
@@ -64,13 +64,13 @@ namespace veldaTra.InnoSetupProject.Extensions
 			}
 		}
 
-		public AddFileSuggestedAction(ITrackingSpan span, string scriptFile)
+		public AddFileSuggestedAction(ITrackingSpan span, string scriptDir)
 		{
 			this.mTrackingSpan = span;
 			// The insert position is the span's end resolved in the buffer's snapshot at insertion,
 			// so edits made meanwhile are mapped by the tracking span.
 			this.mSnapshot = span.TextBuffer.CurrentSnapshot;
-			this.mScriptFile = scriptFile;
+			this.mScriptDir = scriptDir;
 		}
 
 		public Task<object> GetPreviewAsync(CancellationToken cancellationToken)
@@ -89,8 +89,8 @@ namespace veldaTra.InnoSetupProject.Extensions
 		public void Invoke(CancellationToken cancellationToken)
 		{
             // The returned task is not awaited, so Invoke returns at once and the dialog opens
-            // afterwards. The script path is passed where the form expects a folder.
-            DialogExt.ShowDialogAsync(new FileActionForm(this.InsertScriptDelegate, AddMode.File, InstallerType.InnoSetup, this.mScriptFile));
+            // afterwards. The form gets the script's folder.
+            DialogExt.ShowDialogAsync(new FileActionForm(this.InsertScriptDelegate, AddMode.File, InstallerType.InnoSetup, this.mScriptDir));
 		}
 
 		private void InsertScriptDelegate(string script)

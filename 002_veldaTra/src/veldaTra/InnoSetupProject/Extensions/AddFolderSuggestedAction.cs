@@ -32,7 +32,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 	{
 		private ITrackingSpan mTrackingSpan; // track the text span this action is related to
 		private ITextSnapshot mSnapshot; // track the version of text this action is related to
-		private string mScriptFile;
+		private string mScriptDir;
 
 		public bool HasActionSets { get { return false; } }
 		public string DisplayText { get { return "Add Folder"; } }
@@ -45,13 +45,13 @@ namespace veldaTra.InnoSetupProject.Extensions
 		/// Constructs an add folder suggested action.
 		/// </summary>
 		/// <param name="span">Tracking span of the text related to this action.</param>
-		public AddFolderSuggestedAction(ITrackingSpan span, string scriptFile)
+		public AddFolderSuggestedAction(ITrackingSpan span, string scriptDir)
 		{
 			mTrackingSpan = span;
 			// The insertion point is the header's end in the buffer as it is when the dialog
 			// inserts, mapped through later edits by the tracking span.
 			mSnapshot = span.TextBuffer.CurrentSnapshot;
-			mScriptFile = scriptFile;
+			mScriptDir = scriptDir;
 		}
 
 		public Task<object> GetPreviewAsync(CancellationToken cancellationToken)
@@ -73,7 +73,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 		{
 			// The dialog task is not awaited; the text is written only when the form calls
 			// InsertScriptDelegate.
-			var tmp = new FileActionForm(InsertScriptDelegate, AddMode.Folder, InstallerType.InnoSetup, mScriptFile).ShowDialogAsync();
+			new FileActionForm(InsertScriptDelegate, AddMode.Folder, InstallerType.InnoSetup, mScriptDir).ShowDialogAsync();
 		}
 
 		private void InsertScriptDelegate(string script)

@@ -45,7 +45,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 				{
 					// The caret usually sits just past the word, so the character before it is
 					// used; the check above keeps this at zero or more.
-					var triggerPoint = (SnapshotPoint)(mTextView.Caret.Position.BufferPosition - 1);
+					var triggerPoint = mTextView.Caret.Position.BufferPosition - 1;
 					ITextStructureNavigator navigator = mFactory.NavigatorService.GetTextStructureNavigator(mTextBuffer);
 					textExtent = navigator.GetExtentOfWord(triggerPoint);
 					ITrackingSpan tagSpan = rangeSpan.Snapshot.CreateTrackingSpan(textExtent.Span, SpanTrackingMode.EdgeInclusive);
@@ -117,12 +117,12 @@ namespace veldaTra.InnoSetupProject.Extensions
 					// The span is the header's line (the word has no brackets), so insertion follows
 					// the header's end; EdgeInclusive lets it grow with typing at its edges.
 					var trackingSpan = range.Snapshot.CreateTrackingSpan(extent.Span.Start.GetContainingLine().Extent, SpanTrackingMode.EdgeInclusive);
-					AddFileSuggestedAction a1 = new AddFileSuggestedAction(trackingSpan, dir);
-					AddFolderSuggestedAction a2 = new AddFolderSuggestedAction(trackingSpan, dir);
+					AddFileSuggestedAction addFileAction = new AddFileSuggestedAction(trackingSpan, dir);
+					AddFolderSuggestedAction addFolderAction = new AddFolderSuggestedAction(trackingSpan, dir);
 
 					return new SuggestedActionSet[]
 					{
-						new SuggestedActionSet(new ISuggestedAction[] { a1, a2 })
+						new SuggestedActionSet(new ISuggestedAction[] { addFileAction, addFolderAction })
 					};
 				}
 

@@ -258,14 +258,13 @@ namespace veldaTra.InnoSetupProject.Extensions
 
                     // Every start, whether marker or keyword, opens a nested region under the
                     // current one.
-                    PartialRegion pr = new PartialRegion()
+                    currentRegion = new PartialRegion()
                     {
                         Level = 2,
                         StartLine = line.LineNumber,
                         StartOffset = startTagPos,
                         PartialParent = currentRegion
                     };
-                    currentRegion = pr;
                     
                 }
 
@@ -314,11 +313,9 @@ namespace veldaTra.InnoSetupProject.Extensions
             try
             {
                 //determine the changed span, and send a changed event with the new spans
-                var oldSpans = new List<Span>(this.mAllRegions.Select(r =>
-                {
-                    SnapshotSpan cy = AsSnapshotSpan(r, this.mTextSnapshot);
-                    return cy.TranslateTo(newSnapshot, SpanTrackingMode.EdgeExclusive).Span;
-                }));
+                var oldSpans = new List<Span>(this.mAllRegions.Select(r => AsSnapshotSpan(r, this.mTextSnapshot)
+                    .TranslateTo(newSnapshot, SpanTrackingMode.EdgeExclusive)
+                    .Span));
                 var newSpans = new List<Span>(newRegions.Select(r => AsSnapshotSpan(r, newSnapshot).Span));
 
                 NormalizedSpanCollection oldSpanCollection = new NormalizedSpanCollection(oldSpans);

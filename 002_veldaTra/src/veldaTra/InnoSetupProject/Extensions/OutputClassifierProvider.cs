@@ -26,10 +26,10 @@ namespace veldaTra.InnoSetupProject.Extensions
         
         public IClassifier GetClassifier(ITextBuffer buffer)
         {
-            bool abc = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ColorizeOutput);
+            bool enabled = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ColorizeOutput);
             // Returns null while output colouring is disabled, which leaves the output window
             // uncoloured; the setting is read again on every call.
-            return abc ? outputClassifier ?? (outputClassifier = new OutputClassifier(this.ClassificationRegistry)) : null;
+            return enabled ? outputClassifier ?? (outputClassifier = new OutputClassifier(this.ClassificationRegistry)) : null;
         }
     }
 }
