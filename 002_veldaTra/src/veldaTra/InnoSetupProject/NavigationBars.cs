@@ -182,8 +182,9 @@ namespace veldaTra.InnoSetupProject
                             {
                                 // When parameters are hidden, only entries that look like
                                 // parameters go to mDropDownParameters. Those are VAR/VAR, local
-                                // and italic, exactly as built at 698. A local variable declared
-                                // with plain or bold font still goes to the members list.
+                                // and italic, exactly as ScanSingleLineAndGetMember builds them. A
+                                // local variable declared with plain or bold font still goes to the
+                                // members list.
                                 if ((tmpMembers[j].Token == LanguageToken.VAR) &&
                                     (tmpMembers[j].ImportanceToken == LanguageToken.VAR) &&
                                     (tmpMembers[j].Scope == ScriptScope.LocalScope) &&
@@ -707,8 +708,8 @@ namespace veldaTra.InnoSetupProject
 
                                         member = new InnoSetupDropDownMember(importanceToken, lt, shortName.Trim(),
                                             GetTextSpanFromLine(lineIndex, start, end), iconIndex, fontAttr);
-                                        // ShortName keeps the bare name, and the lookups at 1356
-                                        // and 1313 match against it.
+                                        // ShortName keeps the bare name, and the lookups in
+                                        // GetMemberFromLineAndPosition match against it.
                                         member.ShortName = label;
                                     }
                                     else
@@ -743,7 +744,8 @@ namespace veldaTra.InnoSetupProject
                                                     for (int i = 0; i < items.Count; ++i)
                                                     {
                                                         // Parameters are always italic. That font is the
-                                                        // marker the filter at 171 relies on.
+                                                        // marker the filter in ScanAllLinesAndFillDropDowns
+                                                        // relies on.
                                                         fontAttr = DROPDOWNFONTATTR.FONTATTR_ITALIC;
                                                         newFoundMembers[i] = new InnoSetupDropDownMember(LanguageToken.VAR, LanguageToken.VAR, items[i].Key, span, GetImageIndex(LanguageToken.VAR), fontAttr);
                                                         newFoundMembers[i].ShowTypeInLabel = this.mVariableTypeInNavBars;
