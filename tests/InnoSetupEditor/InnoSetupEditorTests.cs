@@ -165,7 +165,7 @@ namespace VisualInstaller.Tests.InnoSetupEditor
         {
             TextBufferStandIn buffer = mHost.OpenBuffer(Path.Combine(Samples, "iscc.txt"), "output");
             var classifier = (AggregateClassifierStandIn)mHost.EditorParts.GetExportedValue<IClassifierAggregatorService>().GetClassifier((ITextBuffer)buffer.Com);
-            Assert.Equal(2, classifier.Classifiers.Count);  // 002's and 003's OutputClassifierProvider
+            Assert.Equal(2, classifier.Classifiers.Count);  // both packages' OutputClassifierProvider
             var kinds = buffer.CurrentSnapshot.Lines.Select(l => string.Join(",", classifier.GetClassificationSpans(l.Extent).Select(c => c.ClassificationType.Classification.Replace("VisualInstaller.Output", "")))).ToList();
             Assert.Equal(Enumerable.Repeat("", 10).Concat(new[] { "Success" }).Concat(Enumerable.Repeat("", 6)).Concat(new[] { "Error", "Error", "" }), kinds);
         }

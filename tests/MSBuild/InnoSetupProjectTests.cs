@@ -26,7 +26,7 @@ namespace VisualInstaller.Tests.MSBuild
         private static string NewProject()
         {
             string folder = TestEnvironment.NewFolder("innoproj");
-            foreach (string file in Directory.GetFiles(Path.Combine(Bin, "..", "..", "002_veldaTra", "Templates", "InnoSetupProject")))
+            foreach (string file in Directory.GetFiles(Path.Combine(Bin, "..", "..", "veldaTra.InnoSetupProject", "Templates", "InnoSetupProject")))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             File.Copy(Path.Combine(folder, "Script.iss"), Path.Combine(folder, "Other.iss"));
             string project = Path.Combine(folder, "Setup.innoproj");
