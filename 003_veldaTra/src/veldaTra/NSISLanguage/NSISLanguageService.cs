@@ -30,7 +30,7 @@ namespace veldaTra.NSISLanguage
     /// This is the editor language service for NSIS scripts. It supplies colours, completion,
     /// parameter tips, quick info, brace matching, navigation bars, references and F1 help.
     /// </summary>
-    [Guid("B13ADCD4-2FB5-4BA1-B4F3-B99369DDEACA")]
+    [Guid(GuidList.guidNSISLanguageService)]
     public class NSISLanguageService : LanguageService
     {
         #region Class variables
@@ -839,7 +839,7 @@ namespace veldaTra.NSISLanguage
         /// </summary>
 		public override string Name
 		{
-			get { return "NSIS Language"; }
+			get { return GuidList.nameNSISLanguage; }
 		}
 
         public override ImageList GetImageList()

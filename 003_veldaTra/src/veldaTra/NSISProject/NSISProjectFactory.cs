@@ -16,7 +16,7 @@ namespace veldaTra.NSISProject
     /// needs to create a new project, it will call CreateProject to get a new instance of the 
     /// NSISProjectNode
     /// </summary>
-    [Guid("040ECBDE-118F-47B7-BE98-E6E3FFCE59D0")]
+    [Guid(GuidList.guidNSISProjectFactoryString)]
     class NSISProjectFactory : ProjectFactory
     {
         /// <summary>

@@ -55,7 +55,7 @@ namespace veldaTra.NSISProject
     [ProvideObject(typeof(GeneralPropertyPage))]
     [InstalledProductRegistration("#110", "#112", "1.0", IconResourceID = 400)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
-    [Guid("5316f829-715e-4954-a20c-8557c5d740c8")]
+    [Guid(GuidList.guidNSISProjectPkgString)]
     [ProvideAutoLoad(VSConstants.UICONTEXT.SolutionExists_string)]
     [PackageRegistration(UseManagedResourcesOnly = true)]
     [Microsoft.VisualStudio.Shell.ProvideAutoLoad("{10534154-102D-46E2-ABA8-A6BFA25BA0BE}")]
@@ -155,19 +155,19 @@ namespace veldaTra.NSISProject
             if (null != mcs)
             {
                 // Find References command right clicked in Language
-                var findReferencesItemSetID = new CommandID(GuidList.guidFindReferencesCmdSet, 256);
+                var findReferencesItemSetID = new CommandID(GuidList.guidFindReferencesCmdSet, (int)PkgCmdIDList.cmdidFindReferences);
                 var fromMenuFindReferences = new MenuCommand(new EventHandler(FindReferencesCallback), findReferencesItemSetID);
                 mcs.AddCommand(fromMenuFindReferences);
 
                 // Find References command right clicked in Language to open Refactoring Window
-                var refactoringWindowItemSetID = new CommandID(GuidList.guidFindReferencesCmdSet, 257);
+                var refactoringWindowItemSetID = new CommandID(GuidList.guidFindReferencesCmdSet, (int)PkgCmdIDList.cmdidShowFindReferencesWnd);
                 var fromMenuRefactoring = new MenuCommand(new EventHandler(ShowRefactoringlWindow), refactoringWindowItemSetID);
                 mcs.AddCommand(fromMenuRefactoring);
 
                 // Build installer command, kept hidden
                 if (mIsInnoAndNsisInstalled)
                 {
-                    var buildItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 368);
+                    var buildItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdVImenuCommand);
                     // No invoke handler, so running the command does nothing. It exists only to be
                     // kept hidden.
                     var buildCommand = new OleMenuCommand(null, buildItemSetID);
@@ -180,27 +180,27 @@ namespace veldaTra.NSISProject
                 }
 
                 // Open Manual
-                var manualItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 768);
+                var manualItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdManualCommand);
                 var manualCommand = new MenuCommand(new EventHandler(CommandManualClick), manualItemSetID);
                 mcs.AddCommand(manualCommand);
                 // Open Website
-                var websiteItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 769);
+                var websiteItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdWebsiteCommand);
                 var websiteCommand = new MenuCommand(new EventHandler(CommandWebsiteClick), websiteItemSetID);
                 mcs.AddCommand(websiteCommand);
                 // Show Tip of the Day
-                var tipItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 770);
+                var tipItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdShowTipCommand);
                 var tipCommand = new MenuCommand(new EventHandler(CommandShowTipClick), tipItemSetID);
                 mcs.AddCommand(tipCommand);
                 // Send bug report
-                var reportbugItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 771);
+                var reportbugItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdReportBugCommand);
                 var reportbugCommand = new MenuCommand(new EventHandler(CommandReportBugClick), reportbugItemSetID);
                 mcs.AddCommand(reportbugCommand);
                 // Open Settings
-                var settingsItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 772);
+                var settingsItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdSettingsCommand);
                 var settingsCommand = new MenuCommand(new EventHandler(CommandSettingsClick), settingsItemSetID);
                 mcs.AddCommand(settingsCommand);
                 // Open About box
-                var aboutItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, 773);
+                var aboutItemSetID = new CommandID(GuidList.guidVisualInstallerCmdSet, (int)PkgCmdIDList.cmdAboutCommand);
                 var aboutCommand = new MenuCommand(new EventHandler(CommandAboutClick), aboutItemSetID);
                 mcs.AddCommand(aboutCommand);
             }
@@ -215,7 +215,7 @@ namespace veldaTra.NSISProject
             // Build installer command stays hidden
             if (mIsInnoAndNsisInstalled &&
                 command.CommandID.Guid == GuidList.guidVisualInstallerCmdSet &&
-                command.CommandID.ID == 368)
+                command.CommandID.ID == PkgCmdIDList.cmdVImenuCommand)
             {
                 command.Visible = false;
                 Trace.WriteLine(string
