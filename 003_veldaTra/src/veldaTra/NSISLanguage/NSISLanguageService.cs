@@ -902,9 +902,7 @@ namespace veldaTra.NSISLanguage
         /// </summary>
         public override int ValidateBreakpointLocation(IVsTextBuffer buffer, int line, int col, TextSpan[] pCodeSpan)
         {
-            int result = 0;
-
-            return result;
+            return 0;
         }
 
         #endregion
@@ -1419,14 +1417,14 @@ namespace veldaTra.NSISLanguage
                         }
 
                         // Get NSIS path from project
-                        Microsoft.Build.Execution.ProjectTargetInstance projectTaskInstance = null;
-                        project.Targets.TryGetValue("Compile", out projectTaskInstance);
+                        Microsoft.Build.Execution.ProjectTargetInstance compileTarget = null;
+                        project.Targets.TryGetValue("Compile", out compileTarget);
 
                         // Only the first task of the Compile target is read for its PathNSIS
                         // parameter.
-                        foreach (var projectTargetInstance in projectTaskInstance.Tasks)
+                        foreach (var task in compileTarget.Tasks)
                         {
-                            projectTargetInstance.Parameters.TryGetValue("PathNSIS", out nsisPath);
+                            task.Parameters.TryGetValue("PathNSIS", out nsisPath);
                             break;
                         }
                     }

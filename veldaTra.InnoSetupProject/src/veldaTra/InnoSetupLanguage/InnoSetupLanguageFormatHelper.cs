@@ -1057,14 +1057,14 @@ namespace veldaTra.InnoSetupLanguage
                     {
                         break;
                     }
-                    Microsoft.Build.Execution.ProjectTargetInstance task = null;
-                    project.Targets.TryGetValue("Compile", out task);
+                    Microsoft.Build.Execution.ProjectTargetInstance compileTarget = null;
+                    project.Targets.TryGetValue("Compile", out compileTarget);
 
                     // Only the first task of the Compile target is read, and only its
                     // PathInnoSetup parameter.
-                    foreach (Microsoft.Build.Execution.ProjectTaskInstance t in task.Tasks)
+                    foreach (Microsoft.Build.Execution.ProjectTaskInstance task in compileTarget.Tasks)
                     {
-                        t.Parameters.TryGetValue("PathInnoSetup", out folderPath);
+                        task.Parameters.TryGetValue("PathInnoSetup", out folderPath);
                         break;
                     }
                 }
