@@ -133,7 +133,7 @@ namespace veldaTra.NSISLanguage
                         LanguageToken currentToken = (LanguageToken)scanner.GetNext(ref state, out start, out end);
 
                         // Iterate over the tokens of the line
-                        while ((int)currentToken != 0)
+                        while (currentToken != LanguageToken.EOF)
                         {
                             // Keeps the bounds of the previous token, since the identifier before
                             // a '(' is only known once the '(' is read.
@@ -213,7 +213,7 @@ namespace veldaTra.NSISLanguage
             {
                 // Any failure is traced and swallowed, so it only costs the tip or the line
                 // cleanup.
-                Trace.WriteLine(string.Format("[NSISProject] LanguageSource HandleMethodTipResponse {0}", ex.Message.ToString()));
+                Trace.WriteLine(string.Format("[NSISProject] LanguageSource HandleMethodTipResponse {0}", ex.Message));
             }
         }
 

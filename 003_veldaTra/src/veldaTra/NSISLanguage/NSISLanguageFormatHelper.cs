@@ -60,8 +60,7 @@ namespace veldaTra.NSISLanguage
                 if (start <= column && column <= end)
                 {
                     // If yes, return this token's name
-                    string tokenname = source.Substring(start, end + 1 - start);
-                    tokenInfo.Name = tokenname.Trim();
+                    tokenInfo.Name = source.Substring(start, end + 1 - start).Trim();
                     tokenInfo.LanguageToken = token;
                     tokenInfo.TextSpan.iStartIndex = start;
                     // The span end is exclusive, while the lexer's end is inclusive.
@@ -106,9 +105,9 @@ namespace veldaTra.NSISLanguage
             EnvDTE80.DTE2 DTE = Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(EnvDTE.DTE)) as EnvDTE80.DTE2;
             if (DTE != null)
             {
-                string tmp  = DTE.RegistryRoot;
+                string registryRoot = DTE.RegistryRoot;
                 // The hive is the last segment of DTE.RegistryRoot.
-                string hive = tmp.Substring(tmp.LastIndexOf('\\') + 1);
+                string hive = registryRoot.Substring(registryRoot.LastIndexOf('\\') + 1);
 
                 if (!string.IsNullOrEmpty(hive))
                 {
@@ -475,7 +474,6 @@ namespace veldaTra.NSISLanguage
         /// </summary>
         public static string GetCleanIndentifierFromLine(string line, int column, out int start, out int end)
         {
-            string line2 = line;
             if (line.Contains("$"))
             {
                 try
@@ -553,7 +551,7 @@ namespace veldaTra.NSISLanguage
 
 
                     // s and e stop on the delimiters, so the name lies strictly between them.
-                    return line2.Substring(s + 1, e - (s + 1)).Trim();
+                    return line.Substring(s + 1, e - (s + 1)).Trim();
                 }
                 catch (Exception)
                 {
@@ -564,7 +562,7 @@ namespace veldaTra.NSISLanguage
             }
             start = -1;
             end   = -1;
-            return line2;
+            return line;
         }
 
         [SuppressMessage("Microsoft.Naming", "CA1704:IdentifiersShouldBeSpelledCorrectly", MessageId = "c")]

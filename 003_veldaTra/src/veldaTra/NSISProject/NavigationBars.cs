@@ -37,7 +37,7 @@ namespace veldaTra.NSISProject
         public List<CustomPage> mCustomPages;
 
         public NavigationBars(NSISLanguageService NsisLanguageService, ref IVsTextView textView)
-            : base((LanguageService)NsisLanguageService)
+            : base(NsisLanguageService)
         {
             mNsisLanguageService = NsisLanguageService;
 
@@ -175,7 +175,7 @@ namespace veldaTra.NSISProject
             }
         }
 
-        private void ScanLineForReference(string line, int lineIndex, string search, ref List<NSISDropDownMember> foundReferences, int inception, int column)
+        private void ScanLineForReference(string line, int lineIndex, string search, ref List<NSISDropDownMember> foundReferences, int depth, int column)
         {
             int state = 0;
             int startIndex;
@@ -208,16 +208,16 @@ namespace veldaTra.NSISProject
                                     string value = GetIdentifierFromLine(line, startIndex, endIndex);
                                     if (value.Match_CS(search))
                                     {
-                                        var tokenList = new NSISDropDownMember(importanceToken, token, value, GetTextSpanFromLine(lineIndex, startIndex + column, endIndex + column),
+                                        var reference = new NSISDropDownMember(importanceToken, token, value, GetTextSpanFromLine(lineIndex, startIndex + column, endIndex + column),
                                             GetImageIndex(importanceToken));
-                                        foundReferences.Add(tokenList);
+                                        foundReferences.Add(reference);
                                     }
                                 }
                                 else if (valueOrFlag.Match_CS(search))
                                 {
-                                    var tokenList = new NSISDropDownMember(importanceToken, token, valueOrFlag, GetTextSpanFromLine(lineIndex, startIndex + column, endIndex + column),
+                                    var reference = new NSISDropDownMember(importanceToken, token, valueOrFlag, GetTextSpanFromLine(lineIndex, startIndex + column, endIndex + column),
                                         GetImageIndex(importanceToken));
-                                    foundReferences.Add(tokenList);
+                                    foundReferences.Add(reference);
                                 }
                             }
                             if (token != LanguageToken.PARAMETER) continue;
@@ -336,7 +336,7 @@ namespace veldaTra.NSISProject
                             if (variable.Match_CS(search))
                             {
                                 var variableFound = new NSISDropDownMember(importanceToken, token, variable, GetTextSpanFromLine(lineIndex, startIndex + column + offset, endIndex + column - endOffset),
-                                    inception > 0 ? 241 : GetImageIndex(importanceToken));
+                                    depth > 0 ? 241 : GetImageIndex(importanceToken));
                                 foundReferences.Add(variableFound);
                             }
                             break;
@@ -353,9 +353,9 @@ namespace veldaTra.NSISProject
                             }
                             else if (testSource.Contains("$") || testSource.Contains("${"))
                             {
-                                if (inception < 3)
+                                if (depth < 3)
                                 {
-                                    ScanLineForReference(testSource, lineIndex, search, ref foundReferences, inception + 1, startIndex + 1);
+                                    ScanLineForReference(testSource, lineIndex, search, ref foundReferences, depth + 1, startIndex + 1);
                                     // the shared scanner read the string: this line goes on after it
                                     mScanner.SetSource(line, endIndex + 1);
                                 }
@@ -374,14 +374,14 @@ namespace veldaTra.NSISProject
                             }
                             if (test.Match_CS(search))
                             {
-                                if (inception == 0)
+                                if (depth == 0)
                                 {
                                     var found = new NSISDropDownMember(importanceToken, token, test, GetTextSpanFromLine(lineIndex, startIndex, endIndex), 241);
                                     foundReferences.Add(found);
                                 }
                                 else
                                 {
-                                    inception = 0;
+                                    depth = 0;
                                     continue;
                                 }
                             }
@@ -770,15 +770,14 @@ namespace veldaTra.NSISProject
 
         private static string CleanIdentifier(string identifier)
         {
-            var temporaryResult = identifier.Replace('"', ' ');
-            return temporaryResult.Trim();
+            return identifier.Replace('"', ' ').Trim();
         }
 
         public void SortClearAndFillDropDownTypes()
         {
             var sortedLabels = new ArrayList();
             var sortedGroups = new ArrayList();
-            var sortedGroup = new ArrayList();
+            var sortedSections = new ArrayList();
 
             NSISDropDownMember value = null;
 
@@ -788,10 +787,10 @@ namespace veldaTra.NSISProject
                 value = mDropDownTypes[i] as NSISDropDownMember;
                 if (value.ImportanceToken == LanguageToken.LABEL) sortedLabels.Add(value);
                 if (value.ImportanceToken == LanguageToken.SECTION_GROUP) sortedGroups.Add(value);
-                if (value.ImportanceToken == LanguageToken.SECTION) sortedGroup.Add(value);
+                if (value.ImportanceToken == LanguageToken.SECTION) sortedSections.Add(value);
             }
 
-            if ((sortedLabels.Count + sortedGroups.Count + sortedGroup.Count) != mDropDownTypes.Count)
+            if ((sortedLabels.Count + sortedGroups.Count + sortedSections.Count) != mDropDownTypes.Count)
             {
                 Trace.WriteLine("[NSISProject] SortClearAndFillDropDownTypes() - some item is missing!");
             }
@@ -799,13 +798,13 @@ namespace veldaTra.NSISProject
             // sort individually the sorted arrays
             sortedLabels.Sort();
             sortedGroups.Sort();
-            sortedGroup.Sort();
+            sortedSections.Sort();
 
             // clear and fill the list with the sorted arrays
             mDropDownTypes.Clear();
-            for (int i = 0; i < sortedGroup.Count; i++)
+            for (int i = 0; i < sortedSections.Count; i++)
             {
-                value = sortedGroup[i] as NSISDropDownMember;
+                value = sortedSections[i] as NSISDropDownMember;
                 mDropDownTypes.Add(value);
             }
             for (int i = 0; i < sortedGroups.Count; i++)
@@ -937,13 +936,13 @@ namespace veldaTra.NSISProject
             // if there are any concrete changes, we just replace an entry on the appropriate list
 
             // get importance and token of current line
-            var lnt = GetImportanceTokenFromLinePosition(currentLine, line, column);
+            var lineMember = GetImportanceTokenFromLinePosition(currentLine, line, column);
             NSISDropDownMember member = null;
 
-            if (lnt != null)
+            if (lineMember != null)
             {
                 // the current line contains an important keyword at the cursor position
-                if (lnt.IsTypeMember)
+                if (lineMember.IsTypeMember)
                 {
                     // look for the type entry on this line
                     for (int i = 0; i < mDropDownTypes.Count; i++)
@@ -952,10 +951,10 @@ namespace veldaTra.NSISProject
                         if (member.Span.iStartLine == line && (member.Span.iStartIndex <= column) && column <= member.Span.iEndIndex)
                         {
                             // in case label's name was edited, replace it with new value
-                            if (lnt.Label != member.Label)
+                            if (lineMember.Label != member.Label)
                             {
-                                mDropDownTypes[i] = lnt;
-                                dropDownTypes[i] = lnt;
+                                mDropDownTypes[i] = lineMember;
+                                dropDownTypes[i] = lineMember;
                                 bForceUpdate = true;
                             }
                             break;
@@ -971,10 +970,10 @@ namespace veldaTra.NSISProject
                         if (member.Span.iStartLine == line && (member.Span.iStartIndex <= column) && column <= member.Span.iEndIndex)
                         {
                             // in case name was edited, replace it with new value
-                            if (lnt.Label != member.Label)
+                            if (lineMember.Label != member.Label)
                             {
-                                mDropDownMembers[i] = lnt;
-                                dropDownMembers[i] = lnt;
+                                mDropDownMembers[i] = lineMember;
+                                dropDownMembers[i] = lineMember;
                                 bForceUpdate = true;
                             }
                             break;
@@ -1034,7 +1033,7 @@ namespace veldaTra.NSISProject
             int state = 0, startIndex, endIndex;
 
             bool found = false;
-            var temporaryResult = string.Empty;
+            var word = string.Empty;
 
             mScanner.SetSource(line, 0);
 
@@ -1051,57 +1050,57 @@ namespace veldaTra.NSISProject
                     value = line.Substring(startIndex, endIndex - startIndex + 1);
                     if (value.Contains_IC(".nsh") || value.Contains_IC(".nsi"))
                     {
-                        temporaryResult = GetIdentifierFromLine(line, startIndex, endIndex);
+                        word = GetIdentifierFromLine(line, startIndex, endIndex);
                     }
                     else
                     {
-                        temporaryResult = GetStringIdentifierFromLine(value, (column - startIndex));
+                        word = GetStringIdentifierFromLine(value, (column - startIndex));
                     }
                 }
                 else
                 {
-                    temporaryResult = GetIdentifierFromLine(line, startIndex, endIndex);
+                    word = GetIdentifierFromLine(line, startIndex, endIndex);
                 }
 
                 // unlikely, but just in case
-                if (string.IsNullOrEmpty(temporaryResult))
+                if (string.IsNullOrEmpty(word))
                 {
                     return null;
                 }
 
                 string variable = null;
-                if (temporaryResult.Length > 1)
+                if (word.Length > 1)
                 {
-                    if (temporaryResult[0] == '$' &&
-                        temporaryResult[1] != '{')
+                    if (word[0] == '$' &&
+                        word[1] != '{')
                     {
-                        variable = temporaryResult.Substring(1, temporaryResult.Length - 1);
+                        variable = word.Substring(1, word.Length - 1);
                     }
-                    else if (temporaryResult[0] == '$' &&
-                        temporaryResult[1] == '{')
+                    else if (word[0] == '$' &&
+                        word[1] == '{')
                     {
-                        variable = temporaryResult.Substring(2, temporaryResult.Length - 3);
+                        variable = word.Substring(2, word.Length - 3);
                     }
-                    if (token == LanguageToken.VARIABLE) temporaryResult = variable;
-                    if (token == LanguageToken.LABEL) variable = temporaryResult.Substring(0, temporaryResult.Length - 1);
-                    if (token == LanguageToken.IDENTIFIER && string.IsNullOrEmpty(variable)) variable = temporaryResult + ":";
+                    if (token == LanguageToken.VARIABLE) word = variable;
+                    if (token == LanguageToken.LABEL) variable = word.Substring(0, word.Length - 1);
+                    if (token == LanguageToken.IDENTIFIER && string.IsNullOrEmpty(variable)) variable = word + ":";
                 }
 
-                if (temporaryResult.Contains_IC(".nsh") || temporaryResult.Contains_IC(".nsi"))
+                if (word.Contains_IC(".nsh") || word.Contains_IC(".nsi"))
                 {
                     TextSpan ts;
 
                     ts.iStartLine = ts.iEndLine = 0;
                     ts.iStartIndex = 0;
                     ts.iEndIndex = 1;
-                    nsisMember = new NSISDropDownMember(LanguageToken.PREPROCESSOR, LanguageToken.PREPROCESSOR, temporaryResult, ts, 0);
+                    nsisMember = new NSISDropDownMember(LanguageToken.PREPROCESSOR, LanguageToken.PREPROCESSOR, word, ts, 0);
                     break;
                 }
 
                 // iterate over all defined code members (functions/macros/logicalTokens) and check if this is one of them
                 for (int i = 0; i < mDropDownMembers.Count; i++)
                 {
-                    if (((mDropDownMembers[i] as NSISDropDownMember).Label).Match_IC(temporaryResult))
+                    if (((mDropDownMembers[i] as NSISDropDownMember).Label).Match_IC(word))
                     {
                         nsisMember = WithDollarSign(mDropDownMembers[i] as NSISDropDownMember);
 
@@ -1128,7 +1127,7 @@ namespace veldaTra.NSISProject
                             found = true;
                             break;
                         }
-                        else if (((mDropDownTypes[i] as NSISDropDownMember).Label).Match_IC(temporaryResult))
+                        else if (((mDropDownTypes[i] as NSISDropDownMember).Label).Match_IC(word))
                         {
                             nsisMember = WithDollarSign(mDropDownTypes[i] as NSISDropDownMember);
 
