@@ -163,8 +163,8 @@ namespace veldaTra.NSISProject
                 // otherwise Enum.Parse throws outside any try.
                 if (line.IndexOf('@') > 0)
                 {
-                    int lineIndex = line.IndexOf('@');
-                    string enumName = line.Substring(0, lineIndex);
+                    int idxAt = line.IndexOf('@');
+                    string enumName = line.Substring(0, idxAt);
                     LanguageToken token = (LanguageToken)Enum.Parse(typeof(LanguageToken), enumName);
 
                     switch (token)
@@ -177,50 +177,50 @@ namespace veldaTra.NSISProject
                                 // KEYWORD@3;Foo=x#2^1@ gives "2 required parameters [1 optional
                                 // parameter]".
                                 int idxEq = line.IndexOf('=');
-                                int idxColon = line.IndexOf(';');
+                                int idxSemicolon = line.IndexOf(';');
                                 int idxHash = line.IndexOf('#');
-                                int idxPipe = line.IndexOf('^');
+                                int idxCaret = line.IndexOf('^');
                                 int commentIndex = line.IndexOf(coComment);
                                 // Only '=' is checked up front. A missing ';', '#' or '^' makes
                                 // Substring throw, and the catch then traces the line and skips
                                 // it.
-                                if (idxEq > 0 && lineIndex > 0)
+                                if (idxEq > 0 && idxAt > 0)
                                 {
                                     try
                                     {
-                                        int img = Int32.Parse(line.Substring(lineIndex + 1, idxColon - lineIndex - 1));
-                                        string name = line.Substring(idxColon + 1, idxEq - idxColon - 1).Trim();
+                                        int img = Int32.Parse(line.Substring(idxAt + 1, idxSemicolon - idxAt - 1));
+                                        string name = line.Substring(idxSemicolon + 1, idxEq - idxSemicolon - 1).Trim();
                                         string caps = line.Substring(idxEq + 1, idxHash - idxEq - 1).Trim();
-                                        int mindex = Int32.Parse(line.Substring(idxHash + 1, idxPipe - idxHash - 1));
+                                        int requiredCount = Int32.Parse(line.Substring(idxHash + 1, idxCaret - idxHash - 1));
                                         // The optional count ends at the last '@' on the line, so
                                         // a comment text should not contain '@'.
-                                        int mindex1 = Int32.Parse(line.Substring(idxPipe + 1, line.LastIndexOf('@') - idxPipe - 1));
-                                        string tmp1 = string.Empty;
-                                        string tmp2 = string.Empty;
+                                        int optionalCount = Int32.Parse(line.Substring(idxCaret + 1, line.LastIndexOf('@') - idxCaret - 1));
+                                        string requiredText = string.Empty;
+                                        string optionalText = string.Empty;
                                         // Choose singular or plural from the count, for example 1
                                         // gives "1 required parameter" and 3 gives "3 required
                                         // parameters".
-                                        tmp1 = mindex == 1 ? String.Format("{0} {1}", mindex, coParam) : String.Format("{0} {1}", mindex, coParams);
-                                        if (mindex == 0)
+                                        requiredText = requiredCount == 1 ? String.Format("{0} {1}", requiredCount, coParam) : String.Format("{0} {1}", requiredCount, coParams);
+                                        if (requiredCount == 0)
                                         {
-                                            tmp1 = string.Empty;
+                                            requiredText = string.Empty;
                                         }
-                                        tmp2 = mindex1 == 1 ? String.Format(" [{0} {1}]", mindex1, coOptParam) : String.Format(" [{0} {1}]", mindex1, coOptParams);
-                                        if (mindex1 == 0)
+                                        optionalText = optionalCount == 1 ? String.Format(" [{0} {1}]", optionalCount, coOptParam) : String.Format(" [{0} {1}]", optionalCount, coOptParams);
+                                        if (optionalCount == 0)
                                         {
-                                            tmp2 = string.Empty;
+                                            optionalText = string.Empty;
                                         }
-                                        else if (mindex1 < 0)
+                                        else if (optionalCount < 0)
                                         {
-                                            tmp2 = coUnlimitedPar;
+                                            optionalText = coUnlimitedPar;
                                         }
 
                                         // Counts of 0 and 0 replace both parts with "No
                                         // parameters.".
-                                        if (mindex == 0 && mindex1 == 0)
+                                        if (requiredCount == 0 && optionalCount == 0)
                                         {
-                                            tmp1 = coNoParams;
-                                            tmp2 = string.Empty;
+                                            requiredText = coNoParams;
+                                            optionalText = string.Empty;
                                         }
 
                                         string desc2 = null;
@@ -231,16 +231,16 @@ namespace veldaTra.NSISProject
                                         // the accept hint.
                                         if (commentIndex > 0)
                                         {
-                                            string tmp3 = line.Substring(commentIndex + coComment.Length);
-                                            desc = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n\nWarning: {6}\n{7}", name, caps, name, token.ToString(), tmp1, tmp2, tmp3, coAcceptString);
-                                            desc2 = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n\nWarning: {6}", name, caps, name, token.ToString(), tmp1, tmp2, tmp3);
+                                            string warning = line.Substring(commentIndex + coComment.Length);
+                                            desc = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n\nWarning: {6}\n{7}", name, caps, name, token.ToString(), requiredText, optionalText, warning, coAcceptString);
+                                            desc2 = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n\nWarning: {6}", name, caps, name, token.ToString(), requiredText, optionalText, warning);
                                         }
                                         else
                                         {
-                                            desc = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n{6}", name, caps, name, token.ToString(), tmp1, tmp2, coAcceptString);
-                                            desc2 = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}", name, caps, name, token.ToString(), tmp1, tmp2);
+                                            desc = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}\n{6}", name, caps, name, token.ToString(), requiredText, optionalText, coAcceptString);
+                                            desc2 = String.Format("{0} {1}\n\n{2} ({3}): {4}{5}", name, caps, name, token.ToString(), requiredText, optionalText);
                                         }
-                                        this.AddDeclaration(new MemberDeclaration(name, img, desc, desc2, token, mindex, mindex1));
+                                        this.AddDeclaration(new MemberDeclaration(name, img, desc, desc2, token, requiredCount, optionalCount));
                                     }
                                     catch (Exception)
                                     {
@@ -255,13 +255,13 @@ namespace veldaTra.NSISProject
                             {
                                 // Layout is TOKEN@img;name, with the name running to the end of
                                 // the line.
-                                int commentIndex = line.IndexOf(';');
-                                if (commentIndex > 0 && lineIndex > 0)
+                                int idxSemicolon = line.IndexOf(';');
+                                if (idxSemicolon > 0 && idxAt > 0)
                                 {
                                     try
                                     {
-                                        string img    = line.Substring(lineIndex + 1, commentIndex - lineIndex - 1);
-                                        string name   = line.Substring(commentIndex + 1, line.Length - commentIndex - 1).Trim();
+                                        string img    = line.Substring(idxAt + 1, idxSemicolon - idxAt - 1);
+                                        string name   = line.Substring(idxSemicolon + 1, line.Length - idxSemicolon - 1).Trim();
                                         string desc   = String.Format("{0} ({1})\n{2}", name, token.ToString(), coAcceptString);
                                         string desc2  = String.Format("{0} ({1})", name, token.ToString());
                                         this.AddDeclaration(new MemberDeclaration(name, Int32.Parse(img), desc, desc2, token));
@@ -280,15 +280,15 @@ namespace veldaTra.NSISProject
                                 // Layout is TOKEN@img;name=init. The initial value is shown after
                                 // "»"; without '=' the Substring call throws and the line is
                                 // skipped.
-                                int commentIndex = line.IndexOf(';');
-                                if (commentIndex > 0 && lineIndex > 0)
+                                int idxSemicolon = line.IndexOf(';');
+                                if (idxSemicolon > 0 && idxAt > 0)
                                 {
                                     try
                                     {
                                         int idxEq      = line.IndexOf('=');
                                         string init    = line.Substring(idxEq + 1).Trim();
-                                        string img     = line.Substring(lineIndex + 1, commentIndex - lineIndex - 1);
-                                        string name    = line.Substring(commentIndex + 1, idxEq - commentIndex - 1).Trim();
+                                        string img     = line.Substring(idxAt + 1, idxSemicolon - idxAt - 1);
+                                        string name    = line.Substring(idxSemicolon + 1, idxEq - idxSemicolon - 1).Trim();
                                         string desc    = String.Format("{0} ({1})\n» {2}\n\n{3}", name, token.ToString(), init, coAcceptString);
                                         string desc2   = String.Format("{0}\n» {1} ({2})", name, init, token.ToString());
                                         this.AddDeclaration(new MemberDeclaration(name, Int32.Parse(img), desc, desc2, token));
@@ -350,12 +350,12 @@ namespace veldaTra.NSISProject
                     // the DLL.
                     if (log[i].Contains(" - ") && log[i].Contains("::") || log[i].Contains(" + ") && log[i].Contains("::"))
                     {
-                        string tmp    = log[i].Substring(3, log[i].Length - 3);
-                        string desc   = "Export from " + tmp.Substring(0, tmp.IndexOf(':')) + ".dll plug-in";
-                        string desc2  = String.Format("{0} ({1})\n\n{2}\n{3}", tmp, LanguageToken.PLUGIN.ToString(), desc, MemberDeclarations.coAcceptString);
-                        string desc3  = String.Format("{0} ({1})\n\n{2}", tmp, LanguageToken.PLUGIN.ToString(), desc);
+                        string export = log[i].Substring(3, log[i].Length - 3);
+                        string desc   = "Export from " + export.Substring(0, export.IndexOf(':')) + ".dll plug-in";
+                        string desc2  = String.Format("{0} ({1})\n\n{2}\n{3}", export, LanguageToken.PLUGIN.ToString(), desc, MemberDeclarations.coAcceptString);
+                        string desc3  = String.Format("{0} ({1})\n\n{2}", export, LanguageToken.PLUGIN.ToString(), desc);
                         // 8 is the glyph index for plug-in entries.
-                        this.AddDeclaration(new MemberDeclaration(tmp, 8, desc2, desc3, LanguageToken.PLUGIN));
+                        this.AddDeclaration(new MemberDeclaration(export, 8, desc2, desc3, LanguageToken.PLUGIN));
                     }
                 }
 
