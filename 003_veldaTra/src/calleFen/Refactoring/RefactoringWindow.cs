@@ -241,7 +241,7 @@ namespace calleFen.Refactoring
             // i is used both for listResults and for the checked state of the control item.
             userControl.InitProgress(listResults.Count - 1);
             // Counts the checked references. Unchecked ones are skipped and stay unchanged.
-            int c = 0;
+            int renamedCount = 0;
             if (languageService != null)
             {
                 // back to front, so that renaming a reference does not move those before it on its line
@@ -254,12 +254,12 @@ namespace calleFen.Refactoring
                         {
                             (languageService as NSISLanguageService).RenameReference(renameTerm, listResults[i].Member);
                         }
-                        ++c;
+                        ++renamedCount;
                     }
                 }
 
                 // Show the new references count
-                userControl.SetRenameText(listResults[0].Member.Label, renameTerm, c, listResults.Count);
+                userControl.SetRenameText(listResults[0].Member.Label, renameTerm, renamedCount, listResults.Count);
             }
         }
 

@@ -74,9 +74,9 @@ namespace calleFen.Refactoring
             // Handlers are wired and the theme is read before InitializeComponent, because event
             // handlers wired there use _colorTheme.
             _refactoringEvents = new RefactoringEvents();
-            _refactoringEvents.GoTo += new OnGoToHandler(onGoTo);
-            _refactoringEvents.Refresh += new OnRefreshHandler(onRefresh);
-            _refactoringEvents.Rename += new OnRenameHandler(onRename);
+            _refactoringEvents.GoTo += onGoTo;
+            _refactoringEvents.Refresh += onRefresh;
+            _refactoringEvents.Rename += onRename;
             _darkTheme = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.DarkTheme);
             _colorTheme = ThemeManager.GetTheme(_darkTheme);
 
@@ -203,9 +203,9 @@ namespace calleFen.Refactoring
         /// </summary>
         public void AddRootItem(string fileName)
         {
-            TreeNode m_ReferenceRoot = new TreeNode(fileName, 27, 27);
-            m_ReferenceRoot.Checked = true;
-            this.treeViewReferences.Nodes.Add(m_ReferenceRoot);
+            TreeNode root = new TreeNode(fileName, 27, 27);
+            root.Checked = true;
+            this.treeViewReferences.Nodes.Add(root);
         }
 
         public void SetFindText(string search, int found, string detail)
@@ -231,8 +231,8 @@ namespace calleFen.Refactoring
         {
             if (this.treeViewReferences.Nodes.Count > 0)
             {
-                TreeNode m_ReferenceRoot = this.treeViewReferences.Nodes[0];
-                m_ReferenceRoot.ExpandAll();
+                TreeNode root = this.treeViewReferences.Nodes[0];
+                root.ExpandAll();
             }
         }
 
@@ -240,8 +240,8 @@ namespace calleFen.Refactoring
         {
             if (this.treeViewReferences.Nodes.Count > 0)
             {
-                TreeNode m_ReferenceRoot = this.treeViewReferences.Nodes[0];
-                m_ReferenceRoot.Collapse();
+                TreeNode root = this.treeViewReferences.Nodes[0];
+                root.Collapse();
             }
         }
 
@@ -252,7 +252,7 @@ namespace calleFen.Refactoring
         /// </summary>
         public void AddItem(string line, string scope, DropDownMember member, string tooltip)
         {
-            TreeNode m_ReferenceItem = null;
+            TreeNode item = null;
 
             if (_lineNumbers)
             {
@@ -260,24 +260,24 @@ namespace calleFen.Refactoring
                 // before '^' is the prefix, and DrawNode splits on the first '^' to find the code
                 // line. The glyph is shifted by a fixed offset to get an index in the combined
                 // image list; for example, glyph 220 gives image 3.
-                m_ReferenceItem = new TreeNode(string.Format("{0} ({1}): ^{2}", scope, member.Span.iStartLine + 1, line), member.Glyph - 216 - 1, member.Glyph - 216 - 1);
+                item = new TreeNode(string.Format("{0} ({1}): ^{2}", scope, member.Span.iStartLine + 1, line), member.Glyph - 216 - 1, member.Glyph - 216 - 1);
             }
             else
             {
-                m_ReferenceItem = new TreeNode(string.Format("{0}: ^{1}", scope, line), member.Glyph - 216 - 1, member.Glyph - 216 - 1);
+                item = new TreeNode(string.Format("{0}: ^{1}", scope, line), member.Glyph - 216 - 1, member.Glyph - 216 - 1);
             }
 
             // if a tooltip is provided, fill it in
             if (!String.IsNullOrEmpty(tooltip))
             {
-                m_ReferenceItem.ToolTipText = tooltip;
+                item.ToolTipText = tooltip;
             }
 
-            m_ReferenceItem.Tag = member;
-            m_ReferenceItem.Checked = true;
+            item.Tag = member;
+            item.Checked = true;
 
-            TreeNode m_ReferenceRoot = this.treeViewReferences.Nodes[0];
-            m_ReferenceRoot.Nodes.Add(m_ReferenceItem);
+            TreeNode root = this.treeViewReferences.Nodes[0];
+            root.Nodes.Add(item);
         }
         #endregion
 
@@ -432,12 +432,12 @@ namespace calleFen.Refactoring
             }
             if (this.treeViewReferences.SelectedNode == null)
             {
-                TreeNode firstNode = this.treeViewReferences.Nodes[0].FirstNode;
-                while (firstNode.NextNode != null)
+                TreeNode lastNode = this.treeViewReferences.Nodes[0].FirstNode;
+                while (lastNode.NextNode != null)
                 {
-                    firstNode = firstNode.NextNode;
+                    lastNode = lastNode.NextNode;
                 }
-                this.treeViewReferences.SelectedNode = firstNode;
+                this.treeViewReferences.SelectedNode = lastNode;
             }
             else
             {
@@ -445,12 +445,12 @@ namespace calleFen.Refactoring
             }
             if (this.treeViewReferences.SelectedNode == null)
             {
-                TreeNode firstNode = this.treeViewReferences.Nodes[0].FirstNode;
-                while (firstNode.NextNode != null)
+                TreeNode lastNode = this.treeViewReferences.Nodes[0].FirstNode;
+                while (lastNode.NextNode != null)
                 {
-                    firstNode = firstNode.NextNode;
+                    lastNode = lastNode.NextNode;
                 }
-                this.treeViewReferences.SelectedNode = firstNode;
+                this.treeViewReferences.SelectedNode = lastNode;
             }
             if (this.treeViewReferences.SelectedNode.Tag != null)
             {
@@ -569,9 +569,9 @@ namespace calleFen.Refactoring
                 if ((this.treeViewReferences.Nodes.Count > 0) && (this.treeViewReferences.Nodes[0] != null))
                 {
                     text = text + System.Environment.NewLine + this.treeViewReferences.Nodes[0].Text;
-                    foreach (TreeNode m_ChildNode in this.treeViewReferences.Nodes[0].Nodes)
+                    foreach (TreeNode childNode in this.treeViewReferences.Nodes[0].Nodes)
                     {
-                        text = text + System.Environment.NewLine + m_ChildNode.Text;
+                        text = text + System.Environment.NewLine + childNode.Text;
                     }
                 }
 
@@ -740,8 +740,7 @@ namespace calleFen.Refactoring
             {
                 if (this.treeViewReferences.SelectedNode != null)
                 {
-                    string text = this.treeViewReferences.SelectedNode.Text;
-                    Clipboard.SetText(text);
+                    Clipboard.SetText(this.treeViewReferences.SelectedNode.Text);
                     this.treeViewReferences.Nodes.Remove(this.treeViewReferences.SelectedNode);
                 }
             }
@@ -757,8 +756,7 @@ namespace calleFen.Refactoring
             {
                 if (this.treeViewReferences.SelectedNode != null)
                 {
-                    string text = this.treeViewReferences.SelectedNode.Text;
-                    Clipboard.SetText(text);
+                    Clipboard.SetText(this.treeViewReferences.SelectedNode.Text);
                 }
             }
             catch (Exception)

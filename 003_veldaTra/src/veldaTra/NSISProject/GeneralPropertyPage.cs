@@ -188,7 +188,7 @@ namespace veldaTra.NSISProject
             string tbVal = string.Empty;
 
             //NoCD
-            tbVal = assert_GetProjectProperty("CompilerNoCD");
+            tbVal = GetConfigurationProperty("CompilerNoCD");
 
             // Switches are stored as "/NOCD " (with a trailing space) or as an empty string.
             // Replacing that stored text with "Yes" lets Enum.Parse map it back to YesNoType. Any
@@ -206,7 +206,7 @@ namespace veldaTra.NSISProject
             }
 
             //NoConfig
-            tbVal = assert_GetProjectProperty("CompilerNoConfig");
+            tbVal = GetConfigurationProperty("CompilerNoConfig");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -221,7 +221,7 @@ namespace veldaTra.NSISProject
             }
 
             //Compiler priority            
-            tbVal = assert_GetProjectProperty("CompilerPriority");
+            tbVal = GetConfigurationProperty("CompilerPriority");
 
             // The setting is assigned to the field directly, so loading it does not mark the page
             // dirty.
@@ -244,7 +244,7 @@ namespace veldaTra.NSISProject
             }
 
             //RAW            
-            tbVal = assert_GetProjectProperty("CompilerRaw");
+            tbVal = GetConfigurationProperty("CompilerRaw");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -258,7 +258,7 @@ namespace veldaTra.NSISProject
             }
 
             //WarningsX            
-            tbVal = assert_GetProjectProperty("CompilerWarningsX");
+            tbVal = GetConfigurationProperty("CompilerWarningsX");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -272,7 +272,7 @@ namespace veldaTra.NSISProject
             }
 
             //PPO            
-            tbVal = assert_GetProjectProperty("CompilerPPO");
+            tbVal = GetConfigurationProperty("CompilerPPO");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -286,7 +286,7 @@ namespace veldaTra.NSISProject
             }
 
             //Safe PPO         
-            tbVal = assert_GetProjectProperty("CompilerSafePPO");
+            tbVal = GetConfigurationProperty("CompilerSafePPO");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -300,7 +300,7 @@ namespace veldaTra.NSISProject
             }
 
             //User defined: Define            
-            tbVal = assert_GetProjectProperty("UserSymbolsDefine");
+            tbVal = GetConfigurationProperty("UserSymbolsDefine");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -316,7 +316,7 @@ namespace veldaTra.NSISProject
             }
 
             //User defined: Execute            
-            tbVal = assert_GetProjectProperty("UserSymbolsExecute");
+            tbVal = GetConfigurationProperty("UserSymbolsExecute");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -332,7 +332,7 @@ namespace veldaTra.NSISProject
             }
 
             //Launch Tool Before Build
-            tbVal = assert_GetProjectProperty("LaunchToolBeforeBuild");
+            tbVal = GetConfigurationProperty("LaunchToolBeforeBuild");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -344,7 +344,7 @@ namespace veldaTra.NSISProject
             }
 
             //Launch Tool After Build
-            tbVal = assert_GetProjectProperty("LaunchToolAfterBuild");
+            tbVal = GetConfigurationProperty("LaunchToolAfterBuild");
 
             if (string.IsNullOrEmpty(tbVal))
             {
@@ -356,7 +356,7 @@ namespace veldaTra.NSISProject
             }
 
             //Run Installer                        
-            tbVal = assert_GetProjectProperty("RunInstaller");
+            tbVal = GetConfigurationProperty("RunInstaller");
 
             // RunInstaller is stored as plain "Yes" or "No", not as a switch, so it parses
             // directly.
@@ -370,7 +370,7 @@ namespace veldaTra.NSISProject
             }
 
             //Run installer parameters
-            tbVal = assert_GetProjectProperty("RunInstallerParameters");
+            tbVal = GetConfigurationProperty("RunInstallerParameters");
 
             if (!string.IsNullOrEmpty(tbVal))
             {
@@ -386,12 +386,12 @@ namespace veldaTra.NSISProject
         /// Always reads from the configuration-specific section, never from the global project
         /// properties.
         /// </summary>
-        private string assert_GetProjectProperty(string propertyName)
+        private string GetConfigurationProperty(string propertyName)
         {
             return base.GetConfigProperty(this.mConfiguration, propertyName);
         }
 
-        private void assert_SetProjectProperty(string propertyName, string value)
+        private void SetConfigurationProperty(string propertyName, string value)
         {
             base.SetConfigProperty(this.mConfiguration, propertyName, value);
         }
@@ -406,64 +406,64 @@ namespace veldaTra.NSISProject
             //NoCD
             if (NoCD == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerNoCD", "/NOCD ");
+                SetConfigurationProperty("CompilerNoCD", "/NOCD ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerNoCD", string.Empty);
+                SetConfigurationProperty("CompilerNoCD", string.Empty);
             }
 
             //NoConfig
             if (this.NoConfig == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerNoConfig", "/NOCONFIG ");
+                SetConfigurationProperty("CompilerNoConfig", "/NOCONFIG ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerNoConfig", string.Empty);
+                SetConfigurationProperty("CompilerNoConfig", string.Empty);
             }
 
             //CompilerPriority            
-            assert_SetProjectProperty("CompilerPriority", EnumTextDescriptionAttribute.GetDescription(CompilerPriority));
+            SetConfigurationProperty("CompilerPriority", EnumTextDescriptionAttribute.GetDescription(CompilerPriority));
 
             //RAW
             if (this.Raw == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerRaw", "/RAW ");
+                SetConfigurationProperty("CompilerRaw", "/RAW ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerRaw", string.Empty);
+                SetConfigurationProperty("CompilerRaw", string.Empty);
             }
 
             //WarningsX
             if (this.WarningsX == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerWarningsX", "/WX ");
+                SetConfigurationProperty("CompilerWarningsX", "/WX ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerWarningsX", string.Empty);
+                SetConfigurationProperty("CompilerWarningsX", string.Empty);
             }
 
             //PPO
             if (this.PPO == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerPPO", "/PPO ");
+                SetConfigurationProperty("CompilerPPO", "/PPO ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerPPO", string.Empty);
+                SetConfigurationProperty("CompilerPPO", string.Empty);
             }
 
             //Safe PPO
             if (this.SafePPO == YesNoType.Yes)
             {
-                assert_SetProjectProperty("CompilerSafePPO", "/SAFEPPO ");
+                SetConfigurationProperty("CompilerSafePPO", "/SAFEPPO ");
             }
             else
             {
-                assert_SetProjectProperty("CompilerSafePPO", string.Empty);
+                SetConfigurationProperty("CompilerSafePPO", string.Empty);
             }
 
              // User defined [/Ddefine=value]
@@ -471,61 +471,61 @@ namespace veldaTra.NSISProject
             {
                 // For example, Define "A=1 B" is stored as "/DA=1 B ". Only the first symbol gets
                 // the prefix.
-                assert_SetProjectProperty("UserSymbolsDefine", "/D" + this.Define + " ");
+                SetConfigurationProperty("UserSymbolsDefine", "/D" + this.Define + " ");
             }
             else
             {
-                assert_SetProjectProperty("UserSymbolsDefine", string.Empty);
+                SetConfigurationProperty("UserSymbolsDefine", string.Empty);
             }
 
             //User defined [/Xscriptcmd]
             if (!string.IsNullOrEmpty(this.Execute))
             {
-                assert_SetProjectProperty("UserSymbolsExecute", "/X" + this.Execute + " ");
+                SetConfigurationProperty("UserSymbolsExecute", "/X" + this.Execute + " ");
             }
             else
             {
-                assert_SetProjectProperty("UserSymbolsExecute", string.Empty);
+                SetConfigurationProperty("UserSymbolsExecute", string.Empty);
             }
 
             //LaunchToolBeforeBuild
             if (!string.IsNullOrEmpty(this.LaunchToolBeforeBuild))
             {
-                assert_SetProjectProperty("LaunchToolBeforeBuild", this.LaunchToolBeforeBuild);
+                SetConfigurationProperty("LaunchToolBeforeBuild", this.LaunchToolBeforeBuild);
             }
             else
             {
-                assert_SetProjectProperty("LaunchToolBeforeBuild", string.Empty);
+                SetConfigurationProperty("LaunchToolBeforeBuild", string.Empty);
             }
 
             //LaunchToolAfterBuild
             if (!string.IsNullOrEmpty(this.LaunchToolAfterBuild))
             {
-                assert_SetProjectProperty("LaunchToolAfterBuild", this.LaunchToolAfterBuild);
+                SetConfigurationProperty("LaunchToolAfterBuild", this.LaunchToolAfterBuild);
             }
             else
             {
-                assert_SetProjectProperty("LaunchToolAfterBuild", string.Empty);
+                SetConfigurationProperty("LaunchToolAfterBuild", string.Empty);
             }
 
             //Run installer.
             if (this.runInstaller == YesNoType.Yes)
             {
-                assert_SetProjectProperty("RunInstaller", "Yes");
+                SetConfigurationProperty("RunInstaller", "Yes");
             }
             else
             {
-                assert_SetProjectProperty("RunInstaller", "No");
+                SetConfigurationProperty("RunInstaller", "No");
             }
 
             //Run installer parameters
             if (!string.IsNullOrEmpty(this.RunInstallerParameters))
             {
-                assert_SetProjectProperty("RunInstallerParameters", this.RunInstallerParameters);
+                SetConfigurationProperty("RunInstallerParameters", this.RunInstallerParameters);
             }
             else
             {
-                assert_SetProjectProperty("RunInstallerParameters", string.Empty);
+                SetConfigurationProperty("RunInstallerParameters", string.Empty);
             }
 
             // Must stay last, so the page is only reported clean after all properties have been

@@ -177,19 +177,19 @@ namespace veldaTra.NSISProject
                     //  Function param1 param2 param3...
                     //          ^ split here
 
-                    Function _f = new Function(name);
+                    Function function = new Function(name);
                     
                     // The details start with the function name; the text after it, up to the first
                     // newline, is the parameter list.
-                    string _params = details.Substring(name.Length);
+                    string parameters = details.Substring(name.Length);
                     // With no newline, IndexOf returns -1 and Substring throws, so the item is
                     // skipped.
-                    _params = _params.Substring(0, _params.IndexOf('\n'));
+                    parameters = parameters.Substring(0, parameters.IndexOf('\n'));
 
-                    _f.AddParams(NavigationBars.ProcessFunctionParameters(_params.Trim()));
-                    _f.SetDescription(paramsDetails);
+                    function.AddParams(NavigationBars.ProcessFunctionParameters(parameters.Trim()));
+                    function.SetDescription(paramsDetails);
 
-                    this.mMethods.Add(_f);
+                    this.mMethods.Add(function);
                 }
                 catch (Exception)
                 {

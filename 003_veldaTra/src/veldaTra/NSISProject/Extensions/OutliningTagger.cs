@@ -127,14 +127,14 @@ namespace veldaTra.NSISProject.Extensions
             //keep the current (deepest) partial region, which will have references to any parent partial regions.
             PartialRegion currentRegion = null;
             // With automatic outlining off, only the pair at index 0 is scanned.
-            int abortHide = (mEnabledAutomaticOutlining ? this.startHide.Length : 1);
+            int pairCount = (mEnabledAutomaticOutlining ? this.startHide.Length : 1);
 
             foreach (var line in newSnapshot.Lines) {
                 int start = -1, blockEnd = -1;
 
                 var lineText = line.GetText();
 
-                for (int i = 0; i < abortHide; i++) {
+                for (int i = 0; i < pairCount; i++) {
                     // "#region" counts anywhere in the line. For the other keywords, a match at
                     // column 0 ends the search unless the line also starts with that pair's end
                     // keyword.
@@ -153,7 +153,7 @@ namespace veldaTra.NSISProject.Extensions
                     }
                 }
 
-                for (int i = 0; i < abortHide; i++) {
+                for (int i = 0; i < pairCount; i++) {
                     // Mirrors the start search: "#endregion" counts anywhere, and other end
                     // keywords count at column 0 unless the line also starts with that pair's
                     // start keyword.
