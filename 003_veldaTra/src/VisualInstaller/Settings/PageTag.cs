@@ -51,7 +51,7 @@ namespace VisualInstaller.Settings
             if (Object.ReferenceEquals(this, (PageTag)obj))
                 return true;
 
-            if ((PageTag)obj == (PageTag)null)
+            if ((PageTag)obj == null)
                 return false;
 
             return (this.Index == (obj as PageTag).Index) && (this.Category == (obj as PageTag).Category);

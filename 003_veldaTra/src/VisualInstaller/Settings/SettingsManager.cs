@@ -53,8 +53,7 @@ namespace VisualInstaller.Settings
 
         private static bool Is64Bit()
         {
-            bool result = (IntPtr.Size == 8); // 64-bit
-            return result;
+            return IntPtr.Size == 8; // 64-bit
         }
 
         /// <summary>
