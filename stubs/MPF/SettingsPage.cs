@@ -1,7 +1,7 @@
 // Stand-in for the MPF project framework: the property page base, in the form these packages
 // use (the configuration-taking GetConfigProperty/SetConfigProperty and mConfiguration), shown
 // by Visual Studio for a project's configuration (SetObjects) and applied (Apply), and
-// the small types the framework's own fragment (003's Microsoft.VisualStudio.Project.cs,
+// the small types the framework's own fragment (veldaTra.NSISProject's Microsoft.VisualStudio.Project.cs,
 // compiled here) names.
 using System;
 using System.ComponentModel;
