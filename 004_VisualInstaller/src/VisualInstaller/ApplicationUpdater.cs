@@ -182,11 +182,11 @@ namespace VisualInstaller
                 RegistryKey windowsKey = microsoftKey.OpenSubKey("Windows");
                 RegistryKey currentVersionKey = windowsKey.OpenSubKey("CurrentVersion");
                 RegistryKey uninstallKey = currentVersionKey.OpenSubKey("Uninstall");
-                RegistryKey inno_setup_5_Key = uninstallKey.OpenSubKey("Inno Setup 6_is1");
+                RegistryKey innoSetupKey = uninstallKey.OpenSubKey("Inno Setup 6_is1");
 
-                if (inno_setup_5_Key != null)
+                if (innoSetupKey != null)
                 {
-                    String subVersion = inno_setup_5_Key.GetValue("DisplayVersion").ToString();
+                    String subVersion = innoSetupKey.GetValue("DisplayVersion").ToString();
                     if (!String.IsNullOrEmpty(subVersion))
                     {
                         subVersion = subVersion + ".0";

@@ -200,20 +200,20 @@ namespace VisualInstaller
 						//create toolbars and menus
 						CreateUserInterface();
 						//show Tip of The Day
-						bool showTipOfTheDay = Convert.ToBoolean(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ShowTipOfTheDay));
+						bool showTipOfTheDay = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ShowTipOfTheDay);
 						if (showTipOfTheDay)
 						{
 							//Shows Tip of the Day
 							ConnectUtilities.ShowTipOfTheDay();
 						}
 						//check for new version
-						bool checkForNewVersion = Convert.ToBoolean(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.CheckForNewVersion));
+						bool checkForNewVersion = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.CheckForNewVersion);
 						if (checkForNewVersion)
 						{
 							// The version passed here is compared with the one read from the
 							// version file. It has to be kept in step with the other copies in
 							// this class.
-							ApplicationUpdater applicationUpdater = new ApplicationUpdater("http://www.product-site.example/version.xml", new Version("1.0.5.4"));
+							ApplicationUpdater applicationUpdater = new ApplicationUpdater("http://www.product-site.example/version.xml", new Version(VersionInfo.assemblyVersion));
 							applicationUpdater.CheckForUpdate(false);
 						}
 						//control licensing info
@@ -328,7 +328,7 @@ namespace VisualInstaller
 									// equals this GUID. Otherwise the next selected item is tried.
 									if ((StringUtils.Contains_IC(project.FullName, ".vdproj") == false) &&
 										(StringUtils.Contains_IC(project.UniqueName, ".vdproj") == false) &&
-										(String.Compare(project.Kind, "{54435603-DBB4-11D2-8724-00A0C9A8B90C}", true) != 0))
+										(String.Compare(project.Kind, ProjectsGuids.guidVdSetupProject, true) != 0))
 										continue;
 									//enable menu item (project is Setup project)
 									statusOption = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
@@ -349,7 +349,7 @@ namespace VisualInstaller
 										{
 											// The selected node's name must be a substring of the
 											// project name, so similar names can also match.
-											if (project.Kind == "{67294A52-A4F0-11D2-AA88-00C04F688DDE}" && project.Name.Contains(uiItem.Name))
+											if (project.Kind == EnvDTE.Constants.vsProjectKindUnmodeled && project.Name.Contains(uiItem.Name))
 											{
 												if ((StringUtils.Contains_IC(project.Name, ".vdproj")) || (StringUtils.Contains_IC(project.UniqueName, ".vdproj")))
 												{
@@ -385,13 +385,13 @@ namespace VisualInstaller
 				Solution2 solutionProject = mApplicationObject.Solution as Solution2;
 				if (solutionProject != null)
 				{
-					DTE2 dTE2 = (DTE2)solutionProject.DTE;
+					DTE2 dte2 = (DTE2)solutionProject.DTE;
 					// Unsupported unless the active document's path contains ".nsi", ".nsh" or
 					// ".iss", ignoring case.
 					statusOption = vsCommandStatus.vsCommandStatusUnsupported;
-					if ((dTE2 != null) && (dTE2.ActiveDocument != null))
+					if ((dte2 != null) && (dte2.ActiveDocument != null))
 					{
-						String fileName = dTE2.ActiveDocument.FullName;
+						String fileName = dte2.ActiveDocument.FullName;
 						if (!String.IsNullOrEmpty(fileName))
 						{
 							//scripts
@@ -476,16 +476,16 @@ namespace VisualInstaller
 				if (cmdName == (mAddinInstance.ProgID + "." + coWizardCommandNameNSIS))
 				{
 					//get active document
-					DTE2 dTE2 = (DTE2)((Solution2)mApplicationObject.Solution).DTE;
+					DTE2 dte2 = (DTE2)((Solution2)mApplicationObject.Solution).DTE;
 					//prepare
 					handled = true;
 					String newNsiFile = String.Empty;
 					IntPtr currentScriptBuffer = IntPtr.Zero;
 					//call delphi library to open & show wizard with current .nsi file
 					String currentNsiFile = string.Empty;
-					if ((dTE2 != null) && (dTE2.ActiveDocument != null))
+					if ((dte2 != null) && (dte2.ActiveDocument != null))
 					{
-						currentNsiFile = dTE2.ActiveDocument.FullName;
+						currentNsiFile = dte2.ActiveDocument.FullName;
 						//test if active document is script file
 						if (!StringUtils.Contains_IC(currentNsiFile, ".nsi"))
 							currentNsiFile = String.Empty;
@@ -503,21 +503,21 @@ namespace VisualInstaller
 					DelphiLibraryNSIS.BlockFree(currentScriptBuffer);
 					//create new project and load generated script
 					Solution2 solutionProject = (Solution2)mApplicationObject.Solution;
-					String templateCS = String.Empty;
+					String templatePath = String.Empty;
 					try
 					{
 						// An empty template path from a failed lookup blocks the project creation
 						// step below.
-						templateCS = solutionProject.GetProjectTemplate("NSISProject.zip", "nsisproj");
+						templatePath = solutionProject.GetProjectTemplate("NSISProject.zip", "nsisproj");
 					}
 					catch (Exception ex)
 					{
-						templateCS = String.Empty;
+						templatePath = String.Empty;
 						MessageBox.Show("Cannot load NSISProject template!" + "\n" + "Reason: " + ex.Message, coNSISToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 					// Both a generated script and a template are required. If either is missing,
 					// the command ends with handled already true.
-					if ((!String.IsNullOrEmpty(newNsiFile)) && (!String.IsNullOrEmpty(templateCS)))
+					if ((!String.IsNullOrEmpty(newNsiFile)) && (!String.IsNullOrEmpty(templatePath)))
 					{
 						//new solution name
 						FileInfo fileInfo = new FileInfo(newNsiFile);
@@ -531,7 +531,7 @@ namespace VisualInstaller
 							// The new project goes in the generated script's folder, named after
 							// the script. A failure is only reported, and the search below then
 							// usually finds no match.
-							solutionProject.AddFromTemplate(templateCS, fileInfo.DirectoryName, solutionName, false);
+							solutionProject.AddFromTemplate(templatePath, fileInfo.DirectoryName, solutionName, false);
 						}
 						catch (Exception ex)
 						{
@@ -542,7 +542,7 @@ namespace VisualInstaller
 						{
 							// Name match is case-sensitive while the kind GUID match ignores case.
 							// Only the first matching project is changed, because of the break.
-							if ((item.Name == solutionName) && (String.Compare(item.Kind, "{040ECBDE-118F-47B7-BE98-E6E3FFCE59D0}", true) == 0))
+							if ((item.Name == solutionName) && (String.Compare(item.Kind, ProjectsGuids.guidNSISProject, true) == 0))
 							{
 								//add fileName
 								item.ProjectItems.AddFromFile(newNsiFile);
@@ -603,16 +603,16 @@ namespace VisualInstaller
 				if (cmdName == (mAddinInstance.ProgID + "." + coWizardCommandNameInnoSetup))
 				{
 					//get active document
-					DTE2 dTE2 = (DTE2)((Solution2)mApplicationObject.Solution).DTE;
+					DTE2 dte2 = (DTE2)((Solution2)mApplicationObject.Solution).DTE;
 					//prepare
 					handled = true;
 					String newIssFile = String.Empty;
 					IntPtr currentScriptBuffer = IntPtr.Zero;
 					//call delphi library to open & show wizard with current .iss file
 					String currentIssFile = string.Empty;
-					if ((dTE2 != null) && (dTE2.ActiveDocument != null))
+					if ((dte2 != null) && (dte2.ActiveDocument != null))
 					{
-						currentIssFile = dTE2.ActiveDocument.FullName;
+						currentIssFile = dte2.ActiveDocument.FullName;
 						//test if active document is script file
 						if (StringUtils.Contains_IC(currentIssFile, ".iss") == false)
 							currentIssFile = String.Empty;
@@ -628,21 +628,21 @@ namespace VisualInstaller
 					DelphiLibraryInnoSetup.BlockFree(currentScriptBuffer);
 					//create new project and load generated script
 					Solution2 solutionProject = (Solution2)mApplicationObject.Solution;
-					String templateCS = String.Empty;
+					String templatePath = String.Empty;
 					try
 					{
 						// An empty template path after a failure stops project creation, even when
 						// the wizard produced a script.
-						templateCS = solutionProject.GetProjectTemplate("InnoSetupProject.zip", "innoproj");
+						templatePath = solutionProject.GetProjectTemplate("InnoSetupProject.zip", "innoproj");
 					}
 					catch (Exception ex)
 					{
-						templateCS = String.Empty;
+						templatePath = String.Empty;
 						MessageBox.Show("Cannot load InnoSetupProject template!" + "\n" + "Reason: " + ex.Message, coInnoSetupToolbarName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 					// Needs both the generated .iss path and the template. Otherwise nothing is
 					// created.
-					if ((!String.IsNullOrEmpty(newIssFile)) && (!String.IsNullOrEmpty(templateCS)))
+					if ((!String.IsNullOrEmpty(newIssFile)) && (!String.IsNullOrEmpty(templatePath)))
 					{
 						//new solution name
 						FileInfo fileInfo = new FileInfo(newIssFile);
@@ -654,7 +654,7 @@ namespace VisualInstaller
 						{
 							// A failure is only shown to the user. The loop below still runs and
 							// normally finds no matching project.
-							solutionProject.AddFromTemplate(templateCS, fileInfo.DirectoryName, solutionName, false);
+							solutionProject.AddFromTemplate(templatePath, fileInfo.DirectoryName, solutionName, false);
 						}
 						catch (Exception ex)
 						{
@@ -665,7 +665,7 @@ namespace VisualInstaller
 						{
 							// Same rule as the NSIS branch: exact name, case-insensitive kind,
 							// first match only.
-							if ((item.Name == solutionName) && (String.Compare(item.Kind, "{3B84926E-F739-4306-9FA2-3627D2E8779A}", true) == 0))
+							if ((item.Name == solutionName) && (String.Compare(item.Kind, ProjectsGuids.guidInnoSetupProject, true) == 0))
 							{
 								//add fileName
 								item.ProjectItems.AddFromFile(newIssFile);
@@ -840,18 +840,18 @@ namespace VisualInstaller
 			//create toolbars and menus
 			CreateUserInterface();
 			//show Tip of The Day (every connection to application)
-			bool showTipOfTheDay = Convert.ToBoolean(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ShowTipOfTheDay));
+			bool showTipOfTheDay = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.ShowTipOfTheDay);
 			if (showTipOfTheDay)
 			{
 				//Shows Tip of the Day
 				ConnectUtilities.ShowTipOfTheDay();
 			}
 			//check for new version
-			bool checkForNewVersion = Convert.ToBoolean(SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.CheckForNewVersion));
+			bool checkForNewVersion = SettingsManager.Instance.LoadBool(SettingsPath.General, SettingsValues.CheckForNewVersion);
 			if (checkForNewVersion)
 			{
 				//Checks for new version of Visual Installer & Product by version.xml (every connection to application)
-				ApplicationUpdater applicationUpdater = new ApplicationUpdater("http://www.product-site.example/version.xml", new Version("1.0.5.4"));
+				ApplicationUpdater applicationUpdater = new ApplicationUpdater("http://www.product-site.example/version.xml", new Version(VersionInfo.assemblyVersion));
 				applicationUpdater.CheckForUpdate(false);
 			}
 		}

@@ -163,14 +163,14 @@ namespace VisualInstaller
                             // Visual Installer Project Selected from Add Existing Projects                                                        
                             if (item.Object is Project)
                             {
-                                Project proje = item.Object as Project;
+                                Project project = item.Object as Project;
                                 // The project counts as a setup project by its file name, its
                                 // unique name, or its kind GUID.
-                                if (proje.FullName.Contains_IC(".vdproj") ||
-                                    proje.UniqueName.Contains_IC(".vdproj") ||
-                                    (string.Compare(proje.Kind, "{54435603-DBB4-11D2-8724-00A0C9A8B90C}", true) == 0))
+                                if (project.FullName.Contains_IC(".vdproj") ||
+                                    project.UniqueName.Contains_IC(".vdproj") ||
+                                    (string.Compare(project.Kind, ProjectsGuids.guidVdSetupProject, true) == 0))
                                 {
-                                    selectedProjectPath = proje.FullName;
+                                    selectedProjectPath = project.FullName;
                                     // found an existing vdproj?
                                     if (selectedProjectPath.Contains_IC(".vdproj") == true)
                                     {
@@ -183,7 +183,7 @@ namespace VisualInstaller
                                         // to the solution.
                                         Solution2 _solution = (Solution2)applicationObject.Solution;
                                         FileInfo fi = new FileInfo(_solution.FullName);
-                                        selectedProjectPath = fi.DirectoryName + "\\" + proje.UniqueName;
+                                        selectedProjectPath = fi.DirectoryName + "\\" + project.UniqueName;
                                         break;
                                     }
                                 }
@@ -192,16 +192,16 @@ namespace VisualInstaller
                             else if (!(item.Object is ProjectItem))
                             {
                                 Solution2 _solution = (Solution2)applicationObject.Solution;
-                                foreach (Project proje in _solution.Projects)
+                                foreach (Project project in _solution.Projects)
                                 {
-                                    if (proje.Kind == "{67294A52-A4F0-11D2-AA88-00C04F688DDE}")
+                                    if (project.Kind == EnvDTE.Constants.vsProjectKindUnmodeled)
                                     {
-                                        if (proje.Name.Contains(item.Name))
+                                        if (project.Name.Contains(item.Name))
                                         {
-                                            if (proje.Name.Contains_IC(".vdproj") || proje.UniqueName.Contains_IC(".vdproj"))
+                                            if (project.Name.Contains_IC(".vdproj") || project.UniqueName.Contains_IC(".vdproj"))
                                             {
                                                 FileInfo fi = new FileInfo(_solution.FullName);
-                                                selectedProjectPath = fi.DirectoryName + "\\" + proje.UniqueName;
+                                                selectedProjectPath = fi.DirectoryName + "\\" + project.UniqueName;
                                                 // This break only leaves the inner project loop; the
                                                 // outer selection loop goes on, and a later
                                                 // selection can overwrite the path.
@@ -380,7 +380,7 @@ namespace VisualInstaller
                             // script is then added, and the template's placeholder script is
                             // removed from the project and deleted from disk.
                             if ((projItem.Name == projName) &&
-                                (string.Compare(projItem.Kind, "{040ECBDE-118F-47B7-BE98-E6E3FFCE59D0}", true) == 0))
+                                (string.Compare(projItem.Kind, ProjectsGuids.guidNSISProject, true) == 0))
                             {
                                 projItem.ProjectItems.AddFromFile(path);
                                 ProjectItem item = projItem.ProjectItems.Item("Script.nsi");
@@ -394,7 +394,7 @@ namespace VisualInstaller
                         else
                         {
                             if ((projItem.Name == projName) &&
-                                (string.Compare(projItem.Kind, "{3B84926E-F739-4306-9FA2-3627D2E8779A}", true) == 0))
+                                (string.Compare(projItem.Kind, ProjectsGuids.guidInnoSetupProject, true) == 0))
                             {
                                 projItem.ProjectItems.AddFromFile(path);
                                 ProjectItem item = projItem.ProjectItems.Item("Script.iss");

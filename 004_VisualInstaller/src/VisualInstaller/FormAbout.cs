@@ -59,7 +59,7 @@ namespace VisualInstaller
         /// <param name="e">EventArgs</param>
         private void FormAbout_Load(object sender, EventArgs e)
         {
-            labelVersion.Text = "v1.0.5.4";
+            labelVersion.Text = VersionInfo.versionString;
             labelVersion.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // The form changes only on success. Otherwise the designer's red "Unregistered Trial
             // version" text and the "&Register..." caption stay.

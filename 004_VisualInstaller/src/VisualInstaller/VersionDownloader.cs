@@ -277,7 +277,7 @@ namespace VisualInstaller
             bool somethingWasShown = false;
             try
             {
-                somethingWasShown = (bool)this.mAppUpdater.Invoke(
+                somethingWasShown = this.mAppUpdater.Invoke(
                     new DelegateGetLatestVersionFinished(this.mAppUpdater.OnGetLatestVersionFinished),
                     withResultBool, download, inno, nsis);
             }
@@ -367,60 +367,60 @@ namespace VisualInstaller
             {
                 XmlNode rootNode = xmlDocument.SelectSingleNode(path);
 
-                XmlNode versionNode = rootNode.SelectSingleNode("version");
+                XmlNode node = rootNode.SelectSingleNode("version");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.version = new Version(versionNode.InnerText);
+                    downloadInfo.version = new Version(node.InnerText);
                 }
 
-                versionNode = rootNode.SelectSingleNode("detail");
+                node = rootNode.SelectSingleNode("detail");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.detail = versionNode.InnerText;
+                    downloadInfo.detail = node.InnerText;
                 }
 
-                versionNode = rootNode.SelectSingleNode("url");
+                node = rootNode.SelectSingleNode("url");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.url = versionNode.InnerText;
+                    downloadInfo.url = node.InnerText;
                 }
 
-                versionNode = rootNode.SelectSingleNode("email");
+                node = rootNode.SelectSingleNode("email");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.email = versionNode.InnerText;
+                    downloadInfo.email = node.InnerText;
                 }
 
-                versionNode = rootNode.SelectSingleNode("installer");
+                node = rootNode.SelectSingleNode("installer");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.installer = versionNode.InnerText;
+                    downloadInfo.installer = node.InnerText;
                 }
 
-                versionNode = rootNode.SelectSingleNode("date");
+                node = rootNode.SelectSingleNode("date");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.date = DateTime.Parse(versionNode.InnerText);
+                    downloadInfo.date = DateTime.Parse(node.InnerText);
                 }
 
-                versionNode = rootNode.SelectSingleNode("release");
+                node = rootNode.SelectSingleNode("release");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.release = versionNode.InnerText;
+                    downloadInfo.release = node.InnerText;
                 }
 
-                versionNode = rootNode.SelectSingleNode("text");
+                node = rootNode.SelectSingleNode("text");
 
-                if (versionNode != null)
+                if (node != null)
                 {
-                    downloadInfo.text = versionNode.InnerText;
+                    downloadInfo.text = node.InnerText;
                 }
 
                 return false;
