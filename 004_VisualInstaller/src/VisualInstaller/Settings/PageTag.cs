@@ -45,7 +45,7 @@ namespace VisualInstaller.Settings
             {
                 return true;
             }
-            if ((PageTag)obj == (PageTag)null)
+            if ((PageTag)obj == null)
             {
                 return false;
             }

@@ -80,8 +80,8 @@ namespace VisualInstaller.Settings
                 // throws into the catch.
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -93,14 +93,14 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
                         // Only Nsis and InnoSetup map to a named sub-key.
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
                         // The sub-key is not created. If it is absent, the value is silently
                         // dropped.
-                        using RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value ? 1 : 0, RegistryValueKind.DWord);
@@ -125,8 +125,8 @@ namespace VisualInstaller.Settings
             {
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -136,11 +136,11 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
-                        using RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value, RegistryValueKind.DWord);
@@ -164,8 +164,8 @@ namespace VisualInstaller.Settings
             {
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings", true);
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings", true);
 
                 if (settings != null)
                 {
@@ -175,11 +175,11 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
-                        using RegistryKey child = settings.OpenSubKey(sName, true);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName, true);
                         if (child != null)
                         {
                             child.SetValue(key.ToString(), value, RegistryValueKind.String);
@@ -211,8 +211,8 @@ namespace VisualInstaller.Settings
             {
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -222,11 +222,11 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
-                        using RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -258,10 +258,10 @@ namespace VisualInstaller.Settings
                 return false;
 
             // Any other text, e.g. "yes", yields false.
-            bool nb = false;
-            bool.TryParse(value, out nb);
+            bool result = false;
+            bool.TryParse(value, out result);
 
-            return nb;
+            return result;
         }
 
         /// <summary>
@@ -275,8 +275,8 @@ namespace VisualInstaller.Settings
             {
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -286,11 +286,11 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
-                        using RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -329,8 +329,8 @@ namespace VisualInstaller.Settings
             {
                 using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
-                using RegistryKey settings = viss.OpenSubKey("Settings");
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey settings = visualInstaller.OpenSubKey("Settings");
 
                 if (settings != null)
                 {
@@ -341,11 +341,11 @@ namespace VisualInstaller.Settings
                     }
                     else
                     {
-                        string sName = string.Empty;
+                        string subKeyName = string.Empty;
 
-                        if (path == SettingsPath.Nsis) sName = "NSIS"; else if (path == SettingsPath.InnoSetup) sName = "Inno Setup";
+                        if (path == SettingsPath.Nsis) subKeyName = "NSIS"; else if (path == SettingsPath.InnoSetup) subKeyName = "Inno Setup";
 
-                        using RegistryKey child = settings.OpenSubKey(sName);
+                        using RegistryKey child = settings.OpenSubKey(subKeyName);
                         if (child != null)
                         {
                             value = child.GetValue(key.ToString()).ToString();
@@ -477,12 +477,12 @@ namespace VisualInstaller.Settings
                 // PRIMARY. skontrolujeme 32 biit machinu
                 using RegistryKey SOFTWARE = Registry.LocalMachine.OpenSubKey("SOFTWARE");
                 using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
 
                 // A missing "Path" value throws at ToString and ends up as an empty string.
-                if (viss != null)
+                if (visualInstaller != null)
                 {
-                    path = viss.GetValue("Path").ToString();
+                    path = visualInstaller.GetValue("Path").ToString();
                     // A backslash is appended unless one is already there: "C:\Tools" and
                     // "C:\Tools\" both give "C:\Tools\", and a share's "\\server\Tools" keeps its "\\".
                     if (!path.EndsWith("\\"))
@@ -502,11 +502,11 @@ namespace VisualInstaller.Settings
                 {
                     using RegistryKey SOFTWARE = Registry.CurrentUser.OpenSubKey("SOFTWARE");
                     using RegistryKey calleFen = SOFTWARE.OpenSubKey(GetSubkeyPath("calleFen"));
-                    using RegistryKey viss = calleFen.OpenSubKey("Visual & Installer");
+                    using RegistryKey visualInstaller = calleFen.OpenSubKey("Visual & Installer");
 
-                    if (viss != null)
+                    if (visualInstaller != null)
                     {
-                        path = viss.GetValue("Path").ToString();
+                        path = visualInstaller.GetValue("Path").ToString();
                         path += "\\";
                     }
                 }
