@@ -25,7 +25,7 @@ namespace SetupProjectConverter
                             String value = rowNode.Attributes.GetNamedItem("Value").Value.Trim();
 
                             // Only the first 11 ProductInfo values are matched, by exact name.
-                            for (int ii = 0; ii < 11; ii++)
+                            for (int ii = 0; ii < (int)ProductInfo._Count; ii++)
                             {
                                 ProductInfo product = (ProductInfo)ii;
                                 if (prop.CompareTo(product.ToString()) == 0)

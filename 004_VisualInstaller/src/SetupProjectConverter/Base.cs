@@ -131,7 +131,7 @@ namespace SetupProjectConverter
 
             if (keyRoot == -1)
             {
-                keyRoot = 2;
+                keyRoot = (int)RegRoot.HKLM;
             }
             Root = (RegRoot)keyRoot;
             Path = TdValue(ref keyNode, 2); // KeyName

@@ -47,20 +47,18 @@ namespace SetupProjectConverter
                     XmlNode node = productNode.ChildNodes.Item(i);
                     if (node.Name == "row")
                     {
-                        XmlNode node2 = node.ChildNodes.Item(0);
-                        XmlNode node3 = node.ChildNodes.Item(1);
+                        XmlNode nameNode = node.ChildNodes.Item(0);
+                        XmlNode valueNode = node.ChildNodes.Item(1);
                         // Only ProductInfo values 0 through 10 are matched, and the name
                         // comparison is ordinal and case-sensitive, so other rows are ignored.
-                        for (int j = 0; j <= 10; j++ )
+                        for (int j = 0; j < (int)ProductInfo._Count; j++ )
                         {
-                            ProductInfo test = (ProductInfo)j;
-                            test.ToString();
-                            if (node2.InnerText.CompareTo(test.ToString()) == 0)
+                            ProductInfo productInfo = (ProductInfo)j;
+                            if (nameNode.InnerText.CompareTo(productInfo.ToString()) == 0)
                             {
-                                String Value = node3.InnerText.Trim();
                                 // Add throws if two rows name the same ProductInfo, which aborts
                                 // the constructor.
-                                mValues.Add(test, Value);
+                                mValues.Add(productInfo, valueNode.InnerText.Trim());
                                 break;
                             }
                         }

@@ -96,10 +96,10 @@ namespace SetupProjectConverter
             {
                 for (int i = 0; i < node.Attributes.Count; i++)
                 {
-                    XmlNode pomNode = node.Attributes.Item(i);
-                    if (pomNode.Name == atribute)
+                    XmlNode attributeNode = node.Attributes.Item(i);
+                    if (attributeNode.Name == atribute)
                     {
-                        value = pomNode.Value.Trim();
+                        value = attributeNode.Value.Trim();
                         break;
                     }
                 }

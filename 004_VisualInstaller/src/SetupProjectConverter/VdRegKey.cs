@@ -77,7 +77,7 @@ namespace SetupProjectConverter
                     XmlNode subKeyNode = keysNode.ChildNodes[n];
                     // The result is not kept here, because the sub-key adds itself to the
                     // shared list. Passing this.Path makes the paths accumulate down the tree.
-                    VdRegKey subKey = new VdRegKey(ref mRegistryKeys, this.Root, this.Path, subKeyNode);
+                    new VdRegKey(ref mRegistryKeys, this.Root, this.Path, subKeyNode);
                 }
             }
             else if (this.Values == null)
