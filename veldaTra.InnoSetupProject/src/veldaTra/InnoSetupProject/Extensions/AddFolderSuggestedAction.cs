@@ -73,7 +73,7 @@ namespace veldaTra.InnoSetupProject.Extensions
 		{
 			// The dialog task is not awaited; the text is written only when the form calls
 			// InsertScriptDelegate.
-			new FileActionForm(InsertScriptDelegate, AddMode.Folder, InstallerType.InnoSetup, mScriptDir).ShowDialogAsync();
+			_ = new FileActionForm(InsertScriptDelegate, AddMode.Folder, InstallerType.InnoSetup, mScriptDir).ShowDialogAsync();
 		}
 
 		private void InsertScriptDelegate(string script)
